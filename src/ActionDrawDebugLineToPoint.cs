@@ -1,0 +1,29 @@
+using UnityEngine;
+using BehaviorDesigner.Runtime;
+using BehaviorDesigner.Runtime.Tasks;
+
+[TaskCategory("Swarm")]
+public class ActionDrawDebugLineToPoint : Action {
+	public SharedSwarmGroupController SwarmGroupController;
+	public SharedVector3 TargetPoint;
+	public SharedColor DebugColor = Color.yellow;
+	public float Duration;
+	public float Scale = 1f;
+
+	/// <summary>
+	/// Scale 1 draws to TargetPoint and 0.5 draws halfway. A Duration of 0 shows the line for a
+	/// single frame.
+	/// </summary>
+	public override TaskStatus OnUpdate() {
+		if (this.SwarmGroupController == null) {
+			return TaskStatus.Failure;
+		}
+
+		Vector3 currentSwarmCenter = this.SwarmGroupController.Value.GetGroupCenter();
+		Vector3 originalDirectionVector = TargetPoint.Value - currentSwarmCenter;
+		Vector3 scaledDirectionVector = currentSwarmCenter + originalDirectionVector * Scale;
+		Debug.DrawLine(currentSwarmCenter, scaledDirectionVector, DebugColor.Value, Duration);
+
+		return TaskStatus.Success;
+	}
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+/// <summary>
+/// An empty behaviour with no logic.
+/// </summary>
+public class CampFire : MonoBehaviour {
+
+	void Start () {
+	
+	}
+	
+	void Update () {
+	
+	}
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+using BehaviorDesigner.Runtime;
+using BehaviorDesigner.Runtime.Tasks;
+
+[TaskCategory("Swarm")]
+public class CanUserHeroSkill : Conditional {
+  public SharedSwarmGroupController SwarmGroupController;
+
+
+  public override TaskStatus OnUpdate() {
+    if (SwarmGroupController.Value == null) {
+      return TaskStatus.Failure;
+    }
+
+    return SwarmGroupController.Value.CanUseHeroSkill() ? TaskStatus.Success : TaskStatus.Failure;
+  }
+}

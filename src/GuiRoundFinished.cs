@@ -1,0 +1,18 @@
+using UnityEngine;
+using UnityEngine.UI;
+using DigitalOpus.MB.Core;
+
+/// <summary>
+/// Shows the winner's name when a round ends.
+/// </summary>
+public class GuiRoundFinished : MonoBehaviour
+{
+    [SerializeField]
+    private Text playerWhoWonText;
+
+    public void Init(string winnerName)
+    {
+        playerWhoWonText.text = winnerName;
+    }
+
+}

@@ -1,0 +1,20 @@
+using UnityEngine;
+
+using BehaviorDesigner.Runtime;
+using BehaviorDesigner.Runtime.Tasks;
+using BehaviorDesigner.Runtime.Tasks.Movement;
+using BehaviorDesigner.Runtime.Tasks.Unity.Math;
+
+/// <summary>
+/// Only checks that the target variable is set; a dead target still succeeds.
+/// </summary>
+[TaskCategory("Swarm")]
+public class IsTargetVarSet : Conditional
+{
+    public SharedSwarmController Target;
+
+    public override TaskStatus OnUpdate()
+    {
+        return (Target.Value != null) ? TaskStatus.Success : TaskStatus.Failure;
+    }
+}

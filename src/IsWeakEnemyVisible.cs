@@ -1,0 +1,24 @@
+using UnityEngine;
+using UnityEngine.Networking;
+
+using BehaviorDesigner.Runtime;
+using BehaviorDesigner.Runtime.Tasks;
+using BehaviorDesigner.Runtime.Tasks.Movement;
+using BehaviorDesigner.Runtime.Tasks.Unity.Math;
+
+using SimpleJson;
+
+/// <summary>
+/// Fails without a vision source; otherwise reports whether any weak enemy is visible.
+/// </summary>
+[TaskCategory("Swarm")]
+public class IsWeakEnemyVisible : Conditional
+{
+	public SharedAiVision AiVision;
+
+	public override TaskStatus OnUpdate()
+	{
+		if (this.AiVision.Value == null) { return TaskStatus.Failure; }
+		return (AiVision.Value.IsAnWeakEnemyVisible()) ? TaskStatus.Success : TaskStatus.Failure;
+	}
+}

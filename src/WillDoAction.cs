@@ -1,0 +1,18 @@
+using UnityEngine;
+using BehaviorDesigner.Runtime;
+using BehaviorDesigner.Runtime.Tasks;
+using BehaviorDesigner.Runtime.Tasks.Movement;
+using BehaviorDesigner.Runtime.Tasks.Unity.Math;
+
+/// <summary>
+/// Succeeds by chance with the given probability; the default of 1 is passed to the roll unchanged.
+/// </summary>
+public class WillDoAction : Conditional
+{
+	public SharedFloat Probability = 1f;
+
+	public override BehaviorDesigner.Runtime.Tasks.TaskStatus OnUpdate()
+	{
+		return Helpers.RollTwoFaceDiceWithChance (Probability.Value) ? TaskStatus.Success : TaskStatus.Failure;
+	}	
+}
