@@ -164,6 +164,14 @@ public class Enums : MonoBehaviour
         ZoomBoost = 9
 	}
 
+	/// <summary>
+	/// TutorialController.CurrentTutorialStep once the tutorial is done.
+	/// </summary>
+	public static class TutorialPart
+	{
+		public const int None = 6;
+	}
+
 	public enum HintType
 	{
 		None = 0,

@@ -1,8 +1,7 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using System.Collections;
-using Enums;
-using Wheels.ThirdPartyControlls;
+using static Enums;
 
 /// <summary>
 /// Owns the in-match panels; most Show methods first hide every panel in DisablePanels so only one
@@ -108,7 +107,7 @@ public class GUIController : Photon.MonoBehaviour
         {
             return true;
         }
-        return MainUIController.Instance.CurrentGameScreen == Enums.GameScreen.Battle;
+        return MainUIController.Instance.CurrentGameScreen == GameScreen.Battle;
     }
 
     public void ShowLeaveGame()

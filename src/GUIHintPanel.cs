@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using Enums;
+using static Enums;
 using UnityEngine.UI;
 
 /// <summary>
@@ -32,7 +32,7 @@ public class GUIHintPanel : MonoBehaviour {
     {
         currentHint = TutorialController.Instance.GetCurrentHint();
         // With no hint to show, closing at once still unfreezes swarms and notifies GUIController.
-        if (currentHint == HintType.NONE)
+        if (currentHint == HintType.None)
         {
             Close();
             return;

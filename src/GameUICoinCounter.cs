@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using Wheels.ThirdPartyControlls;
 
 public class GameUICoinCounter : MonoBehaviour {
 

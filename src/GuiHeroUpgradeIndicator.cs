@@ -1,4 +1,5 @@
 using UnityEngine;
+using Valkyrie;
 
 /// <summary>
 /// Badge that shows either a running skill upgrade or unlocked skills that have not been seen yet.

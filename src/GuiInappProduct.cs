@@ -1,5 +1,4 @@
 using I2.Loc;
-using Plugins_modified.COSTUM.Scripts.Manager;
 using System;
 using System.Globalization;
 using UnityEngine;
@@ -158,7 +157,7 @@ public class GuiInappProduct : MonoBehaviour
         SetPrice(iabProduct.Currency, iabProduct.Price);
 
         // Set Bubble
-        if (iabProduct.Tag == Enums.IabProductTag.None)
+        if (iabProduct.Tag == Enums.IabItemTag.None)
         {
             InfoBar.SetActive(false);
         }

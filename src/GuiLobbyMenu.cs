@@ -544,7 +544,7 @@ public class GuiLobbyMenu : MonoBehaviour
 		friend.transform.localPosition = Vector3.zero;
 		
 		FriendsListItem friendListItem = friend.GetComponent<FriendsListItem>();
-		friendListItem.InitPlayerItem(playerData, false);
+		friendListItem.InitPlayerItem(playerData, false, true);
 	}
 
 	private void CreateInvitation(RoomInfo invite)

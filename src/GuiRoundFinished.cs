@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using DigitalOpus.MB.Core;
 
 /// <summary>
 /// Shows the winner's name when a round ends.

@@ -10,6 +10,7 @@ using System.Xml.Serialization;
 [System.Serializable]
 public class Hero  {
     public enum HeroIds { Vikings_Nurgrim = 100, Vikings_Mjolnar = 101, Vikings_Bjoern = 102 };
+    public enum Team { Player = 1, Npc = 2 };
 
     public delegate void OnHeroValuesChangedHandler(Hero hero);
 

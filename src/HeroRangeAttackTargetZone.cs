@@ -144,7 +144,7 @@ public class HeroRangeAttackTargetZone : Photon.MonoBehaviour
                 continue;
             }
 
-            if (targets[i].CurrentSubSwarmState == Enums.SubSwarmState.OutOfBounds)
+            if (targets[i].CurrentSubSwarmState == SwarmController.SubSwarmState.OutOfBounds)
             {
                 continue;
             }

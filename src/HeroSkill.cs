@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Enums;
+using static Enums;
 
 /// <summary>
 /// This class represents an hero skill

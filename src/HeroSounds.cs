@@ -1,4 +1,4 @@
-using Enums;
+using static Enums;
 
 public class HeroSounds
 {

@@ -68,6 +68,7 @@ public class IABController : MonoBehaviour
         DontDestroyOnLoad(this);
 
         GoogleIAB.Instance();
+        InitAwake();
     }
 
     
@@ -1704,6 +1705,17 @@ public class IABController : MonoBehaviour
             }
             
         }
+    }
+
+    public void LoadValues(JSONObject json)
+    {
+        // The save holds what SaveValues also wrote to PlayerPrefs; without it those are read.
+        if (json != null)
+        {
+            PlayerPrefs.SetString("ownedPersisitentIabItems", json.GetField("ownedPersisitentIabItems").ToString());
+            PlayerPrefs.SetString("InappStatistics", json.GetField("InappStatistics").ToString());
+        }
+        LoadValues();
     }
 
     public void SerializeValues(ref JSONObject json)

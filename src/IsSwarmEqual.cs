@@ -1,10 +1,7 @@
 using UnityEngine;
-using UnityEngine.Networking;
 
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
-using BehaviorDesigner.Runtime.Tasks.Movement;
-using BehaviorDesigner.Runtime.Tasks.Unity.Math;
 
 /// <summary>
 /// Succeeds only when both shared swarms are set, alive and report the same swarm id; a dead or

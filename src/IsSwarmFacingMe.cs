@@ -1,10 +1,7 @@
 using UnityEngine;
-using UnityEngine.Networking;
 
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
-using BehaviorDesigner.Runtime.Tasks.Movement;
-using BehaviorDesigner.Runtime.Tasks.Unity.Math;
 
 /// <summary>
 /// Succeeds when the enemy group is facing the observer within the given field of view.

@@ -1,10 +1,7 @@
 using UnityEngine;
-using UnityEngine.Networking;
 
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
-using BehaviorDesigner.Runtime.Tasks.Movement;
-using BehaviorDesigner.Runtime.Tasks.Unity.Math;
 
 // Tests if Swarm is Invincible
 [TaskCategory("Swarm")]

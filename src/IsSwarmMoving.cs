@@ -1,12 +1,8 @@
 using UnityEngine;
-using UnityEngine.Networking;
 
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
-using BehaviorDesigner.Runtime.Tasks.Movement;
-using BehaviorDesigner.Runtime.Tasks.Unity.Math;
 
-using SimpleJson;
 
 /// <summary>
 /// Treats the group as moving only when its average swarm speed is strictly above zero.

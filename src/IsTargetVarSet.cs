@@ -2,8 +2,6 @@ using UnityEngine;
 
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
-using BehaviorDesigner.Runtime.Tasks.Movement;
-using BehaviorDesigner.Runtime.Tasks.Unity.Math;
 
 /// <summary>
 /// Only checks that the target variable is set; a dead target still succeeds.

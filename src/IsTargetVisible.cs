@@ -2,8 +2,6 @@ using UnityEngine;
 
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
-using BehaviorDesigner.Runtime.Tasks.Movement;
-using BehaviorDesigner.Runtime.Tasks.Unity.Math;
 
 /// <summary>
 /// Fails for an unset or dead target before asking the shared vision whether it is visible.

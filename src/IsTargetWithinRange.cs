@@ -2,8 +2,6 @@ using UnityEngine;
 
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
-using BehaviorDesigner.Runtime.Tasks.Movement;
-using BehaviorDesigner.Runtime.Tasks.Unity.Math;
 
 /// <summary>
 /// Measures from the target swarm to the centre of our whole group, not to any single swarm.

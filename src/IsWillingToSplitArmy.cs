@@ -1,12 +1,8 @@
 using UnityEngine;
-using UnityEngine.Networking;
 
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
-using BehaviorDesigner.Runtime.Tasks.Movement;
-using BehaviorDesigner.Runtime.Tasks.Unity.Math;
 
-using SimpleJson;
 
 /// <summary>
 /// All conditions must hold; any single one failing stops the split.

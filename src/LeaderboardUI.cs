@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;
+using Valkyrie;
 
 /// <summary>
 /// Shows a ranked list of leaderboard rows. A live instance updates on every leaderboard change; a

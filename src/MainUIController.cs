@@ -128,7 +128,7 @@ public class MainUIController : MonoBehaviour
 			else
 			{
 				// some window is open ?
-				if (UIFeedbackController.Instance.GetCurrentFeedbackScreen() != FeedbackScreen.Empty)
+				if (UIFeedbackController.Instance.GetCurrentFeedbackScreen() != FeedbackScreen.None)
 				{
 					UIFeedbackController.Instance.CloseAllFeedbackScreens();
 					return;

@@ -402,6 +402,7 @@ public class NetworkController : Photon.MonoBehaviour
                         if (invitedPlayers.Contains(SPFacebook.Instance.userInfo.Id))
                         {
                             invitationList.Add(roomInfo);
+                            invitedToRoom = roomInfo;
                         }
                     }
                 }

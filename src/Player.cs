@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using Enums = Common.Enums;
 using I2.Loc;
 
 /// <summary>
@@ -399,7 +398,7 @@ public class Player : MonoBehaviour
         {
             // NONE stands for no previous nation on the first switch, so the upgrade loader knows
             // nothing was loaded before.
-            Enums.NationType lastNation = (CurrentNation == null ? Enums.NationType.NONE : CurrentNation.GetNationType());
+            Enums.NationType lastNation = (CurrentNation == null ? Enums.NationType.None : CurrentNation.GetNationType());
 
             CurrentNation = nations[selectedNation];
             // An empty string is passed when this nation has never been saved.

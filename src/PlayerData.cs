@@ -24,7 +24,7 @@ public class PlayerData
 	public string AvatarUrl = string.Empty;
 	public string RoomName = string.Empty;
 	public int PlayerLevel = 1;
-	public Common.Enums.NationType PlayerNation = Common.Enums.NationType.Vikings;
+	public Enums.NationType PlayerNation = Enums.NationType.Vikings;
 
 	/// <summary>
 	/// Creates an empty PlayerData.
@@ -40,7 +40,7 @@ public class PlayerData
 	/// <param name="playerName">Player name.</param>
 	/// <param name="avatarURL">URL link to players avatar.</param>
 	/// <param name="playerStatus">Current player's status.</param>
-	public PlayerData(string playerID, string playerName, string avatarURL, int playerLevel, Common.Enums.NationType playerNation, PlayerStatus playerStatus)
+	public PlayerData(string playerID, string playerName, string avatarURL, int playerLevel, Enums.NationType playerNation, PlayerStatus playerStatus)
 	{
 		this.PlayerID = playerID;
 		this.PlayerName = playerName;
@@ -66,7 +66,7 @@ public class PlayerData
 		if (dic.ContainsKey("level"))
 			PlayerLevel = (int)dic["level"];
 		if (dic.ContainsKey("nation"))
-			PlayerNation = (Common.Enums.NationType)((int)dic["nation"]);
+			PlayerNation = (Enums.NationType)((int)dic["nation"]);
 		if (dic.ContainsKey("id"))
 			PlayerID = dic["id"] as string;
 		if (dic.ContainsKey("url"))
@@ -135,7 +135,7 @@ public class PlayerData
         jsonPlayerData.GetField(out AvatarUrl, "url", string.Empty);        
 		int nation = 0;
 		jsonPlayerData.GetField(out nation, "nation", 0);
-		PlayerNation = (Common.Enums.NationType)nation;
+		PlayerNation = (Enums.NationType)nation;
 
 		// Data parsed from JSON is always marked as Playing.
 		PlayerStatus = PlayerStatus.Playing;

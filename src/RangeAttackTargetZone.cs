@@ -158,7 +158,7 @@ public class RangeAttackTargetZone : Photon.MonoBehaviour
 				continue;
 			}
 			
-			if (targets[i].CurrentSubSwarmState == SwarmSubState.Glowing)
+			if (targets[i].CurrentSubSwarmState == SwarmController.SubSwarmState.Glowing)
 			{
 				continue;
 			}

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using DG.Tweening;
 using ExitGames.Client.Photon;
+using Valkyrie;
 
 [System.Serializable]
 public class SwarmController : Photon.MonoBehaviour
@@ -14,7 +15,7 @@ public class SwarmController : Photon.MonoBehaviour
 
 	public GameObject SwarmCenter;
 
-	private SwarmFormation currentSwarmFormation;
+	private Enums.ArmyFormation currentSwarmFormation;
 
 	public List<GameObject> SwarmCenterList;
 	private SwarmCenter swarmCenterScript;
@@ -405,6 +406,7 @@ public class SwarmController : Photon.MonoBehaviour
 		SwarmUpgrades = new ArmyUpgradeEffect(true);
 
 		swarmUI.SetActive(false);
+		wholeSwarmCollider.CurrentSwarmController = this;
 
 		EnableSync(ParentGroup != null);
 
@@ -436,7 +438,7 @@ public class SwarmController : Photon.MonoBehaviour
 
 		CurrentSwarmState = SwarmState.Normal;
 		CurrentSubSwarmState = SubSwarmState.Normal;
-		currentSwarmFormation = (SwarmFormation)unitValues.Formation;
+		currentSwarmFormation = (Enums.ArmyFormation)unitValues.Formation;
 
 		currentPosition = Helpers.Vector2ToVector3(unitValues.SpawnPosition);
 		myTransform = transform;
@@ -855,7 +857,7 @@ public class SwarmController : Photon.MonoBehaviour
 	{
 		switch (currentSwarmFormation)
 		{
-			case SwarmFormation.Circle:
+			case Enums.ArmyFormation.Circle:
 				// Only the Circle formation has bonuses. Any other formation leaves SwarmUpgrades
 				// as it was.
 				SwarmUpgrades.Attack = armyUpgrades.Attack * Balancing.Instance.FormationBonusAttackCircle;
@@ -868,7 +870,7 @@ public class SwarmController : Photon.MonoBehaviour
 	}
 
 	// Change to a different Formation
-	public void ChangeFormation(SwarmFormation formation)
+	public void ChangeFormation(Enums.ArmyFormation formation)
 	{
 		ArmyUpgradeEffect armyUpgrades = ParentGroup.GetSwarmUpgrades();
 
@@ -1470,7 +1472,7 @@ public class SwarmController : Photon.MonoBehaviour
 	{
 		switch (currentSwarmFormation)
 		{
-			case SwarmFormation.Circle:
+			case Enums.ArmyFormation.Circle:
 				{
 					// A near-zero direction has no usable look rotation, so the last target
 					// rotation is kept.
@@ -1927,7 +1929,7 @@ public class SwarmController : Photon.MonoBehaviour
 			if (setToActive)
 			{
 				Vector3 randomBoidLocalPosition = GetRandomBoidLocalPosition(BoidCount);
-				completeBoidList[i].SetPositionInstantly(currentPosition + randomBoidLocalPosition, randomBoidLocalPosition, transform);
+				completeBoidList[i].SetPositionInstantly(currentPosition + randomBoidLocalPosition, randomBoidLocalPosition, transform, true);
 			}
 			else
 			{
@@ -2063,7 +2065,7 @@ public class SwarmController : Photon.MonoBehaviour
 		SwarmCenter swarmCenter;
 		switch (currentSwarmFormation)
 		{
-			case SwarmFormation.Circle:
+			case Enums.ArmyFormation.Circle:
 				{
 					// Scale the swarm
 					swarmCenter = SwarmCenter.GetComponent<SwarmCenter>();
@@ -2235,7 +2237,7 @@ public class SwarmController : Photon.MonoBehaviour
 
 		// The new swarm takes SwarmState 1, so InitSwarm pulls the pooled soldiers registered
 		// under this swarm's id.
-		ParentGroup.AddSwarm(newUnitValues);
+		ParentGroup.AddSwarm(newUnitValues, false);
 
 		// Callback into split listener
 		if (OnSwarmSplit != null)
@@ -2461,7 +2463,7 @@ public class SwarmController : Photon.MonoBehaviour
 		{
 			MoveToPoint(Helpers.Vector2ToVector3(targetPoint));
 		}
-		ChangeFormation(SwarmFormation.Circle);
+		ChangeFormation(Enums.ArmyFormation.Circle);
 	}
 
 	public void SetSwarmDataPackage(SwarmPackage swarmPackage, double timestamp, NetworkSwarmGroup.RequestType requestType)
@@ -2473,7 +2475,7 @@ public class SwarmController : Photon.MonoBehaviour
 		int diff = swarmPackage.BoidCount - boidCount;
 
 		BoidCount = swarmPackage.BoidCount;
-		ChangeFormation(SwarmFormation.Circle);
+		ChangeFormation(Enums.ArmyFormation.Circle);
 
 		switch (requestType)
 		{
@@ -2556,13 +2558,17 @@ public class SwarmController : Photon.MonoBehaviour
 		Split,
 		RangeAttack,
 		HeroRangeAttack,
-		Spawn
+		Spawn,
+		MoveDestination
 	}
 
 	public enum SubSwarmState
 	{
 		Invincible,
-		Normal
+		Normal,
+		Collided,
+		OutOfBounds,
+		Glowing
 	}
 
 	public enum SwarmAnimation

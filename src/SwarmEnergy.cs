@@ -143,12 +143,12 @@ public class SwarmEnergy
 		return true;
 	}
 
-	public bool UseSpecialFormation(SwarmFormation formation)
+	public bool UseSpecialFormation(Enums.ArmyFormation formation)
 	{
 		int energyCost = 0;
 		switch (formation) 
 		{
-		case SwarmFormation.Circle:
+		case Enums.ArmyFormation.Circle:
 			energyCost = Balancing.Instance.EnergyRestoreInCircleFormation;
 			break;
 		}
@@ -166,7 +166,7 @@ public class SwarmEnergy
 		return true;
 	}
 
-	public bool UseChangeFormation(SwarmFormation formation)
+	public bool UseChangeFormation(Enums.ArmyFormation formation)
 	{
 		if (IsInNoEnergyState)
 			return false;
@@ -174,7 +174,7 @@ public class SwarmEnergy
 		int energyCost = 0;
 		switch (formation) 
 		{
-		case SwarmFormation.Circle:
+		case Enums.ArmyFormation.Circle:
 			energyCost = Balancing.Instance.EnergyCostFormationChangeCircle;
 			break;
 		}

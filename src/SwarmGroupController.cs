@@ -123,7 +123,7 @@ public class SwarmGroupController : Photon.MonoBehaviour {
     private Dictionary<int, List<Boid>> tmpPoolBoids;
 
     private SwarmController.SwarmState currentSwarmState;
-    private SwarmFormation currentSwarmFormation;
+    private Enums.ArmyFormation currentSwarmFormation;
     private Vector3 lastReportedGroupCenterPosition;
 
     private float timeInFormation;
@@ -198,8 +198,8 @@ public class SwarmGroupController : Photon.MonoBehaviour {
         networkSwarmGroup = GetComponent<NetworkSwarmGroup>();
         SwarmController.OnSwarmCreated += HandleOnUnitCreated;
         swarmPool = new List<SwarmController>(4);
-        CurrentSwarmEnergy = new SwarmEnergy(this, Balancing.Instance.DefaultStartEnergy);
-        currentSwarmFormation = SwarmFormation.Circle;
+        CurrentSwarmEnergy = new SwarmEnergy(this, Balancing.Instance.DefaultStartEnergy, 1f, 1f);
+        currentSwarmFormation = Enums.ArmyFormation.Circle;
         tmpPoolBoids = new Dictionary<int, List<Boid>>();
 
     }
@@ -579,7 +579,7 @@ public class SwarmGroupController : Photon.MonoBehaviour {
             return;
         }
 
-        currentSwarmFormation = (SwarmFormation)unitValues.Formation;
+        currentSwarmFormation = (Enums.ArmyFormation)unitValues.Formation;
         swarm.InitSwarm(unitValues, swarmTarget, unitValues.IsActive == 1);
 
         if (unitValues.SpawnPosition != Vector2.zero) {
@@ -1693,7 +1693,7 @@ public class SwarmGroupController : Photon.MonoBehaviour {
                 OnFocusOnDeathPosition.Invoke(false);
             GameController.Instance.RegisterDeath();
 
-            GUIController.Instance.ShowKilledByAndRespawnDelayed(killedByName);
+            GUIController.Instance.ShowKilledByAndRespawnDelayed(killedByName, Balancing.Instance.DeathAnimationTimeToWait);
         }
 
         //Bot Section

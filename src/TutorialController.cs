@@ -54,6 +54,15 @@ public class TutorialController : MonoBehaviour
     }
 
     /// <summary>
+    /// The in-match values of CurrentTutorialStep.
+    /// </summary>
+    public static class TutorialStep
+    {
+        public const int Intro = 0;
+        public const int Split = 2;
+    }
+
+    /// <summary>
     /// Returns the index of the last closed tutorial dialog
     /// </summary>
     public int CurrentDialogIndex

@@ -75,7 +75,7 @@ namespace Valkyrie
                     List<SwarmController> sw = SwarmGroupController.Instance.GetSwarms();
                     foreach (SwarmController swarmController in sw)
                     {
-                        if (swarmController.CurrentSubSwarmState == Enums.SubSwarmState.Invulnerable)
+                        if (swarmController.CurrentSubSwarmState == SwarmController.SubSwarmState.Invincible)
                         {
                             SetFeedback(Enums.UIIngameFeedback.Invulnerable);
                             break;
@@ -85,7 +85,7 @@ namespace Valkyrie
             }
             else
             {
-                if (currentSwarmController.CurrentSubSwarmState == Enums.SubSwarmState.Invulnerable)
+                if (currentSwarmController.CurrentSubSwarmState == SwarmController.SubSwarmState.Invincible)
                 {
                     SetFeedback(Enums.UIIngameFeedback.Invulnerable);
                 }
