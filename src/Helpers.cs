@@ -31,6 +31,15 @@ public static class Helpers
 		return (int)retval;
 	}
 
+	/// <summary>
+	/// Seconds since the Unix epoch, counted like UnixTimestampFromDateTime but without the int
+	/// limit.
+	/// </summary>
+	public static long TotalSeconds (this DateTime dateTime)
+	{
+		return (dateTime.Ticks - new DateTime(1970, 1, 1).Ticks) / TimeSpan.TicksPerSecond;
+	}
+
 	public static DateTime TimeFromUnixTimestamp(int unixTimestamp){
 
 		DateTime epochSpoch = new DateTime (1970, 1, 1);
@@ -497,6 +506,39 @@ public static class Helpers
 			list[k] = list[n];
 			list[n] = value;
 		}
+	}
+
+	/// <summary>
+	/// Intersection of the line p1-p2 with the line p3-p4. linesIntersect is false for parallel
+	/// lines, and then every point is NaN. segmentsIntersect tells whether the crossing lies on
+	/// both segments; closeP1 and closeP2 are the points of each segment nearest to it.
+	/// </summary>
+	public static void FindIntersection (Vector2 p1, Vector2 p2, Vector2 p3, Vector2 p4, out bool linesIntersect, out bool segmentsIntersect, out Vector2 intersection, out Vector2 closeP1, out Vector2 closeP2)
+	{
+		Vector2 direction12 = p2 - p1;
+		Vector2 direction34 = p4 - p3;
+		Vector2 offset13 = p3 - p1;
+
+		float denominator = direction12.x * direction34.y - direction12.y * direction34.x;
+		if (Mathf.Abs (denominator) < float.Epsilon) {
+			linesIntersect = false;
+			segmentsIntersect = false;
+			intersection = new Vector2 (float.NaN, float.NaN);
+			closeP1 = intersection;
+			closeP2 = intersection;
+			return;
+		}
+
+		// t1 and t2 are the crossing's positions along each segment: 0 at its start, 1 at its end.
+		float t1 = (offset13.x * direction34.y - offset13.y * direction34.x) / denominator;
+		float t2 = (offset13.x * direction12.y - offset13.y * direction12.x) / denominator;
+
+		linesIntersect = true;
+		intersection = p1 + direction12 * t1;
+		segmentsIntersect = t1 >= 0f && t1 <= 1f && t2 >= 0f && t2 <= 1f;
+
+		closeP1 = p1 + direction12 * Mathf.Clamp01 (t1);
+		closeP2 = p3 + direction34 * Mathf.Clamp01 (t2);
 	}
 
 	public static bool In2dCircle (Vector3 point, Vector3 circleCenter, float radius)

@@ -3,7 +3,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using I2.Loc;
-using Photon;
 
 /// <summary>
 /// Keeps one live instance across scene loads; every request runs as a coroutine on this object, so

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using Photon;
 
 public class SetCrown : MonoBehaviour
 {

@@ -1,0 +1,242 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+/// <summary>
+/// Builds scene objects and prefabs in code and fills their serialized fields as a scene would:
+/// a field of a game component type gets that component where the scene has one, else a new child
+/// object with it; engine components, panels, labels and images are plain new children; art is a
+/// blank placeholder. What a field needs beyond that comes from the table in <see cref="Game"/>.
+/// </summary>
+public static class Builder
+{
+    const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+    /// <summary>
+    /// "Type.field" to what the scene gives that field: a prefab name, a Resources text file, a
+    /// component type for a child, an int count for an array, or a value.
+    /// </summary>
+    public static readonly Dictionary<string, object> Table = new Dictionary<string, object>();
+
+    /// <summary>
+    /// The prefabs by name: each builder adds its components and children to the template.
+    /// </summary>
+    public static readonly Dictionary<string, Action<GameObject>> PrefabBuilders = new Dictionary<string, Action<GameObject>>();
+    static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
+
+    /// <summary>
+    /// The roots of the scene being built, searched for a field's component.
+    /// </summary>
+    static readonly List<GameObject> roots = new List<GameObject>();
+
+    /// <summary>
+    /// A new object with the given components. Scene builders run with messages held, so it wakes
+    /// up once its scene is complete.
+    /// </summary>
+    public static GameObject Make(string name, Transform parent, params Type[] components)
+    {
+        GameObject go = new GameObject(name);
+        if (parent != null)
+        {
+            go.transform.SetParent(parent, false);
+        }
+        else
+        {
+            roots.Add(go);
+        }
+        foreach (Type type in components)
+        {
+            go.AddComponent(type);
+        }
+        return go;
+    }
+
+    /// <summary>
+    /// Fills the fields of every root made since the last scene, as the scene file would.
+    /// </summary>
+    public static void FillScene()
+    {
+        foreach (GameObject root in roots.ToList())
+        {
+            Fill(root, 0);
+        }
+        roots.Clear();
+    }
+
+    /// <summary>
+    /// The prefab of that name, built once as a template and registered with Resources.
+    /// </summary>
+    public static GameObject Prefab(string name)
+    {
+        GameObject prefab;
+        if (!prefabs.TryGetValue(name, out prefab))
+        {
+            prefab = new GameObject(name);
+            UnityEngine.Object.MarkAsAsset(prefab);
+            prefabs[name] = prefab;
+            Resources.Register(name, prefab);
+            EngineLoop.Build(() =>
+            {
+                PrefabBuilders[name](prefab);
+                Fill(prefab, 0);
+            });
+        }
+        return prefab;
+    }
+
+    static void Fill(GameObject root, int depth)
+    {
+        foreach (MonoBehaviour component in root.GetComponentsInChildren<MonoBehaviour>(true))
+        {
+            FillComponent(component, root, depth);
+        }
+    }
+
+    static void FillComponent(MonoBehaviour component, GameObject root, int depth)
+    {
+        for (Type type = component.GetType(); type != null && type.Assembly != typeof(MonoBehaviour).Assembly; type = type.BaseType)
+        {
+            foreach (FieldInfo field in type.GetFields(Fields))
+            {
+                if (field.IsInitOnly || field.IsNotSerialized || (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null))
+                {
+                    continue;
+                }
+                object current = field.GetValue(component);
+                object entry;
+                Table.TryGetValue(type.Name + "." + field.Name, out entry);
+                if (entry == null && IsSet(current))
+                {
+                    continue;
+                }
+                object value = Value(field.FieldType, field.Name, entry, component, root, depth);
+                if (value != null)
+                {
+                    field.SetValue(component, value);
+                }
+            }
+        }
+    }
+
+    static bool IsSet(object value)
+    {
+        if (value is UnityEngine.Object unityObject)
+        {
+            return unityObject;
+        }
+        return value != null;
+    }
+
+    static object Value(Type type, string name, object entry, MonoBehaviour owner, GameObject root, int depth)
+    {
+        if (entry != null && type.IsInstanceOfType(entry) && !(entry is string && type != typeof(string)))
+        {
+            return entry;
+        }
+        if (type == typeof(GameObject))
+        {
+            if (entry is string prefabName)
+            {
+                return Prefab(prefabName);
+            }
+            GameObject child = Child(name, owner, entry as Type);
+            if (entry is Type && depth < 4)
+            {
+                Fill(child, depth + 1);
+            }
+            return child;
+        }
+        if (type == typeof(TextAsset))
+        {
+            return entry is string file ? Resources.Load<TextAsset>(file) : null;
+        }
+        if (type == typeof(Sprite) || type == typeof(AudioClip) || type == typeof(Texture2D))
+        {
+            return Resources.Load("Placeholders/" + name, type);
+        }
+        if (type == typeof(Transform) || type == typeof(RectTransform))
+        {
+            return Child(name, owner, null).transform;
+        }
+        if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+        {
+            if (entry is string prefabName)
+            {
+                return Prefab(prefabName).GetComponent(type);
+            }
+            bool gameType = type.Assembly == typeof(Game).Assembly || type.Assembly == typeof(MainUIController).Assembly;
+            Component found = gameType ? FindInScene(type, root) : null;
+            if (found != null)
+            {
+                return found;
+            }
+            GameObject child = Child(name, owner, type);
+            if (gameType && depth < 4)
+            {
+                Fill(child, depth + 1);
+            }
+            return child.GetComponent(type);
+        }
+        if (type.IsArray && entry is int count)
+        {
+            Array array = Array.CreateInstance(type.GetElementType(), count);
+            for (int i = 0; i < count; i++)
+            {
+                array.SetValue(Value(type.GetElementType(), name + i, null, owner, root, depth), i);
+            }
+            return array;
+        }
+        if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) && entry is int listCount)
+        {
+            IList list = (IList)Activator.CreateInstance(type);
+            Type element = type.GetGenericArguments()[0];
+            for (int i = 0; i < listCount; i++)
+            {
+                list.Add(Value(element, name + i, null, owner, root, depth));
+            }
+            return list;
+        }
+        if (type.IsArray)
+        {
+            return Array.CreateInstance(type.GetElementType(), 0);
+        }
+        if (!type.IsAbstract && !typeof(Delegate).IsAssignableFrom(type) && type.IsClass && type != typeof(string)
+            && type.GetCustomAttribute<SerializableAttribute>() != null && type.GetConstructor(Type.EmptyTypes) != null)
+        {
+            return Activator.CreateInstance(type);
+        }
+        return null;
+    }
+
+    static GameObject Child(string name, MonoBehaviour owner, Type component)
+    {
+        GameObject child = new GameObject(name);
+        child.transform.SetParent(owner.transform, false);
+        if (component != null)
+        {
+            child.AddComponent(component);
+        }
+        return child;
+    }
+
+    static Component FindInScene(Type type, GameObject root)
+    {
+        Component found = root.GetComponentInChildren(type, true);
+        if (found != null || prefabs.ContainsValue(root))
+        {
+            return found;
+        }
+        foreach (GameObject go in roots)
+        {
+            found = go.GetComponentInChildren(type, true);
+            if (found != null)
+            {
+                return found;
+            }
+        }
+        return UnityEngine.Object.FindObjectOfType(type) as Component;
+    }
+}

@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Services.Backend;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+/// <summary>
+/// The game's scenes and prefabs as tables of objects and components, and what their fields get.
+/// </summary>
+public static class Game
+{
+    public static readonly Assembly Assembly = typeof(MainUIController).Assembly;
+
+    public const string StartScene = "Start";
+    public static readonly string[] BattleScenes = { "SwarmPrototype_scene", "Tutorial", "Tutorial_02" };
+
+    /// <summary>
+    /// The game type of that name.
+    /// </summary>
+    public static Type Type(string name)
+    {
+        Type type = Assembly.GetType(name) ?? typeof(MonoBehaviour).Assembly.GetTypes().FirstOrDefault(t => t.Name == name);
+        if (type == null)
+        {
+            throw new ArgumentException("no type " + name);
+        }
+        return type;
+    }
+
+    /// <summary>
+    /// Registers the backend, the scenes and the prefabs, then loads the start scene.
+    /// </summary>
+    public static void Start()
+    {
+        WWW.RegisterHandler(new GameBackend().Handle);
+        Table();
+        SceneManager.RegisterScene(StartScene, BuildStart);
+        foreach (string battle in BattleScenes)
+        {
+            SceneManager.RegisterScene(battle, BuildBattle);
+        }
+        SceneManager.RegisterScene("Empty", () => { });
+        foreach (string prefab in Builder.PrefabBuilders.Keys.ToList())
+        {
+            Builder.Prefab(prefab);
+        }
+        SceneManager.LoadScene(StartScene);
+    }
+
+    static Type[] Types(params Type[] types)
+    {
+        return types;
+    }
+
+    /// <summary>
+    /// The start scene: the persistent controllers, the menus and the loading canvas.
+    /// </summary>
+    static void BuildStart()
+    {
+        GameObject controllers = Builder.Make("Controllers", null, typeof(DontDestroyOnLoad));
+        Type[] order =
+        {
+            typeof(Balancing), typeof(HeroSkillController), typeof(Player), typeof(GameState), typeof(PlayerStats),
+            typeof(LegionController), typeof(MissionController), typeof(BuffController), typeof(UpgradeController),
+            typeof(NetworkController), typeof(ServerCommunicationController), typeof(IABController), typeof(FacebookController),
+            typeof(FriendsController), typeof(AnalyticsController), typeof(AppPackageController), typeof(LocalNotificationController),
+            typeof(RemoteNotificationController), typeof(OptionController), typeof(TimeController), typeof(TutorialController),
+            typeof(AudioController), typeof(AudioEventHandler), typeof(ExitController), typeof(PerformanceMonitorController),
+            typeof(SaveController), typeof(EventSystem),
+        };
+        foreach (Type type in order)
+        {
+            Builder.Make(type.Name, controllers.transform, type == typeof(NetworkController) ? Types(typeof(PhotonView), type) : Types(type));
+        }
+        Builder.Make("AnalyticsController", controllers.transform, typeof(AdjustIoController));
+        Builder.Make("MainCanvas", null, typeof(Canvas), typeof(GraphicRaycaster), typeof(MainUIController));
+        Builder.Make("LogoAnimationCanvas", null, typeof(Canvas), typeof(LogoAnimationCanvas));
+        Builder.FillScene();
+    }
+
+    /// <summary>
+    /// The battlefield with its controllers, objectives and in-match interface.
+    /// </summary>
+    static void BuildBattle()
+    {
+        GameObject camera = Builder.Make("Main Camera", null, typeof(Camera), typeof(CameraController));
+        camera.tag = "MainCamera";
+        GameObject ground = Builder.Make("Ground", null, typeof(BoxCollider));
+        ground.layer = LayerMask.NameToLayer("Ground");
+        ground.transform.position = new Vector3(500f, -1f, 500f);
+        ground.GetComponent<BoxCollider>().size = new Vector3(1000f, 2f, 1000f);
+        Builder.Make("Environment", null, typeof(EnvironmentController));
+        Builder.Make("GameController", null, typeof(PhotonView), typeof(GameController));
+        Builder.Make("LeaderboardController", null, typeof(PhotonView), typeof(LeaderboardController));
+        Builder.Make("UnitCreator", null, typeof(PhotonView), typeof(UnitCreator));
+        foreach (Type type in new[] { typeof(SwarmsController), typeof(BoidPool), typeof(BattlefieldInfo), typeof(FXPool), typeof(SwarmIndicatorController), typeof(PowerUpController) })
+        {
+            Builder.Make(type.Name, null, type);
+        }
+        Builder.Make("InputController", null, typeof(TapRecognizer), typeof(PinchRecognizer), typeof(LongPressRecognizer), typeof(InputController));
+        GameObject spawn = Builder.Make("SwarmSpawnController", null, typeof(SwarmSpawnController));
+        for (int i = 0; i < 8; i++)
+        {
+            GameObject point = Builder.Make("SpawnPoint" + i, spawn.transform, typeof(SwarmSpawnPoint));
+            point.tag = "SpawnPoint";
+            float angle = i * Mathf.PI / 4f;
+            point.transform.position = new Vector3(500f + 300f * Mathf.Cos(angle), 0f, 500f + 300f * Mathf.Sin(angle));
+        }
+        Builder.Make("GameCanvas", null, typeof(Canvas), typeof(GUIController));
+        Builder.FillScene();
+    }
+
+    /// <summary>
+    /// What the scenes and prefabs give the fields that the plain rules don't cover.
+    /// </summary>
+    static void Table()
+    {
+        Dictionary<string, object> t = Builder.Table;
+        // Data
+        t["Player.jsonNation"] = "Nations";
+        t["HeroSkillController.jsonHeroSkills"] = "HeroSkills";
+        t["MissionController.MissionTextAsset"] = "Missions";
+        t["MissionController.TutorialMissionTextAsset"] = "TutorialMissions";
+        t["BuffController.Buffs"] = "Buffs";
+        // Menu panels and their scripts
+        t["MainUIController.PanelMainScreen"] = typeof(GuiMainscreen);
+        t["MainUIController.PanelBarTop"] = typeof(GuiTopBar);
+        t["MainUIController.Background"] = typeof(GuiBackground);
+        t["MainUIController.PanelLobbyScreen"] = typeof(GuiLobbyMenu);
+        t["MainUIController.PanelTavernScreen"] = typeof(GuiTavernMenu);
+        t["MainUIController.PanelHeroScreen"] = typeof(GuiHeroMenu);
+        t["MainUIController.PanelForgeScreen"] = typeof(GuiForgeMenu);
+        t["MainUIController.PanelShopScreen"] = typeof(GuiIabShop);
+        t["MainUIController.PanelShopMenuScreen"] = typeof(GuiShopMenu);
+        t["MainUIController.PanelOptionScreen"] = typeof(GuiOptionMenu);
+    }
+}

@@ -1,0 +1,230 @@
+using System;
+using System.Collections;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Starts the game as the engine would: builds the start scene, runs the frame loop on simulated
+/// time and takes a user's input from a script, one command a line.
+/// </summary>
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        string script = null;
+        for (int i = 0; i < args.Length; i++)
+        {
+            switch (args[i])
+            {
+                case "--prefs": PlayerPrefs.FilePath = args[++i]; break;
+                case "--profile": SPFacebook.ProfilePath = args[++i]; break;
+                case "--debug": Debug.isDebugBuild = true; break;
+                default: script = args[i]; break;
+            }
+        }
+        if (script == null)
+        {
+            Console.Error.WriteLine("usage: host SCRIPT|- [--prefs FILE] [--profile FILE] [--debug]");
+            return 2;
+        }
+
+        Game.Start();
+        TextReader reader = script == "-" ? Console.In : new StreamReader(script);
+        string line;
+        while ((line = reader.ReadLine()) != null)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#"))
+            {
+                continue;
+            }
+            Console.WriteLine("> " + line);
+            try
+            {
+                if (!Script.Run(line))
+                {
+                    break;
+                }
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("! " + (e is TargetInvocationException && e.InnerException != null ? e.InnerException : e).Message);
+            }
+        }
+        Script.Quit();
+        return 0;
+    }
+}
+
+/// <summary>
+/// The host's script commands.
+/// </summary>
+public static class Script
+{
+    /// <summary>
+    /// Runs one command; false once the script asked to quit.
+    /// </summary>
+    public static bool Run(string line)
+    {
+        string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+        switch (words[0])
+        {
+            case "wait":
+                EngineLoop.Advance(Float(words[1]));
+                return true;
+            case "click":
+                Click(words[1], words.Skip(2).ToArray());
+                EngineLoop.Advance(0f);
+                return true;
+            case "tap":
+                Input.SetMouse(true, Point(words));
+                Input.SetMouse(false, Point(words));
+                EngineLoop.Advance(0.1f);
+                return true;
+            case "press":
+                Input.SetMouse(true, Point(words));
+                EngineLoop.Advance(Float(words[3]));
+                Input.SetMouse(false, Point(words));
+                EngineLoop.Advance(0.1f);
+                return true;
+            case "pinch":
+                Pinch(Point(words));
+                return true;
+            case "key":
+                Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1]));
+                EngineLoop.Advance(0.1f);
+                return true;
+            case "pause":
+            case "resume":
+                EngineLoop.SendToAll("OnApplicationPause", words[0] == "pause");
+                EngineLoop.Advance(0f);
+                return true;
+            case "show":
+                Show(words[1]);
+                return true;
+            case "quit":
+                return false;
+            default:
+                throw new ArgumentException("unknown command " + words[0]);
+        }
+    }
+
+    public static void Quit()
+    {
+        Application.Quit();
+    }
+
+    static float Float(string s)
+    {
+        return float.Parse(s, CultureInfo.InvariantCulture);
+    }
+
+    static Vector3 Point(string[] words)
+    {
+        return new Vector3(Float(words[1]), Float(words[2]), 0f);
+    }
+
+    /// <summary>
+    /// Two fingers around the point move apart over a few frames, then lift.
+    /// </summary>
+    static void Pinch(Vector3 center)
+    {
+        for (int step = 0; step <= 6; step++)
+        {
+            TouchPhase phase = step == 0 ? TouchPhase.Began : step == 6 ? TouchPhase.Ended : TouchPhase.Moved;
+            float gap = 20f + step * 15f;
+            Input.SetTouches(
+                new Touch { fingerId = 0, position = new Vector2(center.x - gap, center.y), phase = phase },
+                new Touch { fingerId = 1, position = new Vector2(center.x + gap, center.y), phase = phase });
+            EngineLoop.Frame();
+        }
+        Input.SetTouches();
+        EngineLoop.Advance(0.1f);
+    }
+
+    /// <summary>
+    /// The active component of the named game type.
+    /// </summary>
+    public static Component Find(string typeName)
+    {
+        Type type = Game.Type(typeName);
+        Component found = UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().FirstOrDefault();
+        if (found == null)
+        {
+            throw new ArgumentException("no active " + typeName);
+        }
+        return found;
+    }
+
+    /// <summary>
+    /// Calls Type.Method on its active component, as its scene button, toggle or dropdown would.
+    /// </summary>
+    static void Click(string target, string[] args)
+    {
+        int dot = target.LastIndexOf('.');
+        Component component = Find(target.Substring(0, dot));
+        string name = target.Substring(dot + 1);
+        MethodInfo method = null;
+        for (Type t = component.GetType(); t != null && method == null; t = t.BaseType)
+        {
+            method = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == args.Length);
+        }
+        if (method == null)
+        {
+            throw new ArgumentException("no method " + target + " with " + args.Length + " arguments");
+        }
+        ParameterInfo[] parameters = method.GetParameters();
+        object[] values = new object[args.Length];
+        for (int i = 0; i < args.Length; i++)
+        {
+            Type p = parameters[i].ParameterType;
+            values[i] = p.IsEnum ? Enum.Parse(p, args[i]) : Convert.ChangeType(args[i], p, CultureInfo.InvariantCulture);
+        }
+        object result = method.Invoke(component, values);
+        if (result is IEnumerator routine && component is MonoBehaviour behaviour)
+        {
+            behaviour.StartCoroutine(routine);
+        }
+    }
+
+    /// <summary>
+    /// Prints the fields of the active component of that type.
+    /// </summary>
+    static void Show(string typeName)
+    {
+        Component component = Find(typeName);
+        Console.WriteLine(typeName + " on " + component.gameObject.name + ":");
+        for (Type t = component.GetType(); t != null && t.Assembly == Game.Assembly; t = t.BaseType)
+        {
+            foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                string value = Describe(field.GetValue(component));
+                if (value != null)
+                {
+                    Console.WriteLine("  " + field.Name + " = " + value);
+                }
+            }
+        }
+    }
+
+    static string Describe(object value)
+    {
+        switch (value)
+        {
+            case Text text: return text ? "\"" + text.text + "\"" : null;
+            case Image image: return image ? (image.sprite ? image.sprite.name : "none") + " fill " + image.fillAmount.ToString("0.##", CultureInfo.InvariantCulture) : null;
+            case GameObject go: return go ? (go.activeSelf ? "active" : "inactive") : null;
+            case Toggle toggle: return toggle ? (toggle.isOn ? "on" : "off") : null;
+            case Slider slider: return slider ? slider.value.ToString(CultureInfo.InvariantCulture) : null;
+            case string s: return "\"" + s + "\"";
+            case Enum e: return e.ToString();
+            case IConvertible c: return Convert.ToString(c, CultureInfo.InvariantCulture);
+            default: return null;
+        }
+    }
+}
