@@ -22,6 +22,12 @@ public static class Builder
     public static readonly Dictionary<string, object> Table = new Dictionary<string, object>();
 
     /// <summary>
+    /// The fields whose child, given a component by the table, starts active; the others are
+    /// screens and pop-ups that the game opens itself.
+    /// </summary>
+    public static readonly HashSet<string> Shown = new HashSet<string>();
+
+    /// <summary>
     /// The prefabs by name: each builder adds its components and children to the template.
     /// </summary>
     public static readonly Dictionary<string, Action<GameObject>> PrefabBuilders = new Dictionary<string, Action<GameObject>>();
@@ -31,6 +37,7 @@ public static class Builder
     /// The roots of the scene being built, searched for a field's component.
     /// </summary>
     static readonly List<GameObject> roots = new List<GameObject>();
+    static int sceneViews;
 
     /// <summary>
     /// A new object with the given components. Scene builders run with messages held, so it wakes
@@ -49,7 +56,12 @@ public static class Builder
         }
         foreach (Type type in components)
         {
-            go.AddComponent(type);
+            Component added = go.AddComponent(type);
+            if (added is PhotonView view)
+            {
+                // Scene views get ids below 1000, as PUN gives them.
+                view.viewID = ++sceneViews;
+            }
         }
         return go;
     }
@@ -101,7 +113,7 @@ public static class Builder
         {
             foreach (FieldInfo field in type.GetFields(Fields))
             {
-                if (field.IsInitOnly || field.IsNotSerialized || (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null))
+                if (field.IsInitOnly || field.GetCustomAttribute<NonSerializedAttribute>() != null || (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null))
                 {
                     continue;
                 }
@@ -113,6 +125,10 @@ public static class Builder
                     continue;
                 }
                 object value = Value(field.FieldType, field.Name, entry, component, root, depth);
+                if (value is GameObject panel && entry is Type && !Shown.Contains(type.Name + "." + field.Name))
+                {
+                    panel.SetActive(false);
+                }
                 if (value != null)
                 {
                     field.SetValue(component, value);
@@ -130,8 +146,13 @@ public static class Builder
         return value != null;
     }
 
-    static object Value(Type type, string name, object entry, MonoBehaviour owner, GameObject root, int depth)
+    static object Value(Type type, string name, object entry, Component owner, GameObject root, int depth)
     {
+        if (entry is Json json)
+        {
+            string text = json.Text.TrimStart().StartsWith("[") || json.Text.TrimStart().StartsWith("{") ? json.Text : Resources.Load<TextAsset>(json.Text).text;
+            return Newtonsoft.Json.JsonConvert.DeserializeObject(text, type, new Newtonsoft.Json.Converters.StringEnumConverter());
+        }
         if (entry != null && type.IsInstanceOfType(entry) && !(entry is string && type != typeof(string)))
         {
             return entry;
@@ -159,7 +180,7 @@ public static class Builder
         }
         if (type == typeof(Transform) || type == typeof(RectTransform))
         {
-            return Child(name, owner, null).transform;
+            return Child(name, owner, type == typeof(RectTransform) ? type : null).transform;
         }
         if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
         {
@@ -211,13 +232,21 @@ public static class Builder
         return null;
     }
 
-    static GameObject Child(string name, MonoBehaviour owner, Type component)
+    static GameObject Child(string name, Component owner, Type component)
     {
         GameObject child = new GameObject(name);
         child.transform.SetParent(owner.transform, false);
         if (component != null)
         {
             child.AddComponent(component);
+        }
+        if (component == typeof(UnityEngine.UI.Button) || name.StartsWith("Button", StringComparison.OrdinalIgnoreCase))
+        {
+            if (child.GetComponent<UnityEngine.UI.Button>() == null)
+            {
+                child.AddComponent<UnityEngine.UI.Button>();
+            }
+            Child("Text", child.GetComponent<UnityEngine.UI.Button>(), typeof(UnityEngine.UI.Text));
         }
         return child;
     }
@@ -238,5 +267,19 @@ public static class Builder
             }
         }
         return UnityEngine.Object.FindObjectOfType(type) as Component;
+    }
+}
+
+/// <summary>
+/// A table entry for data that the scene holds as plain serialized objects: a Resources text file
+/// or inline JSON, read into the field's type.
+/// </summary>
+public class Json
+{
+    public readonly string Text;
+
+    public Json(string text)
+    {
+        Text = text;
     }
 }

@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using UnityStandardAssets.ImageEffects;
 
 /// <summary>
 /// The game's scenes and prefabs as tables of objects and components, and what their fields get.
@@ -77,9 +78,19 @@ public static class Game
             Builder.Make(type.Name, controllers.transform, type == typeof(NetworkController) ? Types(typeof(PhotonView), type) : Types(type));
         }
         Builder.Make("AnalyticsController", controllers.transform, typeof(AdjustIoController));
-        Builder.Make("MainCanvas", null, typeof(Canvas), typeof(GraphicRaycaster), typeof(MainUIController));
+        GameObject menu = Builder.Make("MainCanvas", null, typeof(Canvas), typeof(GraphicRaycaster), typeof(MainUIController));
+        foreach (Type type in new[] { typeof(UIFeedbackController), typeof(TutorialUIDialog), typeof(TutorialBarTop), typeof(TutorialMainMenu),
+            typeof(TutorialLobby), typeof(TutorialHero), typeof(TutorialForge), typeof(SetLegionsUI), typeof(SetXPText), typeof(SetFacebookConnect),
+            typeof(GUILegionInfo), typeof(PlayTest), typeof(NetworkStats), typeof(NetworkSimUI) })
+        {
+            Builder.Make(type.Name, menu.transform, type);
+        }
+        Builder.Make("Blur", menu.transform, typeof(BlurOptimized), typeof(BlurController));
         Builder.Make("LogoAnimationCanvas", null, typeof(Canvas), typeof(LogoAnimationCanvas));
         Builder.FillScene();
+        // The scene's balancing values are the data the backend serves.
+        WWW balancing = new WWW("https://data.example/cp/balancing.json");
+        controllers.GetComponentInChildren<Balancing>().ParseJSON(ServerResponsePaser.ParseServerResponse(balancing.text).JsonData);
     }
 
     /// <summary>
@@ -110,7 +121,12 @@ public static class Game
             float angle = i * Mathf.PI / 4f;
             point.transform.position = new Vector3(500f + 300f * Mathf.Cos(angle), 0f, 500f + 300f * Mathf.Sin(angle));
         }
-        Builder.Make("GameCanvas", null, typeof(Canvas), typeof(GUIController));
+        GameObject hud = Builder.Make("GameCanvas", null, typeof(Canvas), typeof(GUIController));
+        foreach (Type type in new[] { typeof(GuiAnnouncer), typeof(UIBuffFeedback), typeof(UIDamageFeedback), typeof(UISwarmEnergyFeedback),
+            typeof(UIBuffCollectFeedback), typeof(XpWidget), typeof(PointsWidget), typeof(TutorialGameUI) })
+        {
+            Builder.Make(type.Name, hud.transform, type);
+        }
         Builder.FillScene();
     }
 
@@ -126,6 +142,14 @@ public static class Game
         t["MissionController.MissionTextAsset"] = "Missions";
         t["MissionController.TutorialMissionTextAsset"] = "TutorialMissions";
         t["BuffController.Buffs"] = "Buffs";
+        t["IABController.DefaultIABItems"] = new Json("IabItems");
+        t["AudioController.soundEffectGroups"] = new Json("Sounds");
+        t["GuiIabShop.IabShops"] = new Json(@"[
+            {""ShopType"": ""Currency"", ""ListedIabCategories"": [""Special"", ""Goldpack"", ""Rubypack""], ""Filter"": [""All"", ""InappSpecials"", ""InappGold"", ""InappRubies""]},
+            {""ShopType"": ""Legions"", ""ListedIabCategories"": [""Legions"", ""LegionLimit""], ""Filter"": [""InappLegions""]},
+            {""ShopType"": ""Buffs"", ""ListedIabCategories"": [""BuffXp"", ""BuffGold"", ""BuffAttack"", ""BuffDefense"", ""BuffSpeed"", ""BuffEnergy"", ""InappBuff""],
+             ""Filter"": [""All"", ""BuffXp"", ""BuffGold"", ""BuffAttack"", ""BuffDefense"", ""BuffSpeed"", ""BuffEnergy""]},
+            {""ShopType"": ""Packages"", ""ListedIabCategories"": [""Pack"", ""Heroes""], ""Filter"": [""All"", ""InappHeroes""]}]");
         // Menu panels and their scripts
         t["MainUIController.PanelMainScreen"] = typeof(GuiMainscreen);
         t["MainUIController.PanelBarTop"] = typeof(GuiTopBar);
@@ -137,5 +161,38 @@ public static class Game
         t["MainUIController.PanelShopScreen"] = typeof(GuiIabShop);
         t["MainUIController.PanelShopMenuScreen"] = typeof(GuiShopMenu);
         t["MainUIController.PanelOptionScreen"] = typeof(GuiOptionMenu);
+        // Pop-ups
+        t["UIFeedbackController.CreateOwnRoom"] = typeof(UICreateOwnRoom);
+        t["UIFeedbackController.ExitScreen"] = typeof(UIExitGame);
+        t["UIFeedbackController.PlayerName"] = typeof(GuiPlayerName);
+        t["UIFeedbackController.IABPackageInfo"] = typeof(UIInappPackageInfo);
+        t["UIFeedbackController.NotEnoughCurrency"] = typeof(UINotEnoughCurrency);
+        t["UIFeedbackController.NotInternetConnection"] = typeof(UINoInternetConnection);
+        t["UIFeedbackController.FacebookConnect"] = typeof(UIFacebookConnect);
+        t["UIFeedbackController.FacebookInvite"] = typeof(UIFacebookInvite);
+        t["UIFeedbackController.BuffOverview"] = typeof(SetBuffOverview);
+        t["UIFeedbackController.ShopBought"] = typeof(UIShopBoughtFeedback);
+        t["UIFeedbackController.ShopRestore"] = typeof(UIShopRestoreFeedback);
+        t["UIFeedbackController.OverrideSave"] = typeof(UIOverrideSaveFeedback);
+        foreach (string popup in new[] { "SwitchHost", "ShopError" })
+        {
+            t["UIFeedbackController." + popup] = typeof(RectTransform);
+        }
+        // In-match panels
+        t["GUIController.PanelMatchStart"] = typeof(GuiMatchStart);
+        t["GUIController.PanelGameUI"] = typeof(GuiGame);
+        t["GUIController.PanelLeaveGame"] = typeof(GuiLeaveGame);
+        t["GUIController.panelResult"] = typeof(GuiGameResult);
+        t["GUIController.panelRespawn"] = typeof(GuiGameRespawn);
+        t["GUIController.panelKilledBy"] = typeof(SetKilledByName);
+        t["GUIController.panelLevelUpHero"] = typeof(UILevelUpHero);
+        t["GUIController.panelLevelUpNation"] = typeof(UILevelUpNation);
+        t["GUIController.panelHint"] = typeof(GUIHintPanel);
+        t["GUIController.panelLeaderboardResult"] = typeof(GuiLeaderboardResult);
+        t["GUIController.panelChooseLegionToContinue"] = typeof(GuiGameDefeatedPanel);
+        t["GUIController.panelLostConnection"] = typeof(GuiLostConnection);
+        t["GUIController.panelDeathVignette"] = typeof(ShowDeathVignette);
+        t["GUIController.PanelMission"] = typeof(GuiMission);
+        t["GUIController.PanelLeaderboard"] = typeof(LeaderboardUI);
     }
 }

@@ -9,6 +9,7 @@
 // not declare it); any other value gives the field its own unshared variable with that value.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using BehaviorDesigner.Runtime.Tasks;
 using Newtonsoft.Json.Linq;
@@ -194,14 +195,14 @@ namespace BehaviorDesigner.Runtime
             if (!typeCache.TryGetValue(name, out type))
             {
                 type = Search(name);
-                if (type == null && Assembly.GetEntryAssembly() != null)
+                if (type == null)
                 {
                     // The game's assembly may not be loaded yet when its first tree is built.
-                    foreach (AssemblyName reference in Assembly.GetEntryAssembly().GetReferencedAssemblies())
+                    foreach (string file in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
                     {
                         try
                         {
-                            Assembly.Load(reference);
+                            Assembly.Load(AssemblyName.GetAssemblyName(file));
                         }
                         catch (Exception)
                         {
