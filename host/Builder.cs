@@ -178,6 +178,14 @@ public static class Builder
         {
             return Resources.Load("Placeholders/" + name, type);
         }
+        if (typeof(UnityEngine.Object).IsAssignableFrom(type) && !typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject)
+            && type.GetConstructor(Type.EmptyTypes) != null)
+        {
+            // A plain asset such as an audio mixer.
+            UnityEngine.Object asset = (UnityEngine.Object)Activator.CreateInstance(type);
+            asset.name = name;
+            return asset;
+        }
         if (type == typeof(Transform) || type == typeof(RectTransform))
         {
             return Child(name, owner, type == typeof(RectTransform) ? type : null).transform;

@@ -87,6 +87,14 @@ public static class Game
         }
         Builder.Make("Blur", menu.transform, typeof(BlurOptimized), typeof(BlurController));
         Builder.Make("LogoAnimationCanvas", null, typeof(Canvas), typeof(LogoAnimationCanvas));
+        // The in-match interface is kept across scenes: a tutorial room opens it before its scene
+        // has loaded.
+        GameObject hud = Builder.Make("GameCanvas", controllers.transform, typeof(Canvas), typeof(GUIController));
+        foreach (Type type in new[] { typeof(GuiAnnouncer), typeof(UIBuffFeedback), typeof(UIDamageFeedback), typeof(UISwarmEnergyFeedback),
+            typeof(UIBuffCollectFeedback), typeof(XpWidget), typeof(PointsWidget), typeof(TutorialGameUI) })
+        {
+            Builder.Make(type.Name, hud.transform, type);
+        }
         Builder.FillScene();
         // The scene's balancing values are the data the backend serves.
         WWW balancing = new WWW("https://data.example/cp/balancing.json");
@@ -116,16 +124,10 @@ public static class Game
         GameObject spawn = Builder.Make("SwarmSpawnController", null, typeof(SwarmSpawnController));
         for (int i = 0; i < 8; i++)
         {
-            GameObject point = Builder.Make("SpawnPoint" + i, spawn.transform, typeof(SwarmSpawnPoint));
+            GameObject point = Builder.Make("SpawnPoint" + i, spawn.transform, typeof(SpriteRenderer), typeof(SwarmSpawnPoint));
             point.tag = "SpawnPoint";
             float angle = i * Mathf.PI / 4f;
             point.transform.position = new Vector3(500f + 300f * Mathf.Cos(angle), 0f, 500f + 300f * Mathf.Sin(angle));
-        }
-        GameObject hud = Builder.Make("GameCanvas", null, typeof(Canvas), typeof(GUIController));
-        foreach (Type type in new[] { typeof(GuiAnnouncer), typeof(UIBuffFeedback), typeof(UIDamageFeedback), typeof(UISwarmEnergyFeedback),
-            typeof(UIBuffCollectFeedback), typeof(XpWidget), typeof(PointsWidget), typeof(TutorialGameUI) })
-        {
-            Builder.Make(type.Name, hud.transform, type);
         }
         Builder.FillScene();
     }

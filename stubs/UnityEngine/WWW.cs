@@ -100,7 +100,7 @@ namespace UnityEngine
         private readonly string requestUrl;
         private byte[] responseBytes;
         private string responseError;
-        private bool done;
+        private int sentFrame;
 
         public WWW(string url) : this(url, null, null)
         {
@@ -129,7 +129,7 @@ namespace UnityEngine
 
         private void Send(Request request)
         {
-            done = true;
+            sentFrame = Time.frameCount;
             if (string.IsNullOrEmpty(request.url))
             {
                 responseError = "URL is empty";
@@ -165,12 +165,15 @@ namespace UnityEngine
 
         public override bool keepWaiting
         {
-            get { return !done; }
+            get { return !isDone; }
         }
 
+        /// <summary>
+        /// The answer is known at once, but as a network answer it arrives in a later frame.
+        /// </summary>
         public bool isDone
         {
-            get { return done; }
+            get { return Time.frameCount > sentFrame; }
         }
 
         public string url
