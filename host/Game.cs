@@ -12,7 +12,7 @@ using UnityStandardAssets.ImageEffects;
 /// <summary>
 /// The game's scenes and prefabs as tables of objects and components, and what their fields get.
 /// </summary>
-public static class Game
+public static partial class Game
 {
     public static readonly Assembly Assembly = typeof(MainUIController).Assembly;
 
@@ -90,11 +90,16 @@ public static class Game
         // The in-match interface is kept across scenes: a tutorial room opens it before its scene
         // has loaded.
         GameObject hud = Builder.Make("GameCanvas", controllers.transform, typeof(Canvas), typeof(GUIController));
+        GameObject gameUI = Builder.Make("PanelGameUI", hud.transform, typeof(GuiGame));
+        Builder.Table["GUIController.PanelGameUI"] = gameUI;
         foreach (Type type in new[] { typeof(GuiAnnouncer), typeof(UIBuffFeedback), typeof(UIDamageFeedback), typeof(UISwarmEnergyFeedback),
             typeof(UIBuffCollectFeedback), typeof(XpWidget), typeof(PointsWidget), typeof(TutorialGameUI) })
         {
-            Builder.Make(type.Name, hud.transform, type);
+            Builder.Make(type.Name, gameUI.transform, type);
         }
+        gameUI.SetActive(false);
+        GameObject camera = Builder.Make("Main Camera", controllers.transform, typeof(Camera), typeof(CameraController));
+        camera.tag = "MainCamera";
         Builder.FillScene();
         // The scene's balancing values are the data the backend serves.
         WWW balancing = new WWW("https://data.example/cp/balancing.json");
@@ -106,8 +111,6 @@ public static class Game
     /// </summary>
     static void BuildBattle()
     {
-        GameObject camera = Builder.Make("Main Camera", null, typeof(Camera), typeof(CameraController));
-        camera.tag = "MainCamera";
         GameObject ground = Builder.Make("Ground", null, typeof(BoxCollider));
         ground.layer = LayerMask.NameToLayer("Ground");
         ground.transform.position = new Vector3(500f, -1f, 500f);
@@ -132,11 +135,17 @@ public static class Game
         Builder.FillScene();
     }
 
+    static partial void MenuTable();
+
+    static partial void BattleTable();
+
     /// <summary>
     /// What the scenes and prefabs give the fields that the plain rules don't cover.
     /// </summary>
     static void Table()
     {
+        MenuTable();
+        BattleTable();
         Dictionary<string, object> t = Builder.Table;
         // Data
         t["Player.jsonNation"] = "Nations";
@@ -182,7 +191,6 @@ public static class Game
         }
         // In-match panels
         t["GUIController.PanelMatchStart"] = typeof(GuiMatchStart);
-        t["GUIController.PanelGameUI"] = typeof(GuiGame);
         t["GUIController.PanelLeaveGame"] = typeof(GuiLeaveGame);
         t["GUIController.panelResult"] = typeof(GuiGameResult);
         t["GUIController.panelRespawn"] = typeof(GuiGameRespawn);

@@ -23,12 +23,13 @@ public static class Program
                 case "--prefs": PlayerPrefs.FilePath = args[++i]; break;
                 case "--profile": SPFacebook.ProfilePath = args[++i]; break;
                 case "--debug": Debug.isDebugBuild = true; break;
+                case "--realtime": Script.RealTime = true; break;
                 default: script = args[i]; break;
             }
         }
         if (script == null)
         {
-            Console.Error.WriteLine("usage: host SCRIPT|- [--prefs FILE] [--profile FILE] [--debug]");
+            Console.Error.WriteLine("usage: host SCRIPT|- [--prefs FILE] [--profile FILE] [--debug] [--realtime]");
             return 2;
         }
 
@@ -66,6 +67,12 @@ public static class Program
 public static class Script
 {
     /// <summary>
+    /// Whether `wait` keeps pace with the wall clock, for the game's timers that read the system
+    /// clock (skill and forge upgrades, buffs).
+    /// </summary>
+    public static bool RealTime;
+
+    /// <summary>
     /// Runs one command; false once the script asked to quit.
     /// </summary>
     public static bool Run(string line)
@@ -74,7 +81,7 @@ public static class Script
         switch (words[0])
         {
             case "wait":
-                EngineLoop.Advance(Float(words[1]));
+                Wait(Float(words[1]));
                 return true;
             case "click":
                 Click(words[1], words.Skip(2).ToArray());
@@ -110,6 +117,25 @@ public static class Script
                 return false;
             default:
                 throw new ArgumentException("unknown command " + words[0]);
+        }
+    }
+
+    static void Wait(float seconds)
+    {
+        if (!RealTime)
+        {
+            EngineLoop.Advance(seconds);
+            return;
+        }
+        DateTime end = DateTime.Now.AddSeconds(seconds);
+        for (float left = seconds; left > 0f; left -= 1f)
+        {
+            EngineLoop.Advance(Math.Min(1f, left));
+            TimeSpan ahead = end.AddSeconds(-(left - Math.Min(1f, left))) - DateTime.Now;
+            if (ahead > TimeSpan.Zero)
+            {
+                System.Threading.Thread.Sleep(ahead);
+            }
         }
     }
 
