@@ -127,11 +127,14 @@ public static class Script
             EngineLoop.Advance(seconds);
             return;
         }
-        DateTime end = DateTime.Now.AddSeconds(seconds);
-        for (float left = seconds; left > 0f; left -= 1f)
+        DateTime start = DateTime.Now;
+        float done = 0f;
+        while (done < seconds)
         {
-            EngineLoop.Advance(Math.Min(1f, left));
-            TimeSpan ahead = end.AddSeconds(-(left - Math.Min(1f, left))) - DateTime.Now;
+            float step = Math.Min(1f, seconds - done);
+            EngineLoop.Advance(step);
+            done += step;
+            TimeSpan ahead = start.AddSeconds(done) - DateTime.Now;
             if (ahead > TimeSpan.Zero)
             {
                 System.Threading.Thread.Sleep(ahead);
