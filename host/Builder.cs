@@ -22,10 +22,20 @@ public static class Builder
     public static readonly Dictionary<string, object> Table = new Dictionary<string, object>();
 
     /// <summary>
+    /// The table entry for a field that the scene leaves empty (the game fills it at run time).
+    /// </summary>
+    public static readonly object Empty = new object();
+
+    /// <summary>
     /// The fields whose child, given a component by the table, starts active; the others are
     /// screens and pop-ups that the game opens itself.
     /// </summary>
     public static readonly HashSet<string> Shown = new HashSet<string>();
+
+    /// <summary>
+    /// The components that a child made for a component type carries beside it, as its prefab does.
+    /// </summary>
+    public static readonly Dictionary<Type, Type[]> With = new Dictionary<Type, Type[]>();
 
     /// <summary>
     /// The prefabs by name: each builder adds its components and children to the template.
@@ -99,6 +109,23 @@ public static class Builder
         return prefab;
     }
 
+    /// <summary>
+    /// Sets a serialized field as the scene file would, before the object wakes up.
+    /// </summary>
+    public static void Set(Component component, string field, object value)
+    {
+        for (Type type = component.GetType(); type != null; type = type.BaseType)
+        {
+            FieldInfo info = type.GetField(field, Fields);
+            if (info != null)
+            {
+                info.SetValue(component, value);
+                return;
+            }
+        }
+        throw new ArgumentException("no field " + component.GetType().Name + "." + field);
+    }
+
     static void Fill(GameObject root, int depth)
     {
         foreach (MonoBehaviour component in root.GetComponentsInChildren<MonoBehaviour>(true))
@@ -120,8 +147,14 @@ public static class Builder
                 object current = field.GetValue(component);
                 object entry;
                 Table.TryGetValue(type.Name + "." + field.Name, out entry);
-                if (entry == null && IsSet(current))
+                if (entry == Empty || entry == null && IsSet(current))
                 {
+                    continue;
+                }
+                if (entry == null && field.IsPublic && IsGameType(field.FieldType) && FindInScene(field.FieldType, root) == null)
+                {
+                    // A public field of the game's own type that the scene doesn't give is one the
+                    // game fills at run time.
                     continue;
                 }
                 object value = Value(field.FieldType, field.Name, entry, component, root, depth);
@@ -196,8 +229,8 @@ public static class Builder
             {
                 return Prefab(prefabName).GetComponent(type);
             }
-            bool gameType = type.Assembly == typeof(Game).Assembly || type.Assembly == typeof(MainUIController).Assembly;
-            Component found = gameType ? FindInScene(type, root) : null;
+            bool gameType = IsGameType(type);
+            Component found = gameType ? FindInScene(type, root) : owner.GetComponent(type);
             if (found != null)
             {
                 return found;
@@ -240,12 +273,25 @@ public static class Builder
         return null;
     }
 
+    static bool IsGameType(Type type)
+    {
+        return type.Assembly == typeof(MainUIController).Assembly && typeof(Component).IsAssignableFrom(type);
+    }
+
     static GameObject Child(string name, Component owner, Type component)
     {
-        GameObject child = new GameObject(name);
+        GameObject child = new GameObject(name, typeof(RectTransform));
         child.transform.SetParent(owner.transform, false);
         if (component != null)
         {
+            Type[] companions;
+            if (With.TryGetValue(component, out companions))
+            {
+                foreach (Type companion in companions)
+                {
+                    child.AddComponent(companion);
+                }
+            }
             child.AddComponent(component);
         }
         if (component == typeof(UnityEngine.UI.Button) || name.StartsWith("Button", StringComparison.OrdinalIgnoreCase))

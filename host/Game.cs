@@ -153,6 +153,7 @@ public static partial class Game
         t["MissionController.MissionTextAsset"] = "Missions";
         t["MissionController.TutorialMissionTextAsset"] = "TutorialMissions";
         t["BuffController.Buffs"] = "Buffs";
+        t["TutorialUIDialog.dialog"] = typeof(Animator);
         t["IABController.DefaultIABItems"] = new Json("IabItems");
         t["AudioController.soundEffectGroups"] = new Json("Sounds");
         t["GuiIabShop.IabShops"] = new Json(@"[

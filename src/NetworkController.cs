@@ -813,7 +813,7 @@ public class NetworkController : Photon.MonoBehaviour
         customProperties.Add("ColorSlot", nextFreeSlot);
         customProperties.Add("NationLevel", Player.Instance.CurrentNation.Level);
         customProperties.Add("HeroLevel", (hero != null) ? hero.Level : 0);
-        customProperties.Add("AiStrength", UnitCreator.GetAiStrengthOfPlayer(Player.Instance.CurrentNation.Level));
+        customProperties.Add("AiStrength", (int)UnitCreator.GetAiStrengthOfPlayer(Player.Instance.CurrentNation.Level));
 
         PhotonNetwork.player.SetCustomProperties(customProperties);
     }

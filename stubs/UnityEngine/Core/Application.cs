@@ -170,6 +170,10 @@ namespace UnityEngine
         public static void LogException(Exception exception)
         {
             string where = exception.StackTrace?.Split('\n')[0].Trim();
+            if (Environment.GetEnvironmentVariable("STACKTRACES") != null)
+            {
+                where = exception.StackTrace;
+            }
             Write("ERROR: ", exception.GetType().Name + ": " + exception.Message + (where != null ? " (" + where + ")" : ""));
         }
 
