@@ -33,6 +33,9 @@ public static partial class Game
         Builder.With[typeof(SwarmBoidCount)] = new[] { typeof(UnityEngine.UI.Image) };
         t["SwarmController.ui"] = typeof(SetAlphaUI);
         Builder.Shown.Add("SwarmController.ui");
+        t["LogoAnimationCanvas.connectingPlayerPrefab"] = "ConnectingPlayer";
+        t["LeaderboardUI.leaderboardItemData"] = "LeaderboardItem";
+        Builder.With[typeof(UnityEngine.UI.Text)] = new[] { typeof(UnityEngine.UI.Outline) };
         t["FightFxController.fightFxPrefab"] = "Fx";
         t["SwarmIndicatorController.armyIndicatorPrefab"] = "Indicator";
         t["SwarmIndicatorController.runeStoneIndicatorPrefab"] = "Indicator";
@@ -62,6 +65,9 @@ public static partial class Game
         }
         t["FXPool.pooledEffects"] = effects;
 
+        Builder.PrefabBuilders["ConnectingPlayer"] = go => go.AddComponent<GuiConnectingPlayer>();
+        Builder.PrefabBuilders["LeaderboardItem"] = go => go.AddComponent<CanvasGroup>();
+        Builder.PrefabBuilders["LeaderboardItem"] += go => go.AddComponent<Valkyrie.LeaderboardItemData>();
         Builder.PrefabBuilders["Indicator"] = go => go.AddComponent<RectTransform>();
         Builder.PrefabBuilders["Tombstone"] = go => go.AddComponent<Tombstone>();
         Builder.PrefabBuilders["FightTransferFx"] = go => go.AddComponent<FightTransferFx>();

@@ -296,11 +296,10 @@ public static class Builder
         }
         if (component == typeof(UnityEngine.UI.Button) || name.StartsWith("Button", StringComparison.OrdinalIgnoreCase))
         {
-            if (child.GetComponent<UnityEngine.UI.Button>() == null)
-            {
-                child.AddComponent<UnityEngine.UI.Button>();
-            }
-            Child("Text", child.GetComponent<UnityEngine.UI.Button>(), typeof(UnityEngine.UI.Text));
+            // A button as the UI makes it: its image is the target graphic, its label a child.
+            UnityEngine.UI.Button button = child.GetComponent<UnityEngine.UI.Button>() ?? child.AddComponent<UnityEngine.UI.Button>();
+            button.targetGraphic = child.GetComponent<UnityEngine.UI.Image>() ?? child.AddComponent<UnityEngine.UI.Image>();
+            Child("Text", button, typeof(UnityEngine.UI.Text));
         }
         return child;
     }

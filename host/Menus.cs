@@ -45,8 +45,8 @@ public static partial class Game
         t["GuiHeroMenu.activeHeroSkillSelectors"] = 1;
         t["GuiLobbyMenu.LobbySpawnItems"] = 3;
         t["GuiLobbyMenu.goOfflineMode"] = 1;
-        // The forge's detail panel hears the selection; it sits beside the upgrade tiles.
-        t["GuiForgeMenu.upgradeScrollContent"] = typeof(GuiUpgradeDetails);
-        Builder.Shown.Add("GuiForgeMenu.upgradeScrollContent");
+        // The forge's detail panel, which the forge tutorial lifts above its overlay.
+        t["TutorialForge.PanelSelectedUpgrade"] = typeof(GuiUpgradeDetails);
+        Builder.Shown.Add("TutorialForge.PanelSelectedUpgrade");
     }
 }

@@ -181,7 +181,15 @@ public static class Script
     public static Component Find(string typeName)
     {
         Type type = Game.Type(typeName);
-        Component found = UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().FirstOrDefault();
+        // A type with an Instance means the one the game itself talks to, e.g. the player's army.
+        MemberInfo instance = (MemberInfo)type.GetField("Instance", BindingFlags.Public | BindingFlags.Static)
+            ?? type.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static);
+        Component found = instance is FieldInfo field ? field.GetValue(null) as Component
+            : instance is PropertyInfo property ? property.GetValue(null) as Component : null;
+        if (found == null || !found.gameObject.activeInHierarchy)
+        {
+            found = UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().FirstOrDefault();
+        }
         if (found == null)
         {
             throw new ArgumentException("no active " + typeName);
@@ -201,18 +209,20 @@ public static class Script
         for (Type t = component.GetType(); t != null && method == null; t = t.BaseType)
         {
             method = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == args.Length);
+                .FirstOrDefault(m => m.Name == name && m.GetParameters().Length >= args.Length
+                    && m.GetParameters().Count(p => !p.IsOptional) <= args.Length);
         }
         if (method == null)
         {
             throw new ArgumentException("no method " + target + " with " + args.Length + " arguments");
         }
         ParameterInfo[] parameters = method.GetParameters();
-        object[] values = new object[args.Length];
-        for (int i = 0; i < args.Length; i++)
+        object[] values = new object[parameters.Length];
+        for (int i = 0; i < parameters.Length; i++)
         {
             Type p = parameters[i].ParameterType;
-            values[i] = p.IsEnum ? Enum.Parse(p, args[i]) : Convert.ChangeType(args[i], p, CultureInfo.InvariantCulture);
+            values[i] = i >= args.Length ? parameters[i].DefaultValue
+                : p.IsEnum ? Enum.Parse(p, args[i]) : Convert.ChangeType(args[i], p, CultureInfo.InvariantCulture);
         }
         object result = method.Invoke(component, values);
         if (result is IEnumerator routine && component is MonoBehaviour behaviour)
@@ -251,6 +261,8 @@ public static class Script
             case Toggle toggle: return toggle ? (toggle.isOn ? "on" : "off") : null;
             case Slider slider: return slider ? slider.value.ToString(CultureInfo.InvariantCulture) : null;
             case string s: return "\"" + s + "\"";
+            case Vector3 v: return v.ToString();
+            case Vector2 v: return v.ToString();
             case Enum e: return e.ToString();
             case IConvertible c: return Convert.ToString(c, CultureInfo.InvariantCulture);
             default: return null;

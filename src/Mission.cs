@@ -31,7 +31,7 @@ public class Mission {
 		// Progress is capped at the target, and negative values cannot drop below zero.
 		CurrentValue = Mathf.Clamp(CurrentValue + value, 0, TargetValue);
 
-		// Once done, isDone stays true; ResetProgress does not clear it.
+		// Once done, isDone stays true until ResetProgress.
 		if(CurrentValue >= TargetValue) {
 			isDone = true;
 			return true;
@@ -177,6 +177,7 @@ public class Mission {
 	/// </summary>
 	public void ResetProgress() {
 		CurrentValue = 0;
+		isDone = false;
 		IsRewardGiven = false;
 	}
 }

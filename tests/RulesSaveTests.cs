@@ -1,0 +1,44 @@
+using System.Reflection;
+using Xunit;
+
+/// <summary>
+/// The save format: what SaveController.Save gathers from each controller, serialized to bytes
+/// and loaded into a fresh start as a confirmed cloud save is.
+/// </summary>
+[Collection("Engine")]
+public class RulesSaveTests
+{
+    [Fact]
+    public void ASaveGameRoundTripRestoresEachControllersProgress()
+    {
+        EngineFixture.Start();
+        Player.Instance.AddReward(new Reward(RewardType.Gold, 250));
+        Player.Instance.AddRubies(500);
+        UpgradeController.Instance.InstantUpgrade(UpgradeController.Instance.GetUpgradeByID(1000));
+        BuffController.Instance.StartOrUpdateBuff(2);
+        Mission mission = MissionController.Instance.GetCurrentMission();
+        MissionController.Instance.CheckMission(mission.MissionType, mission.MissionTarget, 1);
+        Player.Instance.PlayerName = "Saved Name";
+        int gold = Player.Instance.CurrentNation.Gold;
+        int rubies = Player.Instance.Rubies;
+        SaveController.Instance.Save();
+        SaveGame saved = (SaveGame)typeof(SaveController).GetField("currentSaveGame", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(SaveController.Instance);
+        byte[] bytes = saved.SerializeByteData();
+
+        EngineFixture.Start();
+        Assert.NotEqual(rubies, Player.Instance.Rubies);
+        SaveGame loaded = new SaveGame();
+        Assert.True(loaded.DeserializeByteData(bytes));
+        Assert.Equal(saved.PlayedTime, loaded.PlayedTime);
+        typeof(SaveController).GetMethod("LoadSave", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(SaveGame), typeof(bool) }, null)
+            .Invoke(SaveController.Instance, new object[] { loaded, true });
+
+        Assert.Equal("Saved Name", Player.Instance.PlayerName);
+        Assert.Equal(gold, Player.Instance.CurrentNation.Gold);
+        Assert.Equal(rubies, Player.Instance.Rubies);
+        Assert.Equal(1.05f, UpgradeController.Instance.GetActiveArmyUpgradEffects().Attack, 3);
+        Assert.Equal(1.5f, BuffController.Instance.GoldModifier, 3);
+        Assert.Equal(mission.MissionID, MissionController.Instance.GetCurrentMission().MissionID);
+        Assert.Equal(mission.CurrentValue, MissionController.Instance.GetCurrentMission().CurrentValue);
+    }
+}
