@@ -113,7 +113,7 @@ public static partial class Game
     {
         GameObject ground = Builder.Make("Ground", null, typeof(BoxCollider));
         ground.layer = LayerMask.NameToLayer("Ground");
-        ground.transform.position = new Vector3(500f, -1f, 500f);
+        ground.transform.position = new Vector3(0f, -1f, 0f);
         ground.GetComponent<BoxCollider>().size = new Vector3(1000f, 2f, 1000f);
         Builder.Make("Environment", null, typeof(EnvironmentController));
         Builder.Make("GameController", null, typeof(PhotonView), typeof(GameController));
@@ -130,14 +130,24 @@ public static partial class Game
             GameObject point = Builder.Make("SpawnPoint" + i, spawn.transform, typeof(SpriteRenderer), typeof(SwarmSpawnPoint));
             point.tag = "SpawnPoint";
             float angle = i * Mathf.PI / 4f;
-            point.transform.position = new Vector3(500f + 300f * Mathf.Cos(angle), 0f, 500f + 300f * Mathf.Sin(angle));
+            point.transform.position = new Vector3(110f * Mathf.Cos(angle), 0f, 110f * Mathf.Sin(angle));
         }
+        BuildObjectives();
         Builder.FillScene();
     }
 
     static partial void MenuTable();
 
     static partial void BattleTable();
+
+    static partial void ObjectivesTable();
+
+    static partial void TutorialTable();
+
+    /// <summary>
+    /// The map's objectives: conquer objects, trees, power-up spawn points, borders.
+    /// </summary>
+    static partial void BuildObjectives();
 
     /// <summary>
     /// What the scenes and prefabs give the fields that the plain rules don't cover.
@@ -146,6 +156,8 @@ public static partial class Game
     {
         MenuTable();
         BattleTable();
+        ObjectivesTable();
+        TutorialTable();
         Dictionary<string, object> t = Builder.Table;
         // Data
         t["Player.jsonNation"] = "Nations";

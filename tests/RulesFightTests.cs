@@ -23,6 +23,7 @@ public class RulesFightTests
         SwarmGroupController botGroup = SwarmsController.Instance.GetAllSwarmGroups().First(g => g != group && g.GetSwarms().Count > 0);
         SwarmController bot = botGroup.GetSwarms()[0];
 
+        foreach (SwarmGroupController g in SwarmsController.Instance.GetAllSwarmGroups()) foreach (SwarmController s in g.GetSwarms()) System.Console.WriteLine("DBG group " + g.GetGroupId() + " swarm " + s.GetSwarmId() + " view " + s.photonView.viewID + " go " + s.gameObject.GetInstanceID() + " " + s.gameObject.name);
         player.BoidCount = 50;
         bot.BoidCount = 40;
         int damage = Mathf.CeilToInt(Balancing.Instance.GetSwarmDamage(player.GetSwarmStrength(50)));
