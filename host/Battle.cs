@@ -120,8 +120,8 @@ public static partial class Game
     static void BuildSwarmGroup(GameObject go)
     {
         go.AddComponent<PhotonView>();
-        go.AddComponent<NetworkSwarmGroup>();
         go.AddComponent<SwarmGroupController>();
+        go.AddComponent<NetworkSwarmGroup>();
         Builder.Make("SwarmRangeAttack", go.transform, typeof(SwarmRangeAttack));
         Builder.Make("AiVision", go.transform, typeof(AiVision));
     }

@@ -126,6 +126,19 @@ public static class Builder
         throw new ArgumentException("no field " + component.GetType().Name + "." + field);
     }
 
+    public static object Get(Component component, string field)
+    {
+        for (Type type = component.GetType(); type != null; type = type.BaseType)
+        {
+            FieldInfo info = type.GetField(field, Fields);
+            if (info != null)
+            {
+                return info.GetValue(component);
+            }
+        }
+        throw new ArgumentException("no field " + component.GetType().Name + "." + field);
+    }
+
     static void Fill(GameObject root, int depth)
     {
         foreach (MonoBehaviour component in root.GetComponentsInChildren<MonoBehaviour>(true))
@@ -247,7 +260,7 @@ public static class Builder
             Array array = Array.CreateInstance(type.GetElementType(), count);
             for (int i = 0; i < count; i++)
             {
-                array.SetValue(Value(type.GetElementType(), name + i, null, owner, root, depth), i);
+                array.SetValue(Element(type.GetElementType(), name + i, owner, root, depth), i);
             }
             return array;
         }
@@ -257,7 +270,7 @@ public static class Builder
             Type element = type.GetGenericArguments()[0];
             for (int i = 0; i < listCount; i++)
             {
-                list.Add(Value(element, name + i, null, owner, root, depth));
+                list.Add(Element(element, name + i, owner, root, depth));
             }
             return list;
         }
@@ -276,6 +289,23 @@ public static class Builder
     static bool IsGameType(Type type)
     {
         return type.Assembly == typeof(MainUIController).Assembly && typeof(Component).IsAssignableFrom(type);
+    }
+
+    /// <summary>
+    /// An element of an array or list: a component is a new child each, not one found again.
+    /// </summary>
+    static object Element(Type type, string name, Component owner, GameObject root, int depth)
+    {
+        if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract)
+        {
+            return Value(type, name, null, owner, root, depth);
+        }
+        GameObject child = Child(name, owner, type);
+        if (IsGameType(type) && depth < 4)
+        {
+            Fill(child, depth + 1);
+        }
+        return child.GetComponent(type);
     }
 
     static GameObject Child(string name, Component owner, Type component)

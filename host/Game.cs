@@ -101,9 +101,35 @@ public static partial class Game
         GameObject camera = Builder.Make("Main Camera", controllers.transform, typeof(Camera), typeof(CameraController));
         camera.tag = "MainCamera";
         Builder.FillScene();
+        Mixer(controllers.GetComponentInChildren<AudioController>());
         // The scene's balancing values are the data the backend serves.
         WWW balancing = new WWW("https://data.example/cp/balancing.json");
         controllers.GetComponentInChildren<Balancing>().ParseJSON(ServerResponsePaser.ParseServerResponse(balancing.text).JsonData);
+    }
+
+    /// <summary>
+    /// The audio mixer asset: one group a channel, each with the exposed volume the game mutes it
+    /// by, and the audio sources routed to them.
+    /// </summary>
+    static void Mixer(AudioController audio)
+    {
+        UnityEngine.Audio.AudioMixer mixer = new UnityEngine.Audio.AudioMixer();
+        Builder.Set(audio, "mainMixer", mixer);
+        string[][] channels =
+        {
+            new[] { "musicAudioGroup", "VolumeMusic", "musicMainAudioSource", "musicBattleAudioSource" },
+            new[] { "effectAudioGroup", "VolumeEffects", "soundEffectAudioSource" },
+            new[] { "uiAudioGroup", "VolumeUi", "uiEffectAudioSource" },
+        };
+        foreach (string[] channel in channels)
+        {
+            UnityEngine.Audio.AudioMixerGroup group = new UnityEngine.Audio.AudioMixerGroup(mixer, channel[0], channel[1]);
+            Builder.Set(audio, channel[0], group);
+            foreach (string source in channel.Skip(2))
+            {
+                ((AudioSource)Builder.Get(audio, source)).outputAudioMixerGroup = group;
+            }
+        }
     }
 
     /// <summary>
@@ -125,6 +151,8 @@ public static partial class Game
         }
         Builder.Make("InputController", null, typeof(TapRecognizer), typeof(PinchRecognizer), typeof(LongPressRecognizer), typeof(InputController));
         GameObject spawn = Builder.Make("SwarmSpawnController", null, typeof(SwarmSpawnController));
+        // The match scene fills its room with bots; the tutorial makes its own.
+        spawn.GetComponent<SwarmSpawnController>().SpawnBots = SceneManager.GetActiveScene().name == BattleScenes[0];
         for (int i = 0; i < 8; i++)
         {
             GameObject point = Builder.Make("SpawnPoint" + i, spawn.transform, typeof(SpriteRenderer), typeof(SwarmSpawnPoint));

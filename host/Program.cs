@@ -180,7 +180,14 @@ public static class Script
     /// </summary>
     public static Component Find(string typeName)
     {
-        Type type = Game.Type(typeName);
+        // Type#N is the N-th active one, in the order they were made (list items).
+        string[] parts = typeName.Split('#');
+        Type type = Game.Type(parts[0]);
+        if (parts.Length > 1)
+        {
+            return UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().Skip(int.Parse(parts[1])).FirstOrDefault()
+                ?? throw new ArgumentException("no active " + typeName);
+        }
         // A type with an Instance means the one the game itself talks to, e.g. the player's army.
         MemberInfo instance = (MemberInfo)type.GetField("Instance", BindingFlags.Public | BindingFlags.Static)
             ?? type.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static);
@@ -221,8 +228,9 @@ public static class Script
         for (int i = 0; i < parameters.Length; i++)
         {
             Type p = parameters[i].ParameterType;
+            string arg = i < args.Length ? args[i].Trim('"') : null;
             values[i] = i >= args.Length ? parameters[i].DefaultValue
-                : p.IsEnum ? Enum.Parse(p, args[i]) : Convert.ChangeType(args[i], p, CultureInfo.InvariantCulture);
+                : p.IsEnum ? Enum.Parse(p, arg) : Convert.ChangeType(arg, p, CultureInfo.InvariantCulture);
         }
         object result = method.Invoke(component, values);
         if (result is IEnumerator routine && component is MonoBehaviour behaviour)

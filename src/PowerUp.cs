@@ -75,6 +75,15 @@ public class PowerUp : ConquerObject
     }
 
     /// <summary>
+    /// The spawn point index that PowerUpController sends parents this under its point, which
+    /// then counts as taken.
+    /// </summary>
+    void OnPhotonInstantiate(PhotonMessageInfo info)
+    {
+        PowerUpController.Instance.SetupNewPowerUp((int)photonView.instantiationData[0], gameObject);
+    }
+
+    /// <summary>
     /// Hidden and untouchable at first. The first cooldown starts 2 seconds after enabling.
     /// </summary>
     void OnEnable()

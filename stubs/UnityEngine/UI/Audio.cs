@@ -90,7 +90,7 @@ namespace UnityEngine
             }
             playing = true;
             startTime = Now - pausedAt / Rate;
-            Debug.Log("audio: play " + clip.name + " on " + gameObject.name);
+            Log(clip);
         }
 
         public void PlayOneShot(AudioClip clip)
@@ -111,7 +111,18 @@ namespace UnityEngine
                 return;
             }
             oneShotsEnd = Mathf.Max(oneShotsEnd, Now + clip.length / Rate);
-            Debug.Log("audio: play " + clip.name + " on " + gameObject.name);
+            Log(clip);
+        }
+
+        /// <summary>
+        /// One log line a play; a play on a muted mixer group is silent and writes none.
+        /// </summary>
+        private void Log(AudioClip played)
+        {
+            if (outputAudioMixerGroup == null || !outputAudioMixerGroup.IsSilent)
+            {
+                Debug.Log("audio: play " + played.name + " on " + gameObject.name);
+            }
         }
 
         public void Stop()
@@ -162,12 +173,30 @@ namespace UnityEngine.Audio
         {
         }
 
-        public AudioMixerGroup(AudioMixer audioMixer, string name)
+        public AudioMixerGroup(AudioMixer audioMixer, string name, string volumeParameter = null)
         {
             this.audioMixer = audioMixer;
             this.name = name;
+            this.volumeParameter = volumeParameter;
         }
 
         public AudioMixer audioMixer { get; private set; }
+
+        /// <summary>
+        /// The mixer's exposed parameter that sets this group's volume, as the mixer asset ties it.
+        /// </summary>
+        public string volumeParameter { get; private set; }
+
+        /// <summary>
+        /// Whether the group's volume stands at the mixer's floor (-80 dB): what plays on it is silent.
+        /// </summary>
+        internal bool IsSilent
+        {
+            get
+            {
+                float volume;
+                return audioMixer != null && volumeParameter != null && audioMixer.GetFloat(volumeParameter, out volume) && volume <= -80f;
+            }
+        }
     }
 }
