@@ -31,6 +31,7 @@ public static partial class Game
         t["SwarmController.SwarmStrength"] = typeof(SwarmStrength);
         t["SwarmController.SwarmBottom"] = typeof(SwarmBottom);
         Builder.With[typeof(SwarmBoidCount)] = new[] { typeof(UnityEngine.UI.Image) };
+        Builder.With[typeof(ShowDeathVignette)] = new[] { typeof(UnityEngine.UI.Image) };
         t["SwarmController.ui"] = typeof(SetAlphaUI);
         Builder.Shown.Add("SwarmController.ui");
         t["LogoAnimationCanvas.connectingPlayerPrefab"] = "ConnectingPlayer";
@@ -70,7 +71,9 @@ public static partial class Game
         Builder.PrefabBuilders["LeaderboardItem"] += go => go.AddComponent<Valkyrie.LeaderboardItemData>();
         Builder.PrefabBuilders["Indicator"] = go => go.AddComponent<RectTransform>();
         Builder.PrefabBuilders["Tombstone"] = go => go.AddComponent<Tombstone>();
-        Builder.PrefabBuilders["FightTransferFx"] = go => go.AddComponent<FightTransferFx>();
+        Builder.PrefabBuilders["FightTransferFx"] = go => go.AddComponent<SpriteRenderer>();
+        Builder.PrefabBuilders["FightTransferFx"] += go => Builder.Make("Particles", go.transform, typeof(ParticleSystem));
+        Builder.PrefabBuilders["FightTransferFx"] += go => go.AddComponent<FightTransferFx>();
         Builder.PrefabBuilders["BotAi"] = go => go.AddComponent<BehaviorTree>();
         Builder.PrefabBuilders["TutorialAi"] = go => go.AddComponent<BehaviorTree>();
         Builder.PrefabBuilders["RangeAttackTargetZone"] = go => Zone(go, typeof(RangeAttackTargetZone));

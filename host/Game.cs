@@ -89,7 +89,8 @@ public static partial class Game
         Builder.Make("LogoAnimationCanvas", null, typeof(Canvas), typeof(LogoAnimationCanvas));
         // The in-match interface is kept across scenes: a tutorial room opens it before its scene
         // has loaded.
-        GameObject hud = Builder.Make("GameCanvas", controllers.transform, typeof(Canvas), typeof(GUIController));
+        GameObject canvas = Builder.Make("GameCanvas", controllers.transform, typeof(RectTransform), typeof(Canvas));
+        GameObject hud = Builder.Make("GUI", canvas.transform, typeof(GUIController));
         GameObject gameUI = Builder.Make("PanelGameUI", hud.transform, typeof(GuiGame));
         Builder.Table["GUIController.PanelGameUI"] = gameUI;
         foreach (Type type in new[] { typeof(GuiAnnouncer), typeof(UIBuffFeedback), typeof(UIDamageFeedback), typeof(UISwarmEnergyFeedback),
@@ -98,6 +99,8 @@ public static partial class Game
             Builder.Make(type.Name, gameUI.transform, type);
         }
         gameUI.SetActive(false);
+        // Input too: a tutorial room tells it the room is open (taps allowed) before its scene loads.
+        Builder.Make("InputController", controllers.transform, typeof(TapRecognizer), typeof(PinchRecognizer), typeof(LongPressRecognizer), typeof(InputController));
         GameObject camera = Builder.Make("Main Camera", controllers.transform, typeof(Camera), typeof(CameraController));
         camera.tag = "MainCamera";
         Builder.FillScene();
@@ -121,6 +124,13 @@ public static partial class Game
             new[] { "effectAudioGroup", "VolumeEffects", "soundEffectAudioSource" },
             new[] { "uiAudioGroup", "VolumeUi", "uiEffectAudioSource" },
         };
+        // The music sources hold their tracks and loop; the main theme plays from the start.
+        AudioSource main = (AudioSource)Builder.Get(audio, "musicMainAudioSource");
+        AudioSource battle = (AudioSource)Builder.Get(audio, "musicBattleAudioSource");
+        main.clip = Resources.Load<AudioClip>("Music/MainTheme");
+        battle.clip = Resources.Load<AudioClip>("Music/BattleTheme01");
+        main.loop = battle.loop = true;
+        battle.playOnAwake = false;
         foreach (string[] channel in channels)
         {
             UnityEngine.Audio.AudioMixerGroup group = new UnityEngine.Audio.AudioMixerGroup(mixer, channel[0], channel[1]);
@@ -149,7 +159,6 @@ public static partial class Game
         {
             Builder.Make(type.Name, null, type);
         }
-        Builder.Make("InputController", null, typeof(TapRecognizer), typeof(PinchRecognizer), typeof(LongPressRecognizer), typeof(InputController));
         GameObject spawn = Builder.Make("SwarmSpawnController", null, typeof(SwarmSpawnController));
         // The match scene fills its room with bots; the tutorial makes its own.
         spawn.GetComponent<SwarmSpawnController>().SpawnBots = SceneManager.GetActiveScene().name == BattleScenes[0];

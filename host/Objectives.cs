@@ -12,6 +12,7 @@ public static partial class Game
     {
         Dictionary<string, object> t = Builder.Table;
         t["Treasure.GoldAmount"] = 100;
+        t["GuiGameResult.spritesNation"] = 3;
         t["PowerUp.buffs"] = new Json(@"[{""BuffType"": ""Attack"", ""buffValue"": 25}, {""BuffType"": ""Defense"", ""buffValue"": 25},
             {""BuffType"": ""Speed"", ""buffValue"": 25}, {""BuffType"": ""Energy"", ""buffValue"": 50}]");
         Builder.PrefabBuilders["PowerUp"] += go => go.AddComponent<Visibility>();
@@ -21,8 +22,8 @@ public static partial class Game
 
     static partial void BuildObjectives()
     {
-        Objective("RuneStone", typeof(RuneStone), new Vector3(60f, 0f, 60f), new Vector3(-60f, 0f, -60f));
-        Objective("MercenaryCamp", typeof(MercenaryCamp), new Vector3(-60f, 0f, 60f), new Vector3(60f, 0f, -60f));
+        Objective("RuneStone", typeof(RuneStone), new Vector3(50f, 0f, 50f), new Vector3(-50f, 0f, -50f));
+        Objective("MercenaryCamp", typeof(MercenaryCamp), new Vector3(-50f, 0f, 50f), new Vector3(50f, 0f, -50f));
         Objective("Treasure", typeof(Treasure), Vector3.zero);
         // A forest of four trees north of the centre.
         for (int i = 0; i < 4; i++)

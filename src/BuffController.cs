@@ -407,9 +407,9 @@ public class BuffController : MonoBehaviour
             json = new JSONObject(jsonString);
         }
 
-        // The list is cleared, but modifiers are not reset, so a second load stacks every effect
-        // on top of the values already present.
-        ActiveBuffList.Clear();
+        // The running buffs are disabled first, so a second load (on resume) does not stack their
+        // effects on top of the values already present.
+        new List<ActiveBuff>(ActiveBuffList).ForEach(DisableBuff);
         JSONObject activeBuffsJson = json.GetField("ActiveBuffs");
         if (activeBuffsJson != null && activeBuffsJson.list != null)
         {

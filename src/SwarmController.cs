@@ -1742,6 +1742,8 @@ public class SwarmController : Photon.MonoBehaviour
 				}
 				moveSwarmToCenter = false;
 				StopSpeedUp();
+				// Halves gathered at the center merge (SwarmsController.FinishMerge).
+				CurrentSwarmState = SwarmState.MoveDestination;
 				SetAnimationToBoids(SwarmAnimation.Idle, SwarmDirection);
 			}
 

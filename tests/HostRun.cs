@@ -16,7 +16,7 @@ public static class HostRun
         return Path.Combine(Path.GetTempPath(), "host-test-" + Guid.NewGuid().ToString("N") + ".json");
     }
 
-    public static string Run(string script, string prefs = null, string profile = null, bool debug = false)
+    public static string Run(string script, string prefs = null, string profile = null, bool debug = false, bool realtime = false)
     {
         string args = "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" - --prefs \"" + (prefs ?? NewPrefs()) + "\"";
         if (profile != null)
@@ -26,6 +26,10 @@ public static class HostRun
         if (debug)
         {
             args += " --debug";
+        }
+        if (realtime)
+        {
+            args += " --realtime";
         }
         ProcessStartInfo start = new ProcessStartInfo("dotnet", args)
         {

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>
@@ -15,9 +16,9 @@ public class MenuJobTests
         return path;
     }
 
-    static string Run(string script, bool debug = false, string profile = null)
+    static string Run(string script, bool debug = false)
     {
-        string output = HostRun.Run("wait 1\n" + script, DonePrefs(), profile, debug);
+        string output = HostRun.Run("wait 1\n" + script, DonePrefs(), debug: debug);
         Assert.DoesNotContain("ERROR", output);
         Assert.DoesNotContain("\n! ", output);
         return output;
@@ -37,39 +38,64 @@ public class MenuJobTests
     }
 
     [Fact]
-    public void PlayerNameReachesTopBarAndBackend()
+    public void PlayerNameRefusesEmptyAndReachesTopBarAndBackend()
     {
-        string output = Run("click GuiTopBar.OpenPlayerName\nclick GuiPlayerName.OnEndEdit Eric\nwait 1\nshow GuiTopBar");
+        string output = Run("click GuiTopBar.OpenPlayerName\nclick GuiPlayerName.OnEndEdit \"\"\nwait 1\nshow GuiTopBar\n"
+            + "click GuiPlayerName.OnEndEdit Eric\nwait 1\nshow GuiTopBar");
 
-        Assert.Contains("[Backend] UserUpdateSuccessful", output);
+        Assert.Contains("TextPlayerName = \"Player\"", output);
+        Assert.Single(Regex.Matches(output, "UserUpdateSuccessful"));
         Assert.Contains("TextPlayerName = \"Eric\"", output);
     }
 
+    /// <summary>
+    /// Each control as the user sets it (Toggle#N and Dropdown#N are the option menu's, the only
+    /// ones active), then the handler its change event calls.
+    /// </summary>
     [Fact]
-    public void OptionsMuteMusicAndSwitchLanguage()
+    public void OptionMenuSetsAudioLanguageQualityAndEnergySaving()
     {
-        string output = Run("click GuiMainscreen.ActionOpenOptionMenu\nclick AudioController.set_MusicEnabled False\n"
-            + "click OptionController.ChangeLanguage 1\nclick GuiOptionMenu.ActionClose\nclick GuiMainscreen.ActionOpenOptionMenu\n"
-            + "show GuiOptionMenu\nshow AudioController");
+        string output = Run("click GuiMainscreen.ActionOpenOptionMenu\nclick Toggle#0.set_isOn False\nclick GuiOptionMenu.ActionToggleMusic\n"
+            + "click Toggle#1.set_isOn False\nclick GuiOptionMenu.ActionToggleEffects\nclick Dropdown#0.set_value 1\n"
+            + "click GuiOptionMenu.ActionLanguageDropdownUsed\nclick Dropdown#1.set_value 1\nclick GuiOptionMenu.ActionVideoQualitySettingsDropdownUsed\n"
+            + "show OptionController\nclick Toggle#2.set_isOn True\nclick GuiOptionMenu.ActionToggleSaveEnergy\nclick GuiOptionMenu.ActionClose\n"
+            + "click GuiMainscreen.ActionOpenOptionMenu\nshow GuiOptionMenu\nshow OptionController");
 
+        Assert.Single(Regex.Matches(output, "audio: play UISettings"));
+        Assert.Equal(2, Regex.Matches(output, "\\[Push\\] notifications initialised").Count);
+        Assert.Contains("CurrentQuality = Medium", output);
+        Assert.Contains("MusicToggle = off", output);
+        Assert.Contains("EffectsToggle = off", output);
         Assert.Contains("textCloudSave = \"In Google Play speichern\"", output);
-        Assert.Contains("musicEnabledState = False", output);
+        Assert.Contains("CurrentQuality = Low", output);
+        Assert.Contains("isSaveEnergyMode = True", output);
     }
 
     [Fact]
-    public void HeroIsUsedAndShortCurrencyOpensThePopup()
+    public void HeroesAreBoughtForGoldOrRubiesAndUsed()
     {
-        string output = Run("click GuiMainscreen.ActionOpenHeroMenu\nclick GuiHeroSelector.ActionSelectHero\nclick GuiHeroMenu.ActionUseHero\n"
-            + "click GuiHeroSkillSelector.ActionSelectSkill\nclick GuiHeroMenu.ActionStartSkillUpgrade\nshow UIFeedbackController");
+        string output = Run("click PlayTest.ActionAddGold\nclick GuiMainscreen.ActionOpenHeroMenu\nclick GuiHeroSelector#1.ActionSelectHero\n"
+            + "click GuiHeroMenu.ActionBuyHero\nshow GuiTopBar\nclick GuiHeroSelector#2.ActionSelectHero\nclick GuiHeroMenu.ActionUnlockAndBuyHero\n"
+            + "show UIFeedbackController\nclick UINotEnoughCurrency.ActionClose\nclick PlayTest.ActionAddRubies\nclick GuiHeroMenu.ActionUnlockAndBuyHero\n"
+            + "show GuiHeroSelector#2\nclick GuiHeroSelector#0.ActionSelectHero\nclick GuiHeroMenu.ActionUseHero\nshow GuiTopBar", debug: true);
 
-        Assert.Contains("audio: play HeroNurgrimEquip", output);
+        Assert.Contains("GoldCountLabel = \"4500\"", output);
+        Assert.Contains("audio: play HeroMjolnarEquip", output);
         Assert.Contains("currentFeedbackScreen = NotEnoughCurrency", output);
+        Assert.Contains("audio: play HeroBjornEquip", output);
+        Assert.Contains("RibbonNotOwned = inactive", output);
+        Assert.Contains("RubyCountLabel = \"450\"", output);
+        Assert.Contains("audio: play HeroNurgrimEquip", output);
     }
 
+    /// <summary>
+    /// The active skill (the third selector): a passive one takes 60 s, and the game sets no
+    /// reminder for upgrades of 60 s or less.
+    /// </summary>
     [Fact]
     public void SkillUpgradeRunsAndIsSkippedForRubies()
     {
-        string output = Run("click PlayTest.ActionAddGold\nclick GuiMainscreen.ActionOpenHeroMenu\nclick GuiHeroSkillSelector.ActionSelectSkill\n"
+        string output = Run("click PlayTest.ActionAddGold\nclick GuiMainscreen.ActionOpenHeroMenu\nclick GuiHeroSkillSelector#2.ActionSelectSkill\n"
             + "click GuiHeroMenu.ActionStartSkillUpgrade\nwait 2\nshow GuiHeroMenu\nclick GuiHeroMenu.ActionInstantSkillUpgrade\nshow GuiHeroMenu", debug: true);
 
         Assert.Contains("[Notification] scheduled", output);
@@ -111,15 +137,19 @@ public class MenuJobTests
         Assert.Contains("RubyCountLabel = \"40\"", output);
     }
 
+    /// <summary>
+    /// The XP buff runs 6 s of the wall clock; a resume reloads the save without stacking it.
+    /// </summary>
     [Fact]
-    public void BuffBoughtForRubiesCountsDown()
+    public void BuffBoughtForRubiesCountsDownAndSurvivesAResume()
     {
         string output = Run("click GuiTopBar.OpenPotionShop\nwait 1\nclick GuiInappProduct.ActionPurchaseClicked\nwait 1\n"
-            + "click GuiTopBar.OpenBuffOverview\nwait 1\nshow SetActiveBuff\nshow GuiTopBar");
+            + "click GuiTopBar.OpenBuffOverview\nwait 1\nshow SetActiveBuff\nshow GuiTopBar\npause\nresume\nwait 1\nshow BuffController");
 
         Assert.Contains("imageBuff = Potion_02_XP", output);
-        Assert.Matches("textBuffDuration = \"5[0-9]s\"", output);
+        Assert.Matches("textBuffDuration = \"[1-6]s\"", output);
         Assert.Contains("RubyCountLabel = \"20\"", output);
+        Assert.Contains("_xpModifier = 1.5", output);
     }
 
     [Fact]
@@ -145,14 +175,44 @@ public class MenuJobTests
         Assert.Contains("[Backend] UserPushActivated", output);
     }
 
+    /// <summary>
+    /// The sign-in, the friends in the lobby, then the one-time reward at the next two starts.
+    /// </summary>
     [Fact]
-    public void FacebookSignInReplacesTheName()
+    public void FacebookSignInNamesLoadsFriendsAndRewardsOnce()
     {
+        string prefs = DonePrefs();
         string profile = Path.Combine(Root(), "stubs/Services/Facebook/profile.sample.json");
-        string output = Run("click GuiMainscreen.ActionOpenOptionMenu\nclick GuiOptionMenu.ActionFacebookConnect\nwait 2\nshow GuiTopBar", profile: profile);
+        string output = HostRun.Run("wait 1\nclick GuiMainscreen.ActionOpenOptionMenu\nclick GuiOptionMenu.ActionFacebookConnect\nwait 2\n"
+            + "show GuiTopBar\nclick GuiOptionMenu.ActionClose\nclick GuiMainscreen.ActionOpenTavernMenu\nwait 1\nclick GuiTavernMenu.ActionClose\n"
+            + "click GuiMainscreen.ActionOpenLobby\nwait 2\nshow Caption#0\nshow FriendsListItem#3\npause", prefs, profile);
+        string second = HostRun.Run("wait 1\nshow GuiTopBar\nshow SetLegionsUI\npause", prefs, profile);
+        string third = HostRun.Run("wait 1\nshow GuiTopBar", prefs, profile);
 
+        Assert.DoesNotContain("\n! ", output);
         Assert.Contains("[Facebook] Logged in as Robin Sample", output);
         Assert.Contains("TextPlayerName = \"Robin\"", output);
+        Assert.Contains("textCaption = \"Caption.Offline\"", output);
+        Assert.Contains("friendName = \"Kim\"", output);
+        Assert.Contains("RubyCountLabel = \"35\"", second);
+        Assert.Contains("LegionCountLabel = \"∞/5\"", second);
+        Assert.Contains("RubyCountLabel = \"35\"", third);
+    }
+
+    /// <summary>
+    /// A UI sound plays; with effects off (UI and effect channels muted) neither the UI nor the
+    /// battle's event sounds are heard, while the battle music is.
+    /// </summary>
+    [Fact]
+    public void SoundsPlayAndMutedChannelsStaySilent()
+    {
+        string output = Run("click GuiMainscreen.ActionOpenHeroMenu\nclick GuiHeroMenu.ActionClose\nclick GuiMainscreen.ActionOpenOptionMenu\n"
+            + "click Toggle#1.set_isOn False\nclick GuiOptionMenu.ActionToggleEffects\nclick GuiOptionMenu.ActionClose\nclick GuiMainscreen.ActionOpenHeroMenu\n"
+            + "click GuiHeroMenu.ActionClose\nclick GuiMainscreen.ActionOpenLobby\nwait 1\nclick GuiLobbyMenu.ActionJoinGame\nwait 12");
+
+        Assert.Single(Regex.Matches(output, "audio: play UIHeroes on uiEffectAudioSource"));
+        Assert.Contains("audio: play BattleTheme01 on musicBattleAudioSource", output);
+        Assert.DoesNotContain("on soundEffectAudioSource", output);
     }
 
     [Fact]

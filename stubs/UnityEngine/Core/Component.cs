@@ -9,6 +9,15 @@ namespace UnityEngine
     public class Component : Object
     {
         internal GameObject go;
+        internal bool engineAwoken;
+
+        /// <summary>
+        /// For the engine's own components: called once, the first time the object is active in a
+        /// scene (as an AudioSource starts its clip when it plays on awake).
+        /// </summary>
+        internal virtual void OnEngineAwake()
+        {
+        }
 
         public GameObject gameObject
         {

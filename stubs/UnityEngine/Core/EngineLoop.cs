@@ -275,6 +275,11 @@ namespace UnityEngine
                     {
                         Refresh(mb);
                     }
+                    else if (!c.engineAwoken && go.activeInHierarchy)
+                    {
+                        c.engineAwoken = true;
+                        c.OnEngineAwake();
+                    }
                 }
             }
         }

@@ -36,6 +36,7 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
+        public bool playOnAwake { get; set; } = true;
         public bool mute { get; set; }
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
 
@@ -112,6 +113,14 @@ namespace UnityEngine
             }
             oneShotsEnd = Mathf.Max(oneShotsEnd, Now + clip.length / Rate);
             Log(clip);
+        }
+
+        internal override void OnEngineAwake()
+        {
+            if (playOnAwake && clip != null)
+            {
+                Play();
+            }
         }
 
         /// <summary>
