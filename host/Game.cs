@@ -93,7 +93,7 @@ public static partial class Game
         GameObject hud = Builder.Make("GUI", canvas.transform, typeof(GUIController));
         GameObject gameUI = Builder.Make("PanelGameUI", hud.transform, typeof(GuiGame));
         Builder.Table["GUIController.PanelGameUI"] = gameUI;
-        foreach (Type type in new[] { typeof(GuiAnnouncer), typeof(UIBuffFeedback), typeof(UIDamageFeedback), typeof(UISwarmEnergyFeedback),
+        foreach (Type type in new[] { typeof(GuiAnnouncer), typeof(UIBuffFeedback), typeof(UIDamageFeedback),
             typeof(UIBuffCollectFeedback), typeof(XpWidget), typeof(PointsWidget), typeof(TutorialGameUI) })
         {
             Builder.Make(type.Name, gameUI.transform, type);
@@ -195,6 +195,8 @@ public static partial class Game
         BattleTable();
         ObjectivesTable();
         TutorialTable();
+        // A swarm's energy feedback sits in the swarm's own interface.
+        Builder.PrefabBuilders["Swarm"] += go => Builder.Make("EnergyFeedback", go.transform, typeof(UISwarmEnergyFeedback));
         Dictionary<string, object> t = Builder.Table;
         // Data
         t["Player.jsonNation"] = "Nations";
