@@ -43,6 +43,7 @@ public static partial class Game
         t["SwarmIndicatorController.treasureIndicatorPrefab"] = "Indicator";
         t["PowerUpController.powerUps"] = new[] { "PowerUp" };
         t["Mercenary.sprites"] = 3;
+        t["GuiGameRespawn.guiGameRespawnItems"] = 3;
         t["SwarmStrength.swarmStrengthSprites"] = 10;
         foreach (string sprites in boidSprites)
         {

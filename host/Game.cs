@@ -205,6 +205,7 @@ public static partial class Game
         t["MissionController.TutorialMissionTextAsset"] = "TutorialMissions";
         t["BuffController.Buffs"] = "Buffs";
         t["TutorialUIDialog.dialog"] = typeof(Animator);
+        t["UIBuffFeedback.buffPool"] = 4;
         t["IABController.DefaultIABItems"] = new Json("IabItems");
         t["AudioController.soundEffectGroups"] = new Json("Sounds");
         t["GuiIabShop.IabShops"] = new Json(@"[

@@ -25,11 +25,11 @@ public static partial class Game
         Objective("RuneStone", typeof(RuneStone), new Vector3(50f, 0f, 50f), new Vector3(-50f, 0f, -50f));
         Objective("MercenaryCamp", typeof(MercenaryCamp), new Vector3(-50f, 0f, 50f), new Vector3(50f, 0f, -50f));
         Objective("Treasure", typeof(Treasure), Vector3.zero);
-        // A forest of four trees north of the centre.
-        for (int i = 0; i < 4; i++)
+        // A forest of eight trees north of the centre, enough to hide an army of a hundred.
+        for (int i = 0; i < 8; i++)
         {
             GameObject tree = Builder.Make("Tree", null, typeof(SpriteRenderer));
-            tree.transform.position = new Vector3(0f, 0f, 100f) + Quaternion.Euler(0f, 90f * i, 0f) * new Vector3(4f, 0f, 0f);
+            tree.transform.position = new Vector3(0f, 0f, 100f) + Quaternion.Euler(0f, 45f * i, 0f) * new Vector3(4f, 0f, 0f);
             GameObject trunk = Builder.Make("Trunk", tree.transform, typeof(SpriteRenderer), typeof(Rigidbody));
             trunk.GetComponent<Rigidbody>().isKinematic = true;
             Sphere(trunk, 4f, typeof(HideSwarmInTree), typeof(Visibility));

@@ -210,7 +210,9 @@ public class TutorialController : MonoBehaviour
 
     void OnGameScreenChanged(GameScreen gameScreen)
     {
-        if (gameScreen == GameScreen.Lobby)
+        // The menu steps' dialogs open on the main screen (coming back from a match, the forge or
+        // the hero screen) as well as in the lobby.
+        if (gameScreen == GameScreen.Lobby || gameScreen == GameScreen.MainScreen)
         {
             // Dialog 17 means the upgrade was already done, so the hint is not shown again when
             // returning to the lobby.

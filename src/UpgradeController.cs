@@ -530,15 +530,20 @@ public class UpgradeController : MonoBehaviour
         {
             jsonData.AddField(nationData.Key.ToString(), nationData.Value);
         }
+        PlayerPrefs.SetString("Upgrades", jsonData.ToString());
         return jsonData;
     }
 
     /// <summary>
-    /// Reads what SaveValues wrote and loads the given nation's upgrades. Without data every
-    /// upgrade starts from the data file.
+    /// Reads what SaveValues wrote and loads the given nation's upgrades. Without JSON the data
+    /// comes from PlayerPrefs; without either every upgrade starts from the data file.
     /// </summary>
     public void LoadValues(Enums.NationType nation, JSONObject jsonData)
     {
+        if (jsonData == null && PlayerPrefs.HasKey("Upgrades"))
+        {
+            jsonData = new JSONObject(PlayerPrefs.GetString("Upgrades"));
+        }
         nationUpgradeData.Clear();
         if (jsonData != null && jsonData.keys != null)
         {
