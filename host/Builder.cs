@@ -17,7 +17,8 @@ public static class Builder
 
     /// <summary>
     /// "Type.field" to what the scene gives that field: a prefab name, a Resources text file, a
-    /// component type for a child, an int count for an array, or a value.
+    /// component type for a child, an int count for an array, a function of the field's owner that
+    /// makes it, or a value.
     /// </summary>
     public static readonly Dictionary<string, object> Table = new Dictionary<string, object>();
 
@@ -194,6 +195,10 @@ public static class Builder
 
     static object Value(Type type, string name, object entry, Component owner, GameObject root, int depth)
     {
+        if (entry is Func<Component, object> make)
+        {
+            return make(owner);
+        }
         if (entry is Json json)
         {
             string text = json.Text.TrimStart().StartsWith("[") || json.Text.TrimStart().StartsWith("{") ? json.Text : Resources.Load<TextAsset>(json.Text).text;

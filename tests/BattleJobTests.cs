@@ -113,17 +113,47 @@ public class BattleFightJobTests
         return ((GameObject)Builder.Get(GUIController.Instance, panel)).activeSelf;
     }
 
-    [Fact]
-    public void ASmallArmyChargingTheEnemyLosesItsFightsAndTheKilledPlayerContinues()
+    static SwarmGroupController StartMatch()
     {
         EngineFixture.Start();
-        int fights = 0;
-        SwarmsController.OnSwarmLoosesFight += (owner, origin) => fights++;
         Script.Run("click GuiMainscreen.ActionOpenLobby");
         EngineLoop.Advance(1f);
         Script.Run("click GuiLobbyMenu.ActionJoinGame");
         EngineLoop.Advance(13f);
-        SwarmGroupController player = SwarmGroupController.Instance;
+        return SwarmGroupController.Instance;
+    }
+
+    /// <summary>
+    /// A fight (SwarmGroupController.RequestFightSwarms): the soldiers the loser loses go to the
+    /// winner; a loser brought to nothing leaves its group.
+    /// </summary>
+    [Fact]
+    public void TheWinnerTakesTheLosersSoldiersAndALoserAtNothingDies()
+    {
+        SwarmGroupController group = StartMatch();
+        SwarmController player = group.GetSwarms()[0];
+        SwarmGroupController botGroup = SwarmsController.Instance.GetAllSwarmGroups().First(g => g != group);
+        SwarmController bot = botGroup.GetSwarms()[0];
+        player.BoidCount = 50;
+        bot.BoidCount = 40;
+
+        group.RequestFightSwarms(group.GetGroupId(), player.GetSwarmId(), bot.GetSwarmId(), false);
+        int damage = 40 - bot.GetCurrentBoidCount();
+        Assert.True(damage >= 1);
+        Assert.Equal(50 + damage, player.GetCurrentBoidCount());
+
+        bot.BoidCount = 1;
+        group.RequestFightSwarms(group.GetGroupId(), player.GetSwarmId(), bot.GetSwarmId(), false);
+        Assert.Equal(51 + damage, player.GetCurrentBoidCount());
+        Assert.Equal(0, botGroup.GetSwarmCount());
+    }
+
+    [Fact]
+    public void ASmallArmyChargingTheEnemyLosesItsFightsAndTheKilledPlayerContinues()
+    {
+        SwarmGroupController player = StartMatch();
+        int fights = 0;
+        SwarmsController.OnSwarmLoosesFight += (owner, origin) => fights++;
         for (int i = 0; i < 150 && player.GetSwarmCount() > 0; i++)
         {
             Vector3 at = player.GetGroupCenter();
