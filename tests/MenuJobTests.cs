@@ -138,18 +138,23 @@ public class MenuJobTests
     }
 
     /// <summary>
-    /// The XP buff runs 6 s of the wall clock; a resume reloads the save without stacking it.
+    /// The XP buff runs 6 s of the wall clock; a resume reloads the save without stacking it, and
+    /// the reload after its end expires it (the open overview then shows no buff).
     /// </summary>
     [Fact]
-    public void BuffBoughtForRubiesCountsDownAndSurvivesAResume()
+    public void BuffBoughtForRubiesCountsDownAndExpires()
     {
-        string output = Run("click GuiTopBar.OpenPotionShop\nwait 1\nclick GuiInappProduct.ActionPurchaseClicked\nwait 1\n"
-            + "click GuiTopBar.OpenBuffOverview\nwait 1\nshow SetActiveBuff\nshow GuiTopBar\npause\nresume\nwait 1\nshow BuffController");
+        string output = HostRun.Run("wait 1\nclick GuiTopBar.OpenPotionShop\nwait 1\nclick GuiInappProduct.ActionPurchaseClicked\nwait 1\n"
+            + "click GuiTopBar.OpenBuffOverview\nwait 1\nshow SetActiveBuff\nshow GuiTopBar\npause\nresume\nwait 1\nshow BuffController\n"
+            + "wait 7\npause\nresume\nwait 2\nshow BuffController\nshow SetBuffOverview", DonePrefs(), realtime: true);
+        int expired = output.LastIndexOf("show BuffController");
 
         Assert.Contains("imageBuff = Potion_02_XP", output);
         Assert.Matches("textBuffDuration = \"[1-6]s\"", output);
         Assert.Contains("RubyCountLabel = \"20\"", output);
-        Assert.Contains("_xpModifier = 1.5", output);
+        Assert.Contains("_xpModifier = 1.5", output.Substring(0, expired));
+        Assert.Contains("_xpModifier = 1\n", output.Substring(expired).Replace("\r", ""));
+        Assert.Contains("BuffsInactive = active", output.Substring(expired));
     }
 
     [Fact]

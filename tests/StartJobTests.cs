@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 /// <summary>
@@ -14,5 +15,21 @@ public class StartJobTests
         Assert.Contains("PUN offline: CreateRoom", output);
         Assert.Contains("[Flurry] event TutorialStarted", output);
         Assert.DoesNotContain("ERROR", output);
+    }
+
+    /// <summary>
+    /// The back key on the main screen closes an open pop-up first, and only then asks to exit.
+    /// </summary>
+    [Fact]
+    public void BackKeyClosesThePopUpBeforeAskingToExit()
+    {
+        string prefs = HostRun.NewPrefs();
+        File.WriteAllText(prefs, "{\"TutorialStep\": 6}");
+
+        string output = HostRun.Run("wait 1\nclick GuiTopBar.OpenPlayerName\nkey Escape\nshow UIFeedbackController\nkey Escape\nshow UIFeedbackController", prefs);
+
+        int closed = output.IndexOf("currentFeedbackScreen = None");
+        Assert.True(closed > 0, output);
+        Assert.True(output.IndexOf("currentFeedbackScreen = ExitGame") > closed, output);
     }
 }
