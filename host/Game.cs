@@ -104,6 +104,11 @@ public static partial class Game
         GameObject camera = Builder.Make("Main Camera", controllers.transform, typeof(Camera), typeof(CameraController));
         camera.tag = "MainCamera";
         Builder.FillScene();
+        // The buff bar's slots wait hidden until a power-up's buff takes one.
+        foreach (UIActiveBuff slot in gameUI.GetComponentsInChildren<UIActiveBuff>(true))
+        {
+            slot.gameObject.SetActive(false);
+        }
         Mixer(controllers.GetComponentInChildren<AudioController>());
         // The scene's balancing values are the data the backend serves.
         WWW balancing = new WWW("https://data.example/cp/balancing.json");

@@ -1,4 +1,6 @@
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>
@@ -37,17 +39,39 @@ public class ObjectiveJobTests
         Assert.Contains("heroAbilityCooldown = 15", match);
     }
 
-    [Fact]
-    public void ObjectivesAreCollectedConqueredAndPowerUpsSpawn()
+    static string Go(int x, int y, int seconds)
     {
-        // The army heads for the forest north of the centre and stops in it.
-        string steer = string.Concat(System.Linq.Enumerable.Repeat("tap 0 100\nwait 1\n", 20));
-        string output = HostRun.Run("wait 1\n" + Join + steer + "wait 60\nshow PowerUp\nshow MercenaryCamp#0\nshow RuneStone#0", Prefs(), debug: true);
+        return string.Concat(Enumerable.Repeat("tap " + x + " " + y + "\nwait 1\n", seconds));
+    }
+
+    /// <summary>
+    /// A three-legion army (nation level 8), larger than any bot at the start, hides in the forest
+    /// north of the centre picking up free soldiers, holds a rune stone and then a camp long enough
+    /// to outlast a bot's cooldown, and waits in the forest again beside the power-up point (0, 90),
+    /// which holds a power-up by then; it leaves 20 s before the end, so its buff has run out.
+    /// </summary>
+    [Fact]
+    public void ThePlayerCollectsConquersTakesAPowerUpAndHides()
+    {
+        string levels = string.Concat(Enumerable.Repeat("click PlayTest.ActionLevelUpNation\n", 7));
+        string output = null;
+        // The room's seed is the clock's, and now and then a strong bot still kills the army: then
+        // the match is played again, up to three times.
+        for (int i = 0; i < 3 && (output == null || output.Contains("killedByName")); i++)
+        {
+            output = HostRun.Run("wait 1\n" + levels + Join.Replace("click GuiLobbyMenu.ActionJoin", "click UILobbySpawnItem#2.OnLegionButtonClicked\nclick GuiLobbyMenu.ActionJoin")
+                + Go(0, 100, 20) + Go(50, 50, 40) + Go(-50, 50, 40) + Go(0, 100, 60) + Go(40, 110, 20)
+                + "show UIBuffCollectFeedback\nshow UIActiveBuff", Prefs(), debug: true).Replace("\r", "");
+        }
 
         Assert.Contains("play PickupSoldier", output);
-        Assert.Contains("play ObjectiveWon", output);
-        Assert.Contains("PowerUp on PowerUp(Clone):\n  goPowerUp = active", output.Replace("\r", ""));
-        Assert.Matches("conquerState = (CoolDown|Conquering)", output);
+        Assert.Contains("play VikingHide", output);
+        // The player's own captures: the rune stone's energy, the camp's soldiers at once.
+        Assert.Contains("play EnergyGain", output);
+        Assert.Matches("play MercenaryCamp .*\n(.*\n){0,2}.*play PickupSoldier", output);
+        Assert.Contains("play TakePotion", output);
+        Assert.Contains("textBuffValue = \"+25%\"", output);
+        Assert.Contains("! no active UIActiveBuff", output);
     }
 
     [Fact]
@@ -62,18 +86,30 @@ public class ObjectiveJobTests
         Assert.DoesNotContain("currentTargetPosition = (0.0, 0.0, 0.0)", output.Substring(output.IndexOf("isPlayerGroup = False")));
     }
 
+    /// <summary>
+    /// A real-time match, as the reward reads the wall clock (half after 60 s in the room, with over
+    /// 100 points from soldiers and kills): the army gathers soldiers, a rune stone and a camp, the
+    /// round ends (its time-up call), and the pay by rank takes the nation and the hero, each a few
+    /// XP short, to a new level, each with its screen, before the gold.
+    /// </summary>
     [Fact]
-    public void TimeUpEndsTheRoundWithTheResultScreen()
+    public void TheRoundEndsAndPaysByRankWithLevelUpScreens()
     {
-        // The clock runs down from 600 s; its end (LeaderboardController.TimeIsUp) is called at once.
-        string output = HostRun.Run("wait 1\n" + Join + "wait 30\nshow TimeController\nclick LeaderboardController.TimeIsUp\nwait 20\n"
-            + "show GameController\nshow GuiGameResult", Prefs(), debug: true);
+        string prefs = Prefs(", \"Vikings\": {\"Level\": 8, \"XP\": 2290, \"CurrentHero\": 100, \"Heros\": [{\"ID\": 100, \"Ownership\": 0, \"Locked\": 1, \"Lv\": 1, \"XP\": 35}]}");
+        string output = HostRun.Run("wait 1\n" + Join.Replace("click GuiLobbyMenu.ActionJoin", "click UILobbySpawnItem#2.OnLegionButtonClicked\nclick GuiLobbyMenu.ActionJoin")
+            + Go(0, 100, 15) + Go(50, 50, 15) + Go(90, 0, 8) + Go(50, -50, 10) + "show PointsWidget\nclick LeaderboardController.TimeIsUp\nwait 9\n"
+            + "show UILevelUpNation\nclick UILevelUpNation.ActionClose\nwait 8\nshow UILevelUpHero\nclick UILevelUpHero.ActionClose\nwait 5\n"
+            + "show GameController\nshow GuiGameResult", prefs, debug: true, realtime: true);
 
-        Assert.Matches("LeftTimeInSeconds = 5[6-8]\\d", output);
-        Assert.Matches("CurrentRank>k__BackingField = [1-8]", output);
-        string result = output.Substring(output.IndexOf("GuiGameResult on panelResult"));
-        Assert.Contains("play XPReward", output);
+        Assert.Matches("TextPoints = \"[1-9]\\d\\d+\"", output);
+        string rank = Regex.Match(output, "currentRang = \"(\\d)\"").Groups[1].Value;
+        Assert.Contains("CurrentRank>k__BackingField = " + rank, output);
+        Assert.Contains("TextTitle = \"Nation level 9\"", output);
+        Assert.Contains("TextTitle = \"Hero level 2\"", output);
+        // Half the offline reward of the rank: 45 XP and 28 gold for the winner, 20 and 20 or 15 and 15 below.
+        string[] pay = rank == "1" ? new[] { "22", "14" } : int.Parse(rank) <= 4 ? new[] { "10", "10" } : new[] { "7", "7" };
+        Assert.Contains("textRankNationXp = \"" + pay[0] + "\"", output);
+        Assert.Contains("rankGoldLabel = \"" + pay[1] + "\"", output);
         Assert.Contains("play CoinReward", output);
-        Assert.DoesNotContain("textEarnedNationXp = \"0\"", result);
     }
 }
