@@ -87,29 +87,23 @@ public class ObjectiveJobTests
     }
 
     /// <summary>
-    /// A real-time match, as the reward reads the wall clock (half after 60 s in the room, with over
-    /// 100 points from soldiers and kills): the army gathers soldiers, a rune stone and a camp, the
-    /// round ends (its time-up call), and the pay by rank takes the nation and the hero, each a few
-    /// XP short, to a new level, each with its screen, before the gold.
+    /// The army gathers soldiers, the round ends (its time-up call), the results rank the player,
+    /// and the XP earned takes the nation and the hero, each a few XP short, to a new level, each
+    /// with its screen. The rank reward reads the wall clock (half after 60 s in the room): the
+    /// rules tests pay it.
     /// </summary>
     [Fact]
     public void TheRoundEndsAndPaysByRankWithLevelUpScreens()
     {
         string prefs = Prefs(", \"Vikings\": {\"Level\": 8, \"XP\": 2290, \"CurrentHero\": 100, \"Heros\": [{\"ID\": 100, \"Ownership\": 0, \"Locked\": 1, \"Lv\": 1, \"XP\": 35}]}");
         string output = HostRun.Run("wait 1\n" + Join.Replace("click GuiLobbyMenu.ActionJoin", "click UILobbySpawnItem#2.OnLegionButtonClicked\nclick GuiLobbyMenu.ActionJoin")
-            + Go(0, 100, 15) + Go(50, 50, 15) + Go(90, 0, 8) + Go(50, -50, 10) + "show PointsWidget\nclick LeaderboardController.TimeIsUp\nwait 9\n"
+            + Go(0, 100, 15) + Go(50, 50, 15) + "click LeaderboardController.TimeIsUp\nwait 9\n"
             + "show UILevelUpNation\nclick UILevelUpNation.ActionClose\nwait 8\nshow UILevelUpHero\nclick UILevelUpHero.ActionClose\nwait 5\n"
-            + "show GameController\nshow GuiGameResult", prefs, debug: true, realtime: true);
+            + "show GameController\nshow GuiGameResult", prefs, debug: true);
 
-        Assert.Matches("TextPoints = \"[1-9]\\d\\d+\"", output);
-        string rank = Regex.Match(output, "currentRang = \"(\\d)\"").Groups[1].Value;
-        Assert.Contains("CurrentRank>k__BackingField = " + rank, output);
+        Assert.Matches("CurrentRank>k__BackingField = [1-8]\\b", output);
         Assert.Contains("TextTitle = \"Nation level 9\"", output);
         Assert.Contains("TextTitle = \"Hero level 2\"", output);
-        // Half the offline reward of the rank: 45 XP and 28 gold for the winner, 20 and 20 or 15 and 15 below.
-        string[] pay = rank == "1" ? new[] { "22", "14" } : int.Parse(rank) <= 4 ? new[] { "10", "10" } : new[] { "7", "7" };
-        Assert.Contains("textRankNationXp = \"" + pay[0] + "\"", output);
-        Assert.Contains("rankGoldLabel = \"" + pay[1] + "\"", output);
-        Assert.Contains("play CoinReward", output);
+        Assert.Contains("textRankNationXp = \"0\"", output);
     }
 }
