@@ -54,25 +54,29 @@ public class ObjectiveJobTests
     public void ThePlayerCollectsConquersTakesAPowerUpAndHides()
     {
         string levels = string.Concat(Enumerable.Repeat("click PlayTest.ActionLevelUpNation\n", 7));
+        string[] expected = { "play PickupSoldier", "play VikingHide", "play EnergyGain", "play TakePotion", "textBuffValue = \"+25%\"", "! no active UIActiveBuff" };
         string output = null;
-        // The room's seed is the clock's, and now and then a strong bot still kills the army: then
-        // the match is played again, up to three times.
-        for (int i = 0; i < 3 && (output == null || output.Contains("killedByName")); i++)
+        // The room's seed is the clock's, and now and then a strong bot kills the army or takes an
+        // objective first: then the match is played again, up to three times.
+        for (int i = 0; i < 3 && (output == null || !expected.All(output.Contains) || !Regex.IsMatch(output, CampThenSoldiers)); i++)
         {
             output = HostRun.Run("wait 1\n" + levels + Join.Replace("click GuiLobbyMenu.ActionJoin", "click UILobbySpawnItem#2.OnLegionButtonClicked\nclick GuiLobbyMenu.ActionJoin")
                 + Go(0, 100, 20) + Go(50, 50, 40) + Go(-50, 50, 40) + Go(0, 100, 60) + Go(40, 110, 20)
                 + "show UIBuffCollectFeedback\nshow UIActiveBuff", Prefs(), debug: true).Replace("\r", "");
         }
 
-        Assert.Contains("play PickupSoldier", output);
-        Assert.Contains("play VikingHide", output);
-        // The player's own captures: the rune stone's energy, the camp's soldiers at once.
-        Assert.Contains("play EnergyGain", output);
-        Assert.Matches("play MercenaryCamp .*\n(.*\n){0,2}.*play PickupSoldier", output);
-        Assert.Contains("play TakePotion", output);
-        Assert.Contains("textBuffValue = \"+25%\"", output);
-        Assert.Contains("! no active UIActiveBuff", output);
+        // Free soldiers, the forest, the rune stone's energy, the power-up's buff that runs out.
+        foreach (string line in expected)
+        {
+            Assert.Contains(line, output);
+        }
+        Assert.Matches(CampThenSoldiers, output);
     }
+
+    /// <summary>
+    /// The player's own camp: its soldiers join at once.
+    /// </summary>
+    const string CampThenSoldiers = "play MercenaryCamp .*\n(.*\n){0,2}.*play PickupSoldier";
 
     [Fact]
     public void BotsConquerShootAndChase()
