@@ -32,7 +32,7 @@ public static partial class Game
             tree.transform.position = new Vector3(0f, 0f, 100f) + Quaternion.Euler(0f, 45f * i, 0f) * new Vector3(4f, 0f, 0f);
             GameObject trunk = Builder.Make("Trunk", tree.transform, typeof(SpriteRenderer), typeof(Rigidbody));
             trunk.GetComponent<Rigidbody>().isKinematic = true;
-            Sphere(trunk, 4f, typeof(HideSwarmInTree), typeof(Visibility));
+            Trigger(trunk, 4f, typeof(HideSwarmInTree), typeof(Visibility));
         }
         GameObject[] points = new GameObject[4];
         for (int i = 0; i < points.Length; i++)
@@ -62,22 +62,8 @@ public static partial class Game
             GameObject go = Builder.Make(tag, null, typeof(SpriteRenderer), typeof(Animator), typeof(PhotonView));
             go.tag = tag;
             go.transform.position = position;
-            Sphere(go, 8f, type, typeof(Visibility));
+            Trigger(go, 8f, type, typeof(Visibility));
             Builder.Make("UIConquerObject", go.transform, typeof(UIConquerObject));
-        }
-    }
-
-    /// <summary>
-    /// A trigger sphere of that radius, then the components.
-    /// </summary>
-    static void Sphere(GameObject go, float radius, params Type[] components)
-    {
-        SphereCollider sphere = go.AddComponent<SphereCollider>();
-        sphere.isTrigger = true;
-        sphere.radius = radius;
-        foreach (Type type in components)
-        {
-            go.AddComponent(type);
         }
     }
 }
