@@ -115,26 +115,22 @@ public static class Builder
     /// </summary>
     public static void Set(Component component, string field, object value)
     {
-        for (Type type = component.GetType(); type != null; type = type.BaseType)
-        {
-            FieldInfo info = type.GetField(field, Fields);
-            if (info != null)
-            {
-                info.SetValue(component, value);
-                return;
-            }
-        }
-        throw new ArgumentException("no field " + component.GetType().Name + "." + field);
+        Field(component, field).SetValue(component, value);
     }
 
     public static object Get(Component component, string field)
+    {
+        return Field(component, field).GetValue(component);
+    }
+
+    static FieldInfo Field(Component component, string field)
     {
         for (Type type = component.GetType(); type != null; type = type.BaseType)
         {
             FieldInfo info = type.GetField(field, Fields);
             if (info != null)
             {
-                return info.GetValue(component);
+                return info;
             }
         }
         throw new ArgumentException("no field " + component.GetType().Name + "." + field);
