@@ -154,7 +154,13 @@ public static class Script
 
     static Vector3 Point(string[] words)
     {
-        return new Vector3(Float(words[1]), Float(words[2]), 0f);
+        // `tap Type#N` taps where that object stands on the battlefield, as a user taps what they see.
+        if (!float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float x))
+        {
+            Vector3 position = Find(words[1]).transform.position;
+            return new Vector3(position.x, position.z, 0f);
+        }
+        return new Vector3(x, Float(words[2]), 0f);
     }
 
     /// <summary>

@@ -88,6 +88,24 @@ public class BattleJobTests
         Assert.Single(Regex.Matches(halves[1], @"SwarmController#\d+ on Swarm 1_"));
     }
 
+    /// <summary>
+    /// Job 15: the player's small army charges a bot's army where it stands, loses its fights and
+    /// dies; the killed player sees who killed them and continues with a legion.
+    /// </summary>
+    [Fact]
+    public void ASmallArmyChargingTheEnemyLosesItsFightsAndTheKilledPlayerContinues()
+    {
+        string charge = string.Concat(Enumerable.Repeat("tap SwarmController#1\nwait 0.4\n", 150));
+        string output = HostRun.Run(Match + charge + "show GUIController\nclick GuiGameRespawn.ActionOnContinueClick\nwait 8\n"
+            + "show GUIController\nshow SwarmGroupController", Returning(), debug: true);
+
+        Assert.Matches(@"### killedByName: \S", output);
+        string[] parts = output.Split("> click GuiGameRespawn");
+        Assert.Contains("panelRespawn = active", parts[0]);
+        Assert.Contains("PanelGameUI = active", parts[1]);
+        Assert.True(int.Parse(Regex.Match(parts[1], @"groupBoidCount = (\d+)").Groups[1].Value) >= 5);
+    }
+
     [Fact]
     public void AnUpgradeBoughtInTheForgeArmsTheNextBattlesArmy()
     {
@@ -101,18 +119,11 @@ public class BattleJobTests
 }
 
 /// <summary>
-/// Job 15: armies that meet fight, and a killed player sees who killed them and continues with a
-/// legion. The bots' moves vary with the room's seed, so the user's taps follow the nearest enemy
-/// army, read from the running game.
+/// The fight that job 15 rests on, run on the match's own armies.
 /// </summary>
 [Collection("Engine")]
 public class BattleFightJobTests
 {
-    static bool Active(string panel)
-    {
-        return ((GameObject)Builder.Get(GUIController.Instance, panel)).activeSelf;
-    }
-
     static SwarmGroupController StartMatch()
     {
         EngineFixture.Start();
@@ -148,32 +159,4 @@ public class BattleFightJobTests
         Assert.Equal(0, botGroup.GetSwarmCount());
     }
 
-    [Fact]
-    public void ASmallArmyChargingTheEnemyLosesItsFightsAndTheKilledPlayerContinues()
-    {
-        SwarmGroupController player = StartMatch();
-        int fights = 0;
-        SwarmsController.OnSwarmLoosesFight += (owner, origin) => fights++;
-        for (int i = 0; i < 150 && player.GetSwarmCount() > 0; i++)
-        {
-            Vector3 at = player.GetGroupCenter();
-            Vector3 enemy = SwarmsController.Instance.GetAllSwarmGroups().Where(g => g != player).SelectMany(g => g.GetSwarms())
-                .Where(s => s.gameObject.activeInHierarchy).Select(s => s.GetSwarmPosition()).OrderBy(p => Vector3.Distance(p, at)).First();
-            Script.Run(FormattableString.Invariant($"tap {enemy.x} {enemy.z}"));
-            EngineLoop.Advance(0.4f);
-        }
-
-        Assert.Equal(0, player.GetSwarmCount());
-        Assert.True(fights > 0);
-        EngineLoop.Advance(6f);
-        Assert.True(Active("panelKilledBy"));
-        Assert.NotEmpty((string)Builder.Get(UnityEngine.Object.FindObjectOfType<SetKilledByName>(), "killedByName"));
-        EngineLoop.Advance(3f);
-        Assert.True(Active("panelRespawn"));
-        Script.Run("click GuiGameRespawn.ActionOnContinueClick");
-        EngineLoop.Advance(8f);
-        Assert.True(Active("PanelGameUI"));
-        Assert.Equal(1, player.GetSwarmCount());
-        Assert.True(player.GetGroupBoidCount() >= 5);
-    }
 }

@@ -15,36 +15,44 @@ public class TutorialJobTests
     public void TutorialRunsFromFirstLaunchToTheMainScreen()
     {
         // First match: dialogs 1-2, move 3 times, collect soldiers, meet the bot each dialog sends
-        // the player to (back and forth across the map), split, fight the three bots.
+        // the player to, split, then fight the three bots at the bots' spawn points in turn.
         StringBuilder first = new StringBuilder("wait 6\n" + Close + Close + "tap 60 -60\nwait 1\ntap 40 -40\nwait 1\n");
         for (int i = 0; i < 8; i++)
         {
             first.Append("tap -50 -50\nwait 3\n" + Close);
         }
+        string[] spawnPoints = { "110 0", "0 110", "-110 0", "0 -110" };
         for (int i = 0; i < 20; i++)
         {
-            first.Append(i % 2 == 0 ? "tap 110 0\n" : "tap -60 0\n").Append("wait 4\n" + Close + "click GuiGame.ActionSplitClick\n");
+            first.Append("tap " + spawnPoints[i % 4] + "\nwait 4\n" + Close + "click GuiGame.ActionSplitClick\n");
         }
-        string match = HostRun.Run(first + "show GUIHintPanel\nclick GUIHintPanel.CloseHint\nwait 2\nshow GuiMission");
-        Assert.Contains("DialogStep=7,", match);
-        Assert.Contains("contentHintEnergy = active", match);
-        Assert.Contains("TextDescription = \"Mission.Tutorial.6\"", match);
-
+        // The energy hint, then the rune stone, the bot close-up and the arrows, the forest; the
+        // player stops an army by tapping it where it stands.
+        first.Append("show GUIHintPanel\nclick GUIHintPanel.CloseHint\nwait 2\nshow GuiMission\n").Append(Steer("50 50"))
+            .Append("wait 5\nshow GuiMission\n" + Close + "wait 1\n" + Close + "wait 6\n" + Close + "wait 1\n" + Close).Append(Steer("0 100"))
+            .Append("wait 5\nshow GuiMission\n" + Close + "wait 1\n" + Close + "wait 8\nclick GuiGameResult.ActionClose\nwait 5\nshow MainUIController\n");
         // Step 1: the forge's range upgrade, then the second match's range attack missions.
-        string prefs = HostRun.NewPrefs();
-        File.WriteAllText(prefs, "{\"TutorialStep\": 1}");
-        string forge = HostRun.Run("wait 3\n" + Close + "click GuiMainscreen.ActionOpenForgeMenu\nwait 1\n" + Close
+        first.Append(Close + "click GuiMainscreen.ActionOpenForgeMenu\nwait 1\n" + Close
             + "click TutorialForge.ActionCloseHintPanel\nwait 2\nclick GuiUpgradeSelector#1.ActionSelectUpgrade\n"
             + "click GuiForgeMenu.ActionStartUpgrade\nwait 1\n" + Close + "click GuiForgeMenu.ActionInstantUpgrade\nwait 1\n" + Close
             + "click GuiForgeMenu.ActionClose\nwait 1\nshow TutorialMainMenu\nclick GuiMainscreen.ActionOpenLobby\nwait 6\n" + Close
-            + "wait 1\npinch 0 0\nwait 1\ntap -110 0\nwait 10\nshow GuiMission", prefs);
-        Assert.Contains("UpgradeBuyItNow_1100", forge);
-        Assert.Contains("buttonMatchMaking = active", forge);
-        Assert.Contains("DialogStep=18,", forge);
-        Assert.Contains("TextMissionCount = \"1/1\"", forge);
-        Assert.Contains("TextDescription = \"Mission.Tutorial.9\"", forge);
+            + "wait 1\npinch 0 0\nwait 1\ntap -110 0\nwait 10\nshow GuiMission");
+        string match = HostRun.Run(first.ToString());
+        Assert.Contains("DialogStep=7,", match);
+        Assert.Contains("contentHintEnergy = active", match);
+        Assert.Contains("TextDescription = \"Mission.Tutorial.7\"", match);
+        Assert.Contains("DialogStep=13,", match);
+        Assert.Contains("currentGameScreen = MainScreen", match);
+        Assert.Contains("UpgradeBuyItNow_1100", match);
+        Assert.Contains("buttonMatchMaking = active", match);
+        Assert.Contains("DialogStep=18,", match);
+        Assert.Contains("TextMissionCount = \"1/1\"", match);
+        Assert.Contains("TextDescription = \"Mission.Tutorial.9\"", match);
 
         // Steps 3 to 6 in the menus: hero, player name, lobby; then a start opens the main screen.
+        // They start from the save that the second match's end writes (step 3), since the chase of
+        // its last bot has no fixed script.
+        string prefs = HostRun.NewPrefs();
         File.WriteAllText(prefs, "{\"TutorialStep\": 3}");
         string menus = HostRun.Run("wait 3\n" + Close + Close + "click GuiMainscreen.ActionOpenHeroMenu\nwait 1\n"
             + "click GuiHeroSelector#1.ActionSelectHero\nclick GuiHeroMenu.ActionBuyHero\nwait 1\n" + Close + Close
@@ -57,5 +65,14 @@ public class TutorialJobTests
         string restart = HostRun.Run("wait 3\nshow MainUIController", prefs);
         Assert.Contains("currentGameScreen = MainScreen", restart);
         Assert.DoesNotContain("TutorialStarted", restart);
+    }
+
+    /// <summary>
+    /// Taps that point once a second: the army heads there and, once it stands on it, the tap
+    /// lands on the army and stops it.
+    /// </summary>
+    static string Steer(string point)
+    {
+        return new StringBuilder().Insert(0, "tap " + point + "\nwait 1\n", 15).ToString();
     }
 }
