@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Text;
 using Xunit;
 
@@ -73,6 +74,6 @@ public class TutorialJobTests
     /// </summary>
     static string Steer(string point)
     {
-        return new StringBuilder().Insert(0, "tap " + point + "\nwait 1\n", 15).ToString();
+        return string.Concat(Enumerable.Repeat("tap " + point + "\nwait 1\n", 15));
     }
 }
