@@ -392,7 +392,7 @@ public class BuffController : MonoBehaviour
 
     /// <summary>
     /// Uses the passed JSON when one is given, otherwise PlayerPrefs. When neither holds data it
-    /// returns early, leaving isInitialized false, so Update never checks expiry.
+    /// returns early, after setting isInitialized so Update still checks expiry.
     /// </summary>
     public void LoadValues(JSONObject jsonBuffData = null)
     {
@@ -402,6 +402,7 @@ public class BuffController : MonoBehaviour
             string jsonString = PlayerPrefs.GetString("Buffs", string.Empty);
             if (string.IsNullOrEmpty(jsonString))
             {
+                isInitialized = true;
                 return;
             }
             json = new JSONObject(jsonString);
