@@ -2274,7 +2274,7 @@ public class SwarmGroupController : Photon.MonoBehaviour {
         if (swarmToMerge1 != null && swarmToMerge2 != null) {
             swarmToMerge1.AddBoidsAfterMerge(swarmToMerge2.BoidCount, swarmToMerge2.GetBoids());
             swarmToMerge2.StopAndDeactivateSwarm();
-            swarmToMerge1.ChangeState(SwarmController.SwarmState.Normal);
+            swarmToMerge1.ChangeState(SwarmController.SwarmState.MoveDestination);
         }
 
         UpdateGroupBoidCount();
