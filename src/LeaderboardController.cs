@@ -355,7 +355,7 @@ public class LeaderboardController : Photon.MonoBehaviour
 		}
 		else
 		{
-			this.CalcXpForMatch(PhotonNetwork.player.ID);
+			this.CalcXpForMatch(photonPlayer.ID);
 		}
 
 		if (OnRoundFinished != null)
