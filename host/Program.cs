@@ -229,6 +229,12 @@ public static class Script
         {
             throw new ArgumentException("no method " + target + " with " + args.Length + " arguments");
         }
+        Selectable control = Control(component, method);
+        if (control != null && !control.IsInteractable())
+        {
+            // As the control itself would, a locked one refuses the press.
+            throw new InvalidOperationException(target + " refused: its " + control.GetType().Name.ToLowerInvariant() + " is not interactable");
+        }
         ParameterInfo[] parameters = method.GetParameters();
         object[] values = new object[parameters.Length];
         for (int i = 0; i < parameters.Length; i++)
@@ -243,6 +249,26 @@ public static class Script
         {
             behaviour.StartCoroutine(routine);
         }
+    }
+
+    /// <summary>
+    /// The button, toggle or dropdown that calls the method: an active one with it among its
+    /// listeners, else the one on the component's own object.
+    /// </summary>
+    static Selectable Control(Component component, MethodInfo method)
+    {
+        MethodInfo listeners = typeof(UnityEngine.Events.UnityEventBase).GetMethod("Listeners", BindingFlags.Instance | BindingFlags.NonPublic);
+        foreach (Selectable control in UnityEngine.Object.FindObjectsOfType<Selectable>())
+        {
+            UnityEngine.Events.UnityEventBase onEvent = control is Button button ? button.onClick
+                : control is Toggle toggle ? toggle.onValueChanged
+                : control is Dropdown dropdown ? (UnityEngine.Events.UnityEventBase)dropdown.onValueChanged : null;
+            if (onEvent != null && ((Delegate[])listeners.Invoke(onEvent, null)).Any(d => d.Target == (object)component && d.Method == method))
+            {
+                return control;
+            }
+        }
+        return component.GetComponent<Button>() ?? component.GetComponent<Toggle>() ?? (Selectable)component.GetComponent<Dropdown>();
     }
 
     /// <summary>
