@@ -36,8 +36,9 @@ public static partial class Game
         Builder.Shown.Add("SwarmController.ui");
         t["LogoAnimationCanvas.connectingPlayerPrefab"] = "ConnectingPlayer";
         t["LeaderboardUI.leaderboardItemData"] = "LeaderboardItem";
-        // The sign's label sits on the sign button, which the leaderboard shows and hides.
-        t["LeaderboardUI.signText"] = (Func<Component, object>)(owner =>
+        // The sign's label sits on the sign button, which the leaderboard shows and hides; the
+        // final standings have none and show every row.
+        t["LeaderboardUI.signText"] = (Func<Component, object>)(owner => (bool)Builder.Get(owner, "isFinalResult") ? null :
             Builder.Make("signText", Builder.Make("SignButton", owner.transform).transform, typeof(UnityEngine.UI.Text)).GetComponent<UnityEngine.UI.Text>());
         Builder.With[typeof(UnityEngine.UI.Text)] = new[] { typeof(UnityEngine.UI.Outline) };
         t["FightFxController.fightFxPrefab"] = "Fx";

@@ -99,6 +99,16 @@ public static partial class Game
             Builder.Make(type.Name, gameUI.transform, type);
         }
         gameUI.SetActive(false);
+        // The results screen shows the round's mission (which pays it), the final standings the
+        // screen after it.
+        GameObject result = Builder.Make("panelResult", hud.transform, typeof(GuiGameResult));
+        Builder.Table["GUIController.panelResult"] = result;
+        Builder.Set(Builder.Make("PanelMission", result.transform, typeof(GuiMission)).GetComponent<GuiMission>(), "isResultScreen", true);
+        result.SetActive(false);
+        GameObject standings = Builder.Make("panelLeaderboardResult", hud.transform, typeof(GuiLeaderboardResult));
+        Builder.Table["GUIController.panelLeaderboardResult"] = standings;
+        Builder.Set(Builder.Make("Leaderboard", standings.transform, typeof(LeaderboardUI)).GetComponent<LeaderboardUI>(), "isFinalResult", true);
+        standings.SetActive(false);
         // Input too: a tutorial room tells it the room is open (taps allowed) before its scene loads.
         Builder.Make("InputController", controllers.transform, typeof(TapRecognizer), typeof(PinchRecognizer), typeof(LongPressRecognizer), typeof(InputController));
         GameObject camera = Builder.Make("Main Camera", controllers.transform, typeof(Camera), typeof(CameraController));
@@ -250,13 +260,11 @@ public static partial class Game
         // In-match panels
         t["GUIController.PanelMatchStart"] = typeof(GuiMatchStart);
         t["GUIController.PanelLeaveGame"] = typeof(GuiLeaveGame);
-        t["GUIController.panelResult"] = typeof(GuiGameResult);
         t["GUIController.panelRespawn"] = typeof(GuiGameRespawn);
         t["GUIController.panelKilledBy"] = typeof(SetKilledByName);
         t["GUIController.panelLevelUpHero"] = typeof(UILevelUpHero);
         t["GUIController.panelLevelUpNation"] = typeof(UILevelUpNation);
         t["GUIController.panelHint"] = typeof(GUIHintPanel);
-        t["GUIController.panelLeaderboardResult"] = typeof(GuiLeaderboardResult);
         t["GUIController.panelChooseLegionToContinue"] = typeof(GuiGameDefeatedPanel);
         t["GUIController.panelLostConnection"] = typeof(GuiLostConnection);
         t["GUIController.panelDeathVignette"] = typeof(ShowDeathVignette);

@@ -75,16 +75,23 @@ public class BattleJobTests
         // Nation level 5 unlocks the two-legion army, big enough to split; at the border the army
         // stays where the script can tap it.
         string levels = string.Concat(Enumerable.Repeat("click PlayTest.ActionLevelUpNation\n", 4));
-        string output = HostRun.Run("wait 1\n" + levels + Match.Replace("click GuiLobbyMenu", "click UILobbySpawnItem#1.OnLegionButtonClicked\nclick GuiLobbyMenu")
+        string output = HostRun.Run("wait 1\n" + levels + Match.Replace("click GuiLobbyMenu",
+                "click UILobbySpawnItem#2.OnLegionButtonClicked\nclick UILobbySpawnItem#1.OnLegionButtonClicked\nclick GuiLobbyMenu")
             + "tap 150 0\nwait 6\nclick GuiGame.ActionSplitClick\nshow GuiGame\nshow SwarmGroupController\n" + Shows("SwarmController", 40)
-            + "wait 3\ntap 150 0\nwait 1\n" + Shows("SwarmController", 40), Returning(), debug: true);
+            + "wait 3\ntap 150 0\nwait 1\n" + Shows("SwarmController", 40) + "click LeaderboardController.TimeIsUp\nwait 9\nshow GuiMission\nshow Player",
+            Returning(), debug: true);
 
+        // The three-legion tile is locked below level 8.
+        Assert.Contains("! UILobbySpawnItem#2.OnLegionButtonClicked refused: its button is not interactable", output);
         Assert.Contains("IsSplitButtonActive = False", output);
         Assert.Contains("splitCooldown = 2", output);
         Assert.Contains("TargetSwarmEnergy = 490", output);
         string[] halves = output.Split("> wait 3");
         Assert.Equal(2, Regex.Matches(halves[0], @"SwarmController#\d+ on Swarm 1_").Count);
         Assert.Single(Regex.Matches(halves[1], @"SwarmController#\d+ on Swarm 1_"));
+        // The day's mission, the split, is paid on the results screen.
+        Assert.Contains("TextMissionCount = \"1/1\"", output);
+        Assert.Contains("rubies = 40", output);
     }
 
     /// <summary>

@@ -93,8 +93,8 @@ public class ObjectiveJobTests
     /// <summary>
     /// The army gathers soldiers, the round ends (its time-up call), the results rank the player,
     /// and the XP earned takes the nation and the hero, each a few XP short, to a new level, each
-    /// with its screen. The rank reward reads the wall clock (half after 60 s in the room): the
-    /// rules tests pay it.
+    /// with its screen; the final standings follow. The rank reward reads the wall clock (half
+    /// after 60 s in the room): the rules tests pay it.
     /// </summary>
     [Fact]
     public void TheRoundEndsAndPaysByRankWithLevelUpScreens()
@@ -103,11 +103,14 @@ public class ObjectiveJobTests
         string output = HostRun.Run("wait 1\n" + Join.Replace("click GuiLobbyMenu.ActionJoin", "click UILobbySpawnItem#2.OnLegionButtonClicked\nclick GuiLobbyMenu.ActionJoin")
             + Go(0, 100, 15) + Go(50, 50, 15) + "click LeaderboardController.TimeIsUp\nwait 9\n"
             + "show UILevelUpNation\nclick UILevelUpNation.ActionClose\nwait 8\nshow UILevelUpHero\nclick UILevelUpHero.ActionClose\nwait 5\n"
-            + "show GameController\nshow GuiGameResult", prefs, debug: true);
+            + "show GameController\nshow GuiGameResult\nclick GuiGameResult.ActionClose\nwait 1\nshow Valkyrie.LeaderboardItemData#0", prefs);
 
         Assert.Matches("CurrentRank>k__BackingField = [1-8]\\b", output);
         Assert.Contains("TextTitle = \"Nation level 9\"", output);
         Assert.Contains("TextTitle = \"Hero level 2\"", output);
         Assert.Contains("textRankNationXp = \"0\"", output);
+        // The final standings: the player's row, and whether a bot did better.
+        Assert.Contains("nameText = \"Player\"", output);
+        Assert.Matches("event (PlayerIsBetterThanBots|ABotIsBetterThanPlayer)", output);
     }
 }
