@@ -48,5 +48,25 @@ public static partial class Game
         // The forge's detail panel, which the forge tutorial lifts above its overlay.
         t["TutorialForge.PanelSelectedUpgrade"] = typeof(GuiUpgradeDetails);
         Builder.Shown.Add("TutorialForge.PanelSelectedUpgrade");
+        // The network simulation's sliders: milliseconds of lag and jitter, a loss percentage, a
+        // package count.
+        t["NetworkSimUI.SliderLag"] = WholeSlider("SliderLag", 500);
+        t["NetworkSimUI.SliderJit"] = WholeSlider("SliderJit", 100);
+        t["NetworkSimUI.SliderLoss"] = WholeSlider("SliderLoss", 100);
+        t["NetworkSimUI.DummyPackageCountSlider"] = WholeSlider("DummyPackageCountSlider", 100);
+    }
+
+    /// <summary>
+    /// A slider of whole numbers from 0 to max.
+    /// </summary>
+    static Func<Component, object> WholeSlider(string name, float max)
+    {
+        return owner =>
+        {
+            Slider slider = Builder.Make(name, owner.transform, typeof(Slider)).GetComponent<Slider>();
+            slider.wholeNumbers = true;
+            slider.maxValue = max;
+            return slider;
+        };
     }
 }

@@ -232,12 +232,14 @@ public class MenuJobTests
     [Fact]
     public void DebugPanelsChangeCurrenciesAndShowNetwork()
     {
-        string output = Run("click PlayTest.ActionAddRubies\nclick PlayTest.ActionLevelUpNation\nshow GuiTopBar\nshow NetworkStats\nshow NetworkSimUI", debug: true);
+        string output = Run("click PlayTest.ActionAddRubies\nclick PlayTest.ActionLevelUpNation\nshow GuiTopBar\nshow NetworkStats\n"
+            + "click NetworkSimUI.ActionSimulateToggle True\nclick Slider#0.set_value 120\nclick Slider#3.set_value 40\nwait 0.1\nshow NetworkSimUI", debug: true);
 
         Assert.Contains("RubyCountLabel = \"530\"", output);
         Assert.Contains("TextNationLevel = \"2\"", output);
         Assert.Contains("ClientAmountText = \"Clients: 1\"", output);
-        Assert.Contains("DummyPackageCountText", output);
+        Assert.Contains("TextLag = \"Lag : 120\"", output);
+        Assert.Contains("DummyPackageCountText = \"Swarm Packages (a 27 Byte): 40\"", output);
     }
 
     static string Root([CallerFilePath] string file = null)
