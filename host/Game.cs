@@ -37,7 +37,7 @@ public static partial class Game
     /// </summary>
     public static void Start()
     {
-        WWW.RegisterHandler(new GameBackend().Handle);
+        WWW.RegisterHandler(new GameBackend(PlayerPrefs.FilePath + ".backend.json").Handle);
         Table();
         SceneManager.RegisterScene(StartScene, BuildStart);
         foreach (string battle in BattleScenes)

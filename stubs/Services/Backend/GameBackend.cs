@@ -1,11 +1,13 @@
 // Stand-in for the game's own REST backend (user/login, user/register, user/update,
 // user/activate_push, user/deactivate_push, the push sender), its balancing download and the
 // internet time server. A plain in-process server: the host registers Handle as a WWW handler
-// (WWW.RegisterHandler(backend.Handle)); it matches requests by path only, keeps its users in
-// memory, and answers in the JSON form ServerCommunicationController parses
-// ({"status": n, "user", "token", "data"}) and the time form TimeController parses.
+// (WWW.RegisterHandler(backend.Handle)); it matches requests by path only, keeps its users in a
+// JSON file (FilePath, beside the PlayerPrefs file) so the next start finds them, and answers in
+// the JSON form ServerCommunicationController parses ({"status": n, "user", "token", "data"}) and
+// the time form TimeController parses.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -52,6 +54,9 @@ namespace Services.Backend
         public readonly Dictionary<string, User> Users = new Dictionary<string, User>();
         public readonly List<Push> SentPushes = new List<Push>();
 
+        /// <summary>The JSON file the users are kept in between starts; null keeps them in memory only.</summary>
+        public readonly string FilePath;
+
         /// <summary>The clock the time server answers from (UTC).</summary>
         public Func<DateTime> UtcNow = () => DateTime.UtcNow;
 
@@ -60,6 +65,15 @@ namespace Services.Backend
 
         private Type statusEnum;
         private bool statusEnumSearched;
+
+        public GameBackend(string filePath = null)
+        {
+            FilePath = filePath;
+            if (FilePath != null && File.Exists(FilePath))
+            {
+                Users = JsonConvert.DeserializeObject<Dictionary<string, User>>(File.ReadAllText(FilePath));
+            }
+        }
 
         /// <summary>WWW handler: answers the game's server, balancing and time requests, else null.</summary>
         public WWW.Response Handle(WWW.Request request)
@@ -77,7 +91,13 @@ namespace Services.Backend
             int user = path.IndexOf("/user/", StringComparison.Ordinal);
             if (user >= 0)
             {
-                return Reply(UserRequest(path.Substring(user + 6), request));
+                JObject answer = UserRequest(path.Substring(user + 6), request);
+                if (FilePath != null)
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(FilePath)));
+                    File.WriteAllText(FilePath, JsonConvert.SerializeObject(Users, Formatting.Indented));
+                }
+                return Reply(answer);
             }
             if (path.EndsWith("/push/send", StringComparison.Ordinal))
             {
