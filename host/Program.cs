@@ -88,14 +88,16 @@ public static class Script
                 EngineLoop.Advance(0f);
                 return true;
             case "tap":
-                Input.SetMouse(true, Point(words));
-                Input.SetMouse(false, Point(words));
+                Vector3 tapped = Point(words);
+                Input.SetMouse(true, tapped);
+                Input.SetMouse(false, tapped);
                 EngineLoop.Advance(0.1f);
                 return true;
             case "press":
-                Input.SetMouse(true, Point(words));
+                Vector3 pressed = Point(words);
+                Input.SetMouse(true, pressed);
                 EngineLoop.Advance(Float(words[3]));
-                Input.SetMouse(false, Point(words));
+                Input.SetMouse(false, pressed);
                 EngineLoop.Advance(0.1f);
                 return true;
             case "pinch":
@@ -152,15 +154,16 @@ public static class Script
         return float.Parse(s, CultureInfo.InvariantCulture);
     }
 
+    /// <summary>
+    /// The screen point where the camera shows battlefield point (X, 0, Y), or the named object.
+    /// </summary>
     static Vector3 Point(string[] words)
     {
         // `tap Type#N` taps where that object stands on the battlefield, as a user taps what they see.
-        if (!float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float x))
-        {
-            Vector3 position = Find(words[1]).transform.position;
-            return new Vector3(position.x, position.z, 0f);
-        }
-        return new Vector3(x, Float(words[2]), 0f);
+        Vector3 position = float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
+            ? new Vector3(x, 0f, Float(words[2])) : Find(words[1]).transform.position;
+        Vector3 screen = Camera.main.WorldToScreenPoint(position);
+        return new Vector3(screen.x, screen.y, 0f);
     }
 
     /// <summary>

@@ -81,7 +81,8 @@ public class ObjectiveJobTests
     [Fact]
     public void BotsConquerShootAndChase()
     {
-        string output = HostRun.Run("wait 1\n" + Join + "wait 75\nshow RuneStone#0\nshow RuneStone#1\nshow SwarmGroupController#1", Prefs(), debug: true);
+        // The player's army waits by the centre, where the bots meet: their arrows sound only on screen.
+        string output = HostRun.Run("wait 1\n" + Join + "tap 20 0\nwait 75\nshow RuneStone#0\nshow RuneStone#1\nshow SwarmGroupController#1", Prefs(), debug: true);
 
         // Without the range upgrade the player can't shoot: the arrows are the bots'.
         Assert.Contains("play ArrowShot", output);

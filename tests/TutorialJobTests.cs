@@ -40,6 +40,8 @@ public class TutorialJobTests
             + "wait 1\npinch 0 0\nwait 1\ntap -110 0\nwait 10\nshow GuiMission");
         string match = HostRun.Run(first.ToString());
         Assert.Contains("DialogStep=7,", match);
+        // The splits are west of the centre, on screen where the camera follows the army.
+        Assert.Contains("play VikingSplit", match);
         Assert.Contains("contentHintEnergy = active", match);
         Assert.Contains("TextDescription = \"Mission.Tutorial.7\"", match);
         Assert.Contains("DialogStep=13,", match);

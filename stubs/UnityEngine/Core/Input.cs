@@ -1,6 +1,6 @@
 // Stand-in for Unity's UnityEngine.Input (mouse, keys and touches fed by the host), Touch, TouchPhase,
-// KeyCode, Camera (a fixed top-down view: screen point (x, y) is battlefield point (x, 0, y)), Screen
-// and SleepTimeout.
+// KeyCode, Camera (a top-down view ViewWidth units of the battlefield wide, centred where the camera
+// looks at the ground, so it follows the camera's position), Screen and SleepTimeout.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -187,8 +187,11 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        /// <summary>Height of the fixed camera above the battlefield.</summary>
+        /// <summary>Height the screen's rays start from, above the battlefield.</summary>
         public const float ViewHeight = 100f;
+
+        /// <summary>Width of the battlefield the screen shows; its height follows the screen's shape.</summary>
+        public const float ViewWidth = 120f;
 
         public float orthographicSize { get; set; } = 5f;
         public float fieldOfView { get; set; } = 60f;
@@ -217,21 +220,41 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>A ray from (x, 100, y) straight down onto battlefield point (x, 0, y).</summary>
-        public Ray ScreenPointToRay(Vector3 position)
+        /// <summary>The battlefield point at the screen's centre: where the camera's view meets the
+        /// ground, or the point below the camera when it does not look down.</summary>
+        private Vector3 ViewCenter()
         {
-            return new Ray(new Vector3(position.x, ViewHeight, position.y), Vector3.down);
+            Vector3 position = transform.position;
+            Vector3 forward = transform.forward;
+            if (forward.y < 0f)
+            {
+                position -= forward * (position.y / forward.y);
+            }
+            return new Vector3(position.x, 0f, position.z);
         }
 
-        /// <summary>Battlefield point (x, y, z) to screen point (x, z, distance from the camera).</summary>
+        /// <summary>A ray from ViewHeight straight down onto the battlefield point shown at that screen point.</summary>
+        public Ray ScreenPointToRay(Vector3 position)
+        {
+            Vector3 point = ScreenToWorldPoint(position);
+            return new Ray(new Vector3(point.x, ViewHeight, point.z), Vector3.down);
+        }
+
+        /// <summary>Battlefield point (x, y, z) to screen point (x, y in pixels, distance from ViewHeight).</summary>
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
-            return new Vector3(position.x, position.z, ViewHeight - position.y);
+            Vector3 center = ViewCenter();
+            float scale = Screen.width / ViewWidth;
+            return new Vector3(Screen.width / 2f + (position.x - center.x) * scale, Screen.height / 2f + (position.z - center.z) * scale,
+                ViewHeight - position.y);
         }
 
         public Vector3 ScreenToWorldPoint(Vector3 position)
         {
-            return new Vector3(position.x, ViewHeight - position.z, position.y);
+            Vector3 center = ViewCenter();
+            float scale = Screen.width / ViewWidth;
+            return new Vector3(center.x + (position.x - Screen.width / 2f) / scale, ViewHeight - position.z,
+                center.z + (position.y - Screen.height / 2f) / scale);
         }
     }
 
