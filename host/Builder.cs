@@ -244,7 +244,8 @@ public static class Builder
                 return Prefab(prefabName).GetComponent(type);
             }
             bool gameType = IsGameType(type);
-            Component found = gameType ? FindInScene(type, root) : owner.GetComponent(type);
+            // A component type in the table gives the field a child of its own.
+            Component found = entry is Type ? null : gameType ? FindInScene(type, root) : owner.GetComponent(type);
             if (found != null)
             {
                 return found;

@@ -45,6 +45,9 @@ public static partial class Game
         t["GuiHeroMenu.activeHeroSkillSelectors"] = 1;
         t["GuiLobbyMenu.LobbySpawnItems"] = 3;
         t["GuiLobbyMenu.goOfflineMode"] = 1;
+        // The buff overview's two slots, one a buff.
+        t["SetBuffOverview.BuffOne"] = typeof(SetActiveBuff);
+        t["SetBuffOverview.BuffTwo"] = typeof(SetActiveBuff);
         // The forge's detail panel, which the forge tutorial lifts above its overlay.
         t["TutorialForge.PanelSelectedUpgrade"] = typeof(GuiUpgradeDetails);
         Builder.Shown.Add("TutorialForge.PanelSelectedUpgrade");

@@ -139,14 +139,17 @@ public class MenuJobTests
 
     /// <summary>
     /// The XP buff runs 6 s of the wall clock; a resume reloads the save without stacking it, and
-    /// the reload after its end expires it (the open overview then shows no buff).
+    /// the reload after its end expires it (the open overview then shows no buff); two buffs then
+    /// bought show in their own slots.
     /// </summary>
     [Fact]
     public void BuffBoughtForRubiesCountsDownAndExpires()
     {
         string output = HostRun.Run("wait 1\nclick GuiTopBar.OpenPotionShop\nwait 1\nclick GuiInappProduct.ActionPurchaseClicked\nwait 1\n"
             + "click GuiTopBar.OpenBuffOverview\nwait 1\nshow SetActiveBuff\nshow GuiTopBar\npause\nresume\nwait 1\nshow BuffController\n"
-            + "wait 7\npause\nresume\nwait 2\nshow BuffController\nshow SetBuffOverview", DonePrefs(), realtime: true);
+            + "wait 7\npause\nresume\nwait 2\nshow BuffController\nshow SetBuffOverview\nclick GuiTopBar.OpenPotionShop\nwait 1\n"
+            + "click GuiInappProduct#1.ActionPurchaseClicked\nclick GuiInappProduct#0.ActionPurchaseClicked\nclick GuiTopBar.OpenBuffOverview\nwait 1\n"
+            + "show SetActiveBuff#0\nshow SetActiveBuff#1", DonePrefs(), realtime: true);
         int expired = output.LastIndexOf("show BuffController");
 
         Assert.Contains("imageBuff = Potion_02_XP", output);
@@ -155,6 +158,7 @@ public class MenuJobTests
         Assert.Contains("_xpModifier = 1.5", output.Substring(0, expired));
         Assert.Contains("_xpModifier = 1\n", output.Substring(expired).Replace("\r", ""));
         Assert.Contains("BuffsInactive = active", output.Substring(expired));
+        Assert.Matches("BuffTwo:\\s+textBuffDuration = \"5\\ds\"\\s+imageBuff = Potion_02_Gold", output);
     }
 
     [Fact]
