@@ -79,11 +79,29 @@ public static partial class Game
         }
         Builder.Make("AnalyticsController", controllers.transform, typeof(AdjustIoController));
         GameObject menu = Builder.Make("MainCanvas", null, typeof(Canvas), typeof(GraphicRaycaster), typeof(MainUIController));
-        foreach (Type type in new[] { typeof(UIFeedbackController), typeof(TutorialUIDialog), typeof(TutorialBarTop), typeof(TutorialMainMenu),
-            typeof(TutorialLobby), typeof(TutorialHero), typeof(TutorialForge), typeof(SetLegionsUI), typeof(SetXPText), typeof(SetFacebookConnect),
-            typeof(GUILegionInfo), typeof(PlayTest), typeof(NetworkStats), typeof(NetworkSimUI) })
+        foreach (Type type in new[] { typeof(UIFeedbackController), typeof(TutorialUIDialog), typeof(SetLegionsUI), typeof(SetXPText),
+            typeof(SetFacebookConnect), typeof(GUILegionInfo), typeof(PlayTest), typeof(NetworkStats), typeof(NetworkSimUI) })
         {
             Builder.Make(type.Name, menu.transform, type);
+        }
+        // The screens with the views they hold: the menu tutorial's overlays, so each sets itself up
+        // for the current step as its screen opens, and the main screen's friend panel.
+        Type[][] screens =
+        {
+            Types(typeof(GuiTopBar), typeof(TutorialBarTop)), Types(typeof(GuiMainscreen), typeof(TutorialMainMenu), typeof(GuiFriendPanel)),
+            Types(typeof(GuiLobbyMenu), typeof(TutorialLobby)), Types(typeof(GuiHeroMenu), typeof(TutorialHero)),
+            Types(typeof(GuiForgeMenu), typeof(TutorialForge)),
+        };
+        string[] screenFields = { "PanelBarTop", "PanelMainScreen", "PanelLobbyScreen", "PanelHeroScreen", "PanelForgeScreen" };
+        for (int i = 0; i < screens.Length; i++)
+        {
+            GameObject screen = Builder.Make(screenFields[i], menu.transform, screens[i][0]);
+            foreach (Type view in screens[i].Skip(1))
+            {
+                Builder.Make(view.Name, screen.transform, typeof(RectTransform), view);
+            }
+            Builder.Table["MainUIController." + screenFields[i]] = screen;
+            screen.SetActive(false);
         }
         Builder.Make("Blur", menu.transform, typeof(BlurOptimized), typeof(BlurController));
         Builder.Make("LogoAnimationCanvas", null, typeof(Canvas), typeof(LogoAnimationCanvas));
@@ -230,13 +248,8 @@ public static partial class Game
              ""Filter"": [""All"", ""BuffXp"", ""BuffGold"", ""BuffAttack"", ""BuffDefense"", ""BuffSpeed"", ""BuffEnergy""]},
             {""ShopType"": ""Packages"", ""ListedIabCategories"": [""Pack"", ""Heroes""], ""Filter"": [""All"", ""InappHeroes""]}]");
         // Menu panels and their scripts
-        t["MainUIController.PanelMainScreen"] = typeof(GuiMainscreen);
-        t["MainUIController.PanelBarTop"] = typeof(GuiTopBar);
         t["MainUIController.Background"] = typeof(GuiBackground);
-        t["MainUIController.PanelLobbyScreen"] = typeof(GuiLobbyMenu);
         t["MainUIController.PanelTavernScreen"] = typeof(GuiTavernMenu);
-        t["MainUIController.PanelHeroScreen"] = typeof(GuiHeroMenu);
-        t["MainUIController.PanelForgeScreen"] = typeof(GuiForgeMenu);
         t["MainUIController.PanelShopScreen"] = typeof(GuiIabShop);
         t["MainUIController.PanelShopMenuScreen"] = typeof(GuiShopMenu);
         t["MainUIController.PanelOptionScreen"] = typeof(GuiOptionMenu);

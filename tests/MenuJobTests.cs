@@ -185,7 +185,8 @@ public class MenuJobTests
     }
 
     /// <summary>
-    /// The sign-in, the friends in the lobby, then the one-time reward at the next two starts.
+    /// The sign-in, the friends in the main screen's panel, one invited from there into the lobby,
+    /// then the one-time reward at the next two starts.
     /// </summary>
     [Fact]
     public void FacebookSignInNamesLoadsFriendsAndRewardsOnce()
@@ -194,13 +195,14 @@ public class MenuJobTests
         string profile = Path.Combine(Root(), "stubs/Services/Facebook/profile.sample.json");
         string output = HostRun.Run("wait 1\nclick GuiMainscreen.ActionOpenOptionMenu\nclick GuiOptionMenu.ActionFacebookConnect\nwait 2\n"
             + "show GuiTopBar\nclick GuiOptionMenu.ActionClose\nclick GuiMainscreen.ActionOpenTavernMenu\nwait 1\nclick GuiTavernMenu.ActionClose\n"
-            + "click GuiMainscreen.ActionOpenLobby\nwait 2\nshow Caption#0\nshow FriendsListItem#3\npause", prefs, profile);
+            + "wait 2\nclick FriendsListItem#0.OnInvitePlayer\nwait 2\nshow Caption#0\nshow Caption#1\nshow FriendsListItem#3\npause", prefs, profile);
         string second = HostRun.Run("wait 1\nshow GuiTopBar\nshow SetLegionsUI\npause", prefs, profile);
         string third = HostRun.Run("wait 1\nshow GuiTopBar", prefs, profile);
 
         Assert.DoesNotContain("\n! ", output);
         Assert.Contains("[Facebook] Logged in as Robin Sample", output);
         Assert.Contains("TextPlayerName = \"Robin\"", output);
+        Assert.Contains("textCaption = \"Caption.Invited\"", output);
         Assert.Contains("textCaption = \"Caption.Offline\"", output);
         Assert.Contains("friendName = \"Kim\"", output);
         Assert.Contains("RubyCountLabel = \"35\"", second);
