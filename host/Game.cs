@@ -112,7 +112,7 @@ public static partial class Game
         GameObject gameUI = Builder.Make("PanelGameUI", hud.transform, typeof(GuiGame));
         Builder.Table["GUIController.PanelGameUI"] = gameUI;
         foreach (Type type in new[] { typeof(GuiAnnouncer), typeof(UIBuffFeedback), typeof(UIDamageFeedback),
-            typeof(UIBuffCollectFeedback), typeof(XpWidget), typeof(PointsWidget), typeof(TutorialGameUI) })
+            typeof(UIBuffCollectFeedback), typeof(XpWidget), typeof(PointsWidget), typeof(TutorialGameUI), typeof(ShowHideVignetteHideInTrees) })
         {
             Builder.Make(type.Name, gameUI.transform, type);
         }

@@ -16,6 +16,13 @@ public static partial class Game
         t["PowerUp.buffs"] = new Json(@"[{""BuffType"": ""Attack"", ""buffValue"": 25}, {""BuffType"": ""Defense"", ""buffValue"": 25},
             {""BuffType"": ""Speed"", ""buffValue"": 25}, {""BuffType"": ""Energy"", ""buffValue"": 50}]");
         Builder.PrefabBuilders["PowerUp"] += go => go.AddComponent<Visibility>();
+        // The forest's vignette starts clear; it fades in while the army hides.
+        t["ShowHideVignetteHideInTrees.vignetteImage"] = (Func<Component, object>)(owner =>
+        {
+            UnityEngine.UI.Image image = Builder.Make("Vignette", owner.transform, typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>();
+            image.color = Color.clear;
+            return image;
+        });
         // Border collisions need a solid swarm body; its trigger neighbours still raise triggers.
         Builder.PrefabBuilders["Swarm"] += go => go.transform.Find("SwarmCenter/ColliderSize/WholeSwarm").GetComponent<SphereCollider>().isTrigger = false;
     }

@@ -299,7 +299,8 @@ public static class Script
         switch (value)
         {
             case Text text: return text ? "\"" + text.text + "\"" : null;
-            case Image image: return image ? (image.sprite ? image.sprite.name : "none") + " fill " + image.fillAmount.ToString("0.##", CultureInfo.InvariantCulture) : null;
+            case Image image: return image ? (image.sprite ? image.sprite.name : "none") + " fill " + image.fillAmount.ToString("0.##", CultureInfo.InvariantCulture)
+                + (image.color.a < 1f ? " alpha " + image.color.a.ToString("0.##", CultureInfo.InvariantCulture) : "") + (image.enabled ? "" : " disabled") : null;
             case GameObject go: return go ? (go.activeSelf ? "active" : "inactive") : null;
             case Toggle toggle: return toggle ? (toggle.isOn ? "on" : "off") : null;
             case Slider slider: return slider ? slider.value.ToString(CultureInfo.InvariantCulture) : null;

@@ -48,21 +48,23 @@ public class ObjectiveJobTests
     /// A three-legion army (nation level 8), larger than any bot at the start, hides in the forest
     /// north of the centre picking up free soldiers, holds a rune stone and then a camp long enough
     /// to outlast a bot's cooldown, and waits in the forest again beside the power-up point (0, 90),
-    /// which holds a power-up by then; it leaves 20 s before the end, so its buff has run out.
+    /// which holds a power-up by then; it leaves 20 s before the end, so its buff has run out. The
+    /// forest's vignette darkens the screen while it hides and is gone once it has left.
     /// </summary>
     [Fact]
     public void ThePlayerCollectsConquersTakesAPowerUpAndHides()
     {
         string levels = string.Concat(Enumerable.Repeat("click PlayTest.ActionLevelUpNation\n", 7));
-        string[] expected = { "play PickupSoldier", "play VikingHide", "play EnergyGain", "play TakePotion", "textBuffValue = \"+25%\"", "! no active UIActiveBuff" };
+        string[] expected = { "play PickupSoldier", "play VikingHide", "play EnergyGain", "play TakePotion", "textBuffValue = \"+25%\"", "! no active UIActiveBuff",
+            "vignetteImage = none fill 1 alpha 0.75" };
         string output = null;
         // The room's seed is the clock's, and now and then a strong bot kills the army or takes an
         // objective first: then the match is played again, up to three times.
         for (int i = 0; i < 3 && (output == null || !expected.All(output.Contains) || !Regex.IsMatch(output, CampThenSoldiers)); i++)
         {
             output = HostRun.Run("wait 1\n" + levels + Join.Replace("click GuiLobbyMenu.ActionJoin", "click UILobbySpawnItem#2.OnLegionButtonClicked\nclick GuiLobbyMenu.ActionJoin")
-                + Go(0, 100, 20) + Go(50, 50, 40) + Go(-50, 50, 40) + Go(0, 100, 60) + Go(40, 110, 20)
-                + "show UIBuffCollectFeedback\nshow UIActiveBuff", Prefs(), debug: true).Replace("\r", "");
+                + Go(0, 100, 20) + "show ShowHideVignetteHideInTrees\n" + Go(50, 50, 40) + Go(-50, 50, 40) + Go(0, 100, 60) + Go(40, 110, 20)
+                + "show UIBuffCollectFeedback\nshow UIActiveBuff\nshow ShowHideVignetteHideInTrees", Prefs(), debug: true).Replace("\r", "");
         }
 
         // Free soldiers, the forest, the rune stone's energy, the power-up's buff that runs out.
@@ -71,6 +73,7 @@ public class ObjectiveJobTests
             Assert.Contains(line, output);
         }
         Assert.Matches(CampThenSoldiers, output);
+        Assert.Contains("disabled", output.Substring(output.LastIndexOf("vignetteImage")));
     }
 
     /// <summary>
