@@ -90,14 +90,15 @@ public class MenuJobTests
 
     /// <summary>
     /// The active skill (the third selector): a passive one takes 60 s, and the game sets no
-    /// reminder for upgrades of 60 s or less.
+    /// reminder for upgrades of 60 s or less. A new player's hero has it from level 1, open to upgrade.
     /// </summary>
     [Fact]
     public void SkillUpgradeRunsAndIsSkippedForRubies()
     {
         string output = Run("click PlayTest.ActionAddGold\nclick GuiMainscreen.ActionOpenHeroMenu\nclick GuiHeroSkillSelector#2.ActionSelectSkill\n"
-            + "click GuiHeroMenu.ActionStartSkillUpgrade\nwait 2\nshow GuiHeroMenu\nclick GuiHeroMenu.ActionInstantSkillUpgrade\nshow GuiHeroMenu", debug: true);
+            + "show GuiHeroMenu\nclick GuiHeroMenu.ActionStartSkillUpgrade\nwait 2\nshow GuiHeroMenu\nclick GuiHeroMenu.ActionInstantSkillUpgrade\nshow GuiHeroMenu", debug: true);
 
+        Assert.Contains("SkillUpgradeAble = active", output.Substring(0, output.IndexOf("> click GuiHeroMenu.ActionStartSkillUpgrade")));
         Assert.Contains("[Notification] scheduled", output);
         Assert.Contains("textSkillAvailable = \"Upgrading\"", output);
         Assert.Contains("textSkillAvailable = \"Learned\"", output);
@@ -174,14 +175,21 @@ public class MenuJobTests
         Assert.Contains("LegionCountLabel = \"10/5\"", output);
     }
 
+    /// <summary>
+    /// The backend registers a new player, and logs them in at the next start with the same prefs.
+    /// </summary>
     [Fact]
     public void BackendRegistersAndGetsBalancingAndPush()
     {
-        string output = Run("click GuiMainscreen.ActionOpenOptionMenu\nwait 1");
+        string prefs = DonePrefs();
+        string output = HostRun.Run("wait 1\nclick GuiMainscreen.ActionOpenOptionMenu\nwait 1\npause", prefs);
+        string second = HostRun.Run("wait 1\nclick GuiMainscreen.ActionOpenOptionMenu\nwait 1", prefs);
 
         Assert.Contains("[Backend] UserRegistered", output);
         Assert.Contains("[Backend] BalancingValues", output);
         Assert.Contains("[Backend] UserPushActivated", output);
+        Assert.Contains("[Backend] UserLoggedIn", second);
+        Assert.Contains("[Backend] UserPushActivated", second);
     }
 
     /// <summary>
