@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 
 /// <summary>
 /// Runs the host as a user does, with a script of commands, and gives back what it printed.
@@ -14,6 +15,15 @@ public static class HostRun
     public static string NewPrefs()
     {
         return Path.Combine(Path.GetTempPath(), "host-test-" + Guid.NewGuid().ToString("N") + ".json");
+    }
+
+    /// <summary>
+    /// Taps battlefield point (x, y) once a second for that many seconds: the army heads there
+    /// and, once it stands on it, the tap lands on the army and stops it.
+    /// </summary>
+    public static string Go(int x, int y, int seconds)
+    {
+        return string.Concat(Enumerable.Repeat("tap " + x + " " + y + "\nwait 1\n", seconds));
     }
 
     public static string Run(string script, string prefs = null, string profile = null, bool debug = false, bool realtime = false)

@@ -39,11 +39,6 @@ public class ObjectiveJobTests
         Assert.Contains("heroAbilityCooldown = 15", match);
     }
 
-    static string Go(int x, int y, int seconds)
-    {
-        return string.Concat(Enumerable.Repeat("tap " + x + " " + y + "\nwait 1\n", seconds));
-    }
-
     /// <summary>
     /// A three-legion army (nation level 8), larger than any bot at the start, hides in the forest
     /// north of the centre picking up free soldiers, holds a rune stone and then a camp long enough
@@ -63,7 +58,7 @@ public class ObjectiveJobTests
         for (int i = 0; i < 3 && (output == null || !expected.All(output.Contains) || !Regex.IsMatch(output, CampThenSoldiers)); i++)
         {
             output = HostRun.Run("wait 1\n" + levels + Join.Replace("click GuiLobbyMenu.ActionJoin", "click UILobbySpawnItem#2.OnLegionButtonClicked\nclick GuiLobbyMenu.ActionJoin")
-                + Go(0, 100, 20) + "show ShowHideVignetteHideInTrees\n" + Go(50, 50, 40) + Go(-50, 50, 40) + Go(0, 100, 60) + Go(40, 110, 20)
+                + HostRun.Go(0, 100, 20) + "show ShowHideVignetteHideInTrees\n" + HostRun.Go(50, 50, 40) + HostRun.Go(-50, 50, 40) + HostRun.Go(0, 100, 60) + HostRun.Go(40, 110, 20)
                 + "show UIBuffCollectFeedback\nshow UIActiveBuff\nshow ShowHideVignetteHideInTrees", Prefs(), debug: true).Replace("\r", "");
         }
 
@@ -105,7 +100,7 @@ public class ObjectiveJobTests
     {
         string prefs = Prefs(", \"Vikings\": {\"Level\": 8, \"XP\": 2290, \"CurrentHero\": 100, \"Heros\": [{\"ID\": 100, \"Ownership\": 0, \"Locked\": 1, \"Lv\": 1, \"XP\": 35}]}");
         string output = HostRun.Run("wait 1\n" + Join.Replace("click GuiLobbyMenu.ActionJoin", "click UILobbySpawnItem#2.OnLegionButtonClicked\nclick GuiLobbyMenu.ActionJoin")
-            + Go(0, 100, 15) + Go(50, 50, 15) + "click LeaderboardController.TimeIsUp\nwait 9\n"
+            + HostRun.Go(0, 100, 15) + HostRun.Go(50, 50, 15) + "click LeaderboardController.TimeIsUp\nwait 9\n"
             + "show UILevelUpNation\nclick UILevelUpNation.ActionClose\nwait 8\nshow UILevelUpHero\nclick UILevelUpHero.ActionClose\nwait 5\n"
             + "show GameController\nshow GuiGameResult\nclick GuiGameResult.ActionClose\nwait 1\nshow Valkyrie.LeaderboardItemData#0", prefs);
 

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using System.Text;
 using Xunit;
 
@@ -29,8 +28,8 @@ public class TutorialJobTests
         }
         // The energy hint, then the rune stone, the bot close-up and the arrows, the forest; the
         // player stops an army by tapping it where it stands.
-        first.Append("show GUIHintPanel\nclick GUIHintPanel.CloseHint\nwait 2\nshow GuiMission\n").Append(Steer("50 50"))
-            .Append("wait 5\nshow GuiMission\n" + Close + "wait 1\n" + Close + "wait 6\n" + Close + "wait 1\n" + Close).Append(Steer("0 100"))
+        first.Append("show GUIHintPanel\nclick GUIHintPanel.CloseHint\nwait 2\nshow GuiMission\n").Append(HostRun.Go(50, 50, 15))
+            .Append("wait 5\nshow GuiMission\n" + Close + "wait 1\n" + Close + "wait 6\n" + Close + "wait 1\n" + Close).Append(HostRun.Go(0, 100, 15))
             .Append("wait 5\nshow GuiMission\n" + Close + "wait 1\n" + Close + "wait 8\nclick GuiGameResult.ActionClose\nwait 5\nshow MainUIController\n");
         // Step 1: the forge's range upgrade, then the second match's range attack missions.
         first.Append(Close + "click GuiMainscreen.ActionOpenForgeMenu\nwait 1\n" + Close
@@ -68,14 +67,5 @@ public class TutorialJobTests
         string restart = HostRun.Run("wait 3\nshow MainUIController", prefs);
         Assert.Contains("currentGameScreen = MainScreen", restart);
         Assert.DoesNotContain("TutorialStarted", restart);
-    }
-
-    /// <summary>
-    /// Taps that point once a second: the army heads there and, once it stands on it, the tap
-    /// lands on the army and stops it.
-    /// </summary>
-    static string Steer(string point)
-    {
-        return string.Concat(Enumerable.Repeat("tap " + point + "\nwait 1\n", 15));
     }
 }
