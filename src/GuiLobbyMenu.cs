@@ -303,7 +303,7 @@ public class GuiLobbyMenu : MonoBehaviour
 		TextPlayersInRoom.text = ScriptLocalization.Get("Lobby.Room").Replace("[player]", "0 / 8");
 		
 		ButtonJoinMatch.GetComponent<Button>().interactable = false;
-		ButtonJoinMatch.GetComponentInChildren<Text>().text = ScriptLocalization.Get("Lobby.Search");
+		ButtonJoinMatch.GetComponentInChildren<Text>(true).text = ScriptLocalization.Get("Lobby.Search");
 	}
 	
 	private void HandleOnUpdatePlayersInRoom(PhotonPlayer[] players)
@@ -575,7 +575,7 @@ public class GuiLobbyMenu : MonoBehaviour
 			MainUIController.Instance.HideWaitingSpinner();
 			
 			ButtonJoinMatch.GetComponent<Button>().interactable = true;
-			ButtonJoinMatch.GetComponentInChildren<Text>().text = ScriptLocalization.Get("Button.Join");
+			ButtonJoinMatch.GetComponentInChildren<Text>(true).text = ScriptLocalization.Get("Button.Join");
 			
 			string caption = ScriptLocalization.Get("Lobby.Room");
 			string newCaption = caption.Replace("[player]", PhotonNetwork.room.playerCount + " / " + NetworkController.Instance.GetMaxPlayerInRoom() + " ");

@@ -120,13 +120,19 @@ public class MenuJobTests
     }
 
     [Fact]
-    public void LegionsRefillUpToTheLimit()
+    public void LegionsRefillUpToTheLimitAndOnceSpentAreBoughtInTheLobby()
     {
-        string output = Run("click LegionController.RemoveLegion 3\nshow SetLegionsUI\nclick LegionController.TestStart1H15MAgo\nwait 3\nshow SetLegionsUI");
+        string output = Run("click LegionController.RemoveLegion 3\nshow SetLegionsUI\nclick LegionController.TestStart1H15MAgo\nwait 3\nshow SetLegionsUI\n"
+            + "click LegionController.RemoveLegion 4\nclick GuiMainscreen.ActionOpenLobby\nwait 2\nshow GuiLobbyMenu\nclick GuiLobbyMenu.ActionOpenLegionShop\nwait 1\n"
+            + "click GuiInappProduct#0.ActionPurchaseClicked\nwait 1\nclick UIFeedbackController.CloseAllFeedbackScreens\nclick GuiIabShop.ActionClose\nwait 1\n"
+            + "click GuiMainscreen.ActionOpenLobby\nwait 2\nshow GuiLobbyMenu\nclick GuiLobbyMenu.ActionJoinGame\nwait 12\nshow MainUIController");
 
         Assert.Contains("LegionCountLabel = \"2/5\"", output);
         Assert.Contains("LegionCountLabel = \"4/5\"", output);
         Assert.Contains("[Notification] scheduled", output);
+        Assert.Matches("Players: 1 / 8 \"\\s+ButtonJoinMatch = inactive\\s+ButtonLegionShop = active", output);
+        Assert.Matches("ButtonJoinMatch = active\\s+ButtonLegionShop = inactive", output);
+        Assert.Contains("currentGameScreen = Battle", output);
     }
 
     [Fact]
