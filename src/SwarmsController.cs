@@ -96,7 +96,7 @@ public class SwarmsController : MonoBehaviour {
         if (swarm1.GetGroupId() == swarm2.GetGroupId()) {
             return;
         }
-        if (swarm1.CurrentSubSwarmState == SwarmController.SubSwarmState.Collided || swarm2.CurrentSubSwarmState == SwarmController.SubSwarmState.Collided) {
+        if (swarm1.CurrentSubSwarmState == SwarmController.SubSwarmState.Invincible || swarm2.CurrentSubSwarmState == SwarmController.SubSwarmState.Invincible) {
             return;
         }
 

@@ -101,7 +101,9 @@ public class BattleJobTests
     [Fact]
     public void ASmallArmyChargingTheEnemyLosesItsFightsAndTheKilledPlayerContinues()
     {
-        string charge = string.Concat(Enumerable.Repeat("tap SwarmController#1\nwait 0.4\n", 150));
+        // Most charges end within 100 taps, but an army can follow the enemy for a minute or more
+        // between fights (the slowest one seen died at tap 197), so the charge goes on well past it.
+        string charge = string.Concat(Enumerable.Repeat("tap SwarmController#1\nwait 0.4\n", 450));
         string output = HostRun.Run(Match + charge + "show GUIController\nclick GuiGameRespawn.ActionOnContinueClick\nwait 8\n"
             + "show GUIController\nshow SwarmGroupController", Returning(), debug: true);
 
@@ -165,4 +167,25 @@ public class BattleFightJobTests
         Assert.Equal(0, botGroup.GetSwarmCount());
     }
 
+    /// <summary>
+    /// Armies that touch (SwarmsController.StartSwarmCollision) fight, unless one is invincible,
+    /// as a respawned or just beaten army is for a while.
+    /// </summary>
+    [Fact]
+    public void AnInvincibleArmyTakesNoFightFromTheEnemyItTouches()
+    {
+        SwarmGroupController group = StartMatch();
+        SwarmController player = group.GetSwarms()[0];
+        SwarmController bot = SwarmsController.Instance.GetAllSwarmGroups().First(g => g != group).GetSwarms()[0];
+        player.BoidCount = 5;
+        bot.BoidCount = 40;
+
+        player.SetInvincible(10);
+        SwarmsController.Instance.StartSwarmCollision(player.GetComponentInChildren<SwarmCollider>(), bot.GetComponentInChildren<SwarmCollider>());
+        Assert.Equal(5, player.GetCurrentBoidCount());
+
+        player.CurrentSubSwarmState = SwarmController.SubSwarmState.Normal;
+        SwarmsController.Instance.StartSwarmCollision(player.GetComponentInChildren<SwarmCollider>(), bot.GetComponentInChildren<SwarmCollider>());
+        Assert.True(player.GetCurrentBoidCount() < 5);
+    }
 }

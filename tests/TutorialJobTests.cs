@@ -15,14 +15,15 @@ public class TutorialJobTests
     public void TutorialRunsFromFirstLaunchToTheMainScreen()
     {
         // First match: dialogs 1-2, move 3 times, collect soldiers, meet the bot each dialog sends
-        // the player to, split, then fight the three bots at the bots' spawn points in turn.
+        // the player to, split, then fight the three bots at the bots' spawn points in turn (the
+        // slowest match seen needed 21 rounds; once dialog 7 is closed the rest do nothing).
         StringBuilder first = new StringBuilder("wait 6\n" + Close + Close + "tap 60 -60\nwait 1\ntap 40 -40\nwait 1\n");
         for (int i = 0; i < 8; i++)
         {
             first.Append("tap -50 -50\nwait 3\n" + Close);
         }
         string[] spawnPoints = { "110 0", "0 110", "-110 0", "0 -110" };
-        for (int i = 0; i < 20; i++)
+        for (int i = 0; i < 36; i++)
         {
             first.Append("tap " + spawnPoints[i % 4] + "\nwait 4\n" + Close + "click GuiGame.ActionSplitClick\n");
         }
