@@ -102,7 +102,7 @@ public class BattleJobTests
     public void ASmallArmyChargingTheEnemyLosesItsFightsAndTheKilledPlayerContinues()
     {
         // Most charges end within 100 taps, but an army can follow the enemy for a minute or more
-        // between fights (the slowest one seen died at tap 197), so the charge goes on well past it.
+        // between fights (the slowest one seen died at tap 272), so the charge goes on well past it.
         string charge = string.Concat(Enumerable.Repeat("tap SwarmController#1\nwait 0.4\n", 450));
         string output = HostRun.Run(Match + charge + "show GUIController\nclick GuiGameRespawn.ActionOnContinueClick\nwait 8\n"
             + "show GUIController\nshow SwarmGroupController", Returning(), debug: true);

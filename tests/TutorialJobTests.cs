@@ -16,7 +16,7 @@ public class TutorialJobTests
     {
         // First match: dialogs 1-2, move 3 times, collect soldiers, meet the bot each dialog sends
         // the player to, split, then fight the three bots at the bots' spawn points in turn (the
-        // slowest match seen needed 21 rounds; once dialog 7 is closed the rest do nothing).
+        // slowest match seen needed 22 rounds; once dialog 7 is closed the rest do nothing).
         StringBuilder first = new StringBuilder("wait 6\n" + Close + Close + "tap 60 -60\nwait 1\ntap 40 -40\nwait 1\n");
         for (int i = 0; i < 8; i++)
         {
