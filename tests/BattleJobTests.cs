@@ -177,15 +177,17 @@ public class BattleFightJobTests
         SwarmGroupController group = StartMatch();
         SwarmController player = group.GetSwarms()[0];
         SwarmController bot = SwarmsController.Instance.GetAllSwarmGroups().First(g => g != group).GetSwarms()[0];
+        SwarmCollider playerCollider = player.GetComponentInChildren<SwarmCollider>();
+        SwarmCollider botCollider = bot.GetComponentInChildren<SwarmCollider>();
         player.BoidCount = 5;
         bot.BoidCount = 40;
 
         player.SetInvincible(10);
-        SwarmsController.Instance.StartSwarmCollision(player.GetComponentInChildren<SwarmCollider>(), bot.GetComponentInChildren<SwarmCollider>());
+        SwarmsController.Instance.StartSwarmCollision(playerCollider, botCollider);
         Assert.Equal(5, player.GetCurrentBoidCount());
 
         player.CurrentSubSwarmState = SwarmController.SubSwarmState.Normal;
-        SwarmsController.Instance.StartSwarmCollision(player.GetComponentInChildren<SwarmCollider>(), bot.GetComponentInChildren<SwarmCollider>());
+        SwarmsController.Instance.StartSwarmCollision(playerCollider, botCollider);
         Assert.True(player.GetCurrentBoidCount() < 5);
     }
 }
