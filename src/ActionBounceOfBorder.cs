@@ -141,7 +141,7 @@ public class ActionBounceOfBorder : Action {
 							break;
 						case RelativePosition.Left:
 						case RelativePosition.Right:
-							direction = (enemyPos.z > playerPos.z) ? Vector3.forward : Vector3.back;
+							direction = (enemyPos.z > playerPos.z) ? Vector3.back : Vector3.forward;
 							break;
 						default: { // smallest distance to closer corner wins
 								var disTop = GetEdgeDistance(playerPos, Border.TopLeft);
@@ -188,7 +188,7 @@ public class ActionBounceOfBorder : Action {
 					switch (enemyRelative) {
 						case ActionBounceOfBorder.RelativePosition.Left:
 							direction = Vector3.back;
-							direction.x = drift;
+							direction.x = -drift;
 							break;
 						case ActionBounceOfBorder.RelativePosition.Bottom:
 							direction = Vector3.left;
@@ -197,7 +197,7 @@ public class ActionBounceOfBorder : Action {
 						default: { // random, close to bouce like real bounce
 								if (UnityEngine.Random.value >= 0.5f) {
 									direction = Vector3.back;
-									direction.x = drift;
+									direction.x = -drift;
 								}
 								else {
 									direction = Vector3.left;
@@ -214,7 +214,7 @@ public class ActionBounceOfBorder : Action {
 					switch (enemyRelative) {
 						case ActionBounceOfBorder.RelativePosition.Top:
 							direction = Vector3.left;
-							direction.x = -drift;
+							direction.z = drift;
 							break;
 						case ActionBounceOfBorder.RelativePosition.Left:
 							direction = Vector3.forward;
@@ -223,7 +223,7 @@ public class ActionBounceOfBorder : Action {
 						default: { // random, close to bouce like real bounce
 								if (UnityEngine.Random.value >= 0.5f) {
 									direction = Vector3.left;
-									direction.x = -drift;
+									direction.z = drift;
 								}
 								else {
 									direction = Vector3.forward;
@@ -240,20 +240,20 @@ public class ActionBounceOfBorder : Action {
 					switch (enemyRelative) {
 						case ActionBounceOfBorder.RelativePosition.Right:
 							direction = Vector3.forward;
-							direction.x = -drift;
+							direction.x = drift;
 							break;
 						case ActionBounceOfBorder.RelativePosition.Top:
 							direction = Vector3.right;
-							direction.z = -drift;
+							direction.z = drift;
 							break;
 						default: { // random, close to bouce like real bounce
 								if (UnityEngine.Random.value >= 0.5f) {
 									direction = Vector3.forward;
-									direction.x = -drift;
+									direction.x = drift;
 								}
 								else {
 									direction = Vector3.right;
-									direction.z = -drift;
+									direction.z = drift;
 								}
 
 								break;
@@ -280,7 +280,7 @@ public class ActionBounceOfBorder : Action {
 		if (SimpleReflect || AttackerSwarm.Value == null || !AttackerSwarm.Value.IsAlive()) {
 			// Reflects the offset from the group center. The normal needs unit length for a mirror
 			// without scaling.
-			MovementTargetPoint.Value = Vector3.Reflect(flightDir, CollisionBorderNormal.Value);
+			MovementTargetPoint.Value = swarmPosition + Vector3.Reflect(flightDir, CollisionBorderNormal.Value);
 			return TaskStatus.Success;
 		}
 		else {
