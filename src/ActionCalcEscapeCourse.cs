@@ -46,7 +46,7 @@ public class ActionCalcEscapeCourse : Action {
 		// With no dangerous enemies, escapeDirection keeps the value stored in the field from the
 		// previous run.
 		if (dangerousEnemies.Count > 0) {
-			AttackerSwarm = dangerousEnemies[0].Swarm;
+			AttackerSwarm.Value = dangerousEnemies[0].Swarm;
 			// Unit directions away from each threat are summed and normalized. Threats due west
 			// and due south give a northeast escape.
 			if (dangerousEnemies.Count > 1) {
@@ -88,7 +88,7 @@ public class ActionCalcEscapeCourse : Action {
 			if (Vector2.Distance(swarmPosition2D, intersection2D) <= wholeGroupRadius*1.05) {// close to wall bounce
 				movementVector = escapePoint3D - swarmPosition3D;
 				if (SimpleReflect) {
-					escapePoint3D = Vector3.Reflect(movementVector, borderCollisionNormal);
+					escapePoint3D = swarmPosition3D + Vector3.Reflect(movementVector, borderCollisionNormal);
 				}
 				else {
 					escapePoint3D = ActionBounceOfBorder.BouceOfMapBounds(this.SwarmGroupController.Value, AttackerSwarm.Value, borderCollisionNormal);
