@@ -22,12 +22,12 @@ public class ActionChooseStrategy : Action {
 		// Strategy is left as it was.
 		if (this.SwarmGroupController.Value.CurrentSwarmEnergy.IsInNoEnergyState ||
 			!this.SwarmGroupController.Value.CurrentSwarmEnergy.IsEnergyAboveGivenPercentage(LowEnergyPercentage)) {
-			Strategy = (int) StrategyEnums.Defense;
+			Strategy.Value = (int) StrategyEnums.Defense;
 			return TaskStatus.Success;
 		}
 		else {
 			if (this.SwarmGroupController.Value.GetGroupStrength() < WeakGroupStrength) {
-				Strategy = (int) StrategyEnums.Attack;
+				Strategy.Value = (int) StrategyEnums.Attack;
 				return TaskStatus.Success;
 			}
 			else {
