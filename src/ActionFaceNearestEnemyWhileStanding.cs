@@ -22,15 +22,15 @@ public class ActionFaceNearestEnemyWhileStanding : Action {
 			return TaskStatus.Failure;
 		}
 
-		// The offset is half the group radius. It multiplies a vector that is not normalized, so
-		// the facing point moves further out as the enemy gets further away.
+		// The offset is half the group radius. It multiplies a normalized vector, so
+		// the facing point stays at the same distance whatever the enemy's distance.
 		aimPointOffset = this.AiVision.Value.GetGroupRadius() * 0.5f;
 		currentlyFacingEnemy = this.AiVision.Value.GetClosestEnemySwarmInSight();
 		if (currentlyFacingEnemy != null) {
 			groupCenter = this.SwarmGroupController.Value.GetGroupCenter();
-			// This points from the enemy to the group, so the facing point lies on the group's
-			// side, away from the enemy.
-			var groupToEnemyDirection = groupCenter - currentlyFacingEnemy.Swarm.GetSwarmPosition();
+			// This points from the group to the enemy, so the facing point lies on the enemy's
+			// side, just ahead of the group.
+			var groupToEnemyDirection = (currentlyFacingEnemy.Swarm.GetSwarmPosition() - groupCenter).normalized;
 			var newFacingPoint = groupCenter + (groupToEnemyDirection) * aimPointOffset;
 			// Moves only when the point changes, so the same order is not reissued on every tick.
 			if (newFacingPoint != facingPoint) {
