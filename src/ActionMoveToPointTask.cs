@@ -14,6 +14,12 @@ public class ActionMoveToPointTask : BehaviorDesigner.Runtime.Tasks.Action {
 
   private Vector3 moveOrderPoint;
 
+  private bool moveOrderSent;
+
+  public override void OnStart() {
+    moveOrderSent = false;
+  }
+
   public override TaskStatus OnUpdate() {
     if (SwarmGroupController == null) {
       return TaskStatus.Failure;
@@ -26,7 +32,8 @@ public class ActionMoveToPointTask : BehaviorDesigner.Runtime.Tasks.Action {
 
     // The order is resent only when the shared point changes, so a moving target re-issues one
     // order per change, not one per tick.
-    if (moveOrderPoint != MovementTargetPoint.Value) {
+    if (!moveOrderSent || moveOrderPoint != MovementTargetPoint.Value) {
+      moveOrderSent = true;
       moveOrderPoint = MovementTargetPoint.Value;
       SwarmGroupController.Value.MoveToPoint(MovementTargetPoint.Value);
     }
