@@ -10,7 +10,7 @@ public class ActionSetMostDangerousEnemy : BehaviorDesigner.Runtime.Tasks.Action
 
   public override TaskStatus OnUpdate() {
     //has AI vision ?
-    if (AiVision == null) {
+    if (AiVision == null || AiVision.Value == null) {
       return TaskStatus.Failure;
     }
 
