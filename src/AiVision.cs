@@ -186,8 +186,9 @@ public class AiVision : MonoBehaviour
     {
         for (int i = 0; i < aiVisibilities.Length; i++)
         {
-            // Maps index i across the range 1 to 10 onto the min and max visibility.
-            aiVisibilities[i] = Helpers.FXLinear(i, 1, 10, visibilityRanges.x, visibilityRanges.y);
+            // Maps group strength i (0 to 9) as i + 1 across the range 1 to 10 onto the min and
+            // max visibility.
+            aiVisibilities[i] = Helpers.FXLinear(i + 1, 1, 10, visibilityRanges.x, visibilityRanges.y);
         }
     }
 
@@ -276,8 +277,8 @@ public class AiVision : MonoBehaviour
     /// <param name="newGroupStrength">New group strength.</param>
     private void OnSwarmGroupStrengthChanged(int newGroupStrength)
     {
-        // Only the trigger radius is updated here. The zones that GetVisibilityRange returns are
-        // rebuilt only in Init and OnDrawGizmos.
+        // The zones are rebuilt first, so the trigger radius uses the new strength.
+        UpdateAiVisionZones();
         sphereCollider.radius = GetVisibilityRange();
     }
 
