@@ -182,19 +182,19 @@ public class ArmyMovementAudio : MonoBehaviour
         }
 
         // sound growl louder and longer after moveorder
-        DOTween.Kill("VolumeChange");
+        DOTween.Kill(this);
         // Rises from 0.5 to 1 over 2 seconds, then VolumeRiseTweenDone falls back to 0.5 over 2
         // seconds, leaving the loop at half volume while the group moves.
         DOTween.To(SetVolume, 0.5f, 1.0f, 2.0f)
             .OnComplete(VolumeRiseTweenDone)
-            .SetId("VolumeChange");
+            .SetId(this);
     }
 
     private void VolumeRiseTweenDone()
     {
-        DOTween.Kill("VolumeChange");
+        DOTween.Kill(this);
         DOTween.To(SetVolume, 1.0f, 0.5f, 2.0f)
-            .SetId("VolumeChange");
+            .SetId(this);
     }
 
     private void OnWholeSwarmGroupStopped(int ownerId)
@@ -210,13 +210,13 @@ public class ArmyMovementAudio : MonoBehaviour
         // run at the same time as a swell.
         DOTween.To(SetVolume, audioSource.volume, 0.5f, 0.5f)
             .OnComplete(VolumeArmyStopDone)
-            .SetId("VolumeChange");
+            .SetId(this);
     }
 
     private void VolumeArmyStopDone()
     {
         // Stopping the loop here means the next move order restarts the clip from the beginning.
-        DOTween.Kill("VolumeChange");
+        DOTween.Kill(this);
         audioSource.Stop();
     }
 
@@ -257,8 +257,8 @@ public class ArmyMovementAudio : MonoBehaviour
     {
         // Only one pitch blend runs at a time; a new blend starts from the current pitch, so a
         // blend cut off halfway does not jump.
-        DOTween.Kill("BlendPitch");
-        DOTween.To(SetPitch, audioSource.pitch, newPitch, time).SetId("BlendPitch");
+        DOTween.Kill(audioSource);
+        DOTween.To(SetPitch, audioSource.pitch, newPitch, time).SetId(audioSource);
     }
 
     private void SetPitch(float pitch)
