@@ -143,6 +143,9 @@ public class AudioController : Audio
     private GameMusic currentMusic;
     private Coroutine blendMusicCoroutine;
     private Coroutine smoothSwitchAudioClipOnSourceCoroutine;
+    private AudioSource smoothSwitchTempSource;
+    private AudioSource smoothSwitchBlendInSource;
+    private float smoothSwitchTargetVolume;
 
     #endregion Fields
 
@@ -295,6 +298,8 @@ public class AudioController : Audio
             return;
 
         var soundEffect = GetSoundEffectFromClipAndGroupInfo("Music", type, audioSource.clip);
+        if (soundEffect == null)
+            return;
 
         audioSource.volume = Mathf.Clamp(soundEffect.VolumeScale, 0f, 1f);
     }
@@ -459,6 +464,13 @@ public class AudioController : Audio
             return;
         }
 
+        if (smoothSwitchAudioClipOnSourceCoroutine != null && smoothSwitchTempSource != null)
+        {
+            StopCoroutine(smoothSwitchAudioClipOnSourceCoroutine);
+            smoothSwitchBlendInSource.volume = smoothSwitchTargetVolume;
+            Destroy(smoothSwitchTempSource.gameObject);
+        }
+
         // A stopped source just gets the clip assigned; it doesn't start playing.
         if (!source.isPlaying)
         {
@@ -474,6 +486,9 @@ public class AudioController : Audio
         tempSource.volume = source.volume;
         tempSource.pitch = source.pitch;
         tempSource.outputAudioMixerGroup = source.outputAudioMixerGroup;
+        smoothSwitchTempSource = tempSource;
+        smoothSwitchBlendInSource = source;
+        smoothSwitchTargetVolume = tempSource.volume;
 
         // Parented to this persistent object so the fading source survives a scene load until it
         // is destroyed.
@@ -486,7 +501,7 @@ public class AudioController : Audio
         source.pitch = 1f;
         source.Play();
 
-        StartCoroutine(BlendAudioSourcesInOut(tempSource, source, true));
+        smoothSwitchAudioClipOnSourceCoroutine = StartCoroutine(BlendAudioSourcesInOut(tempSource, source, true));
     }
 
     /// <summary>
