@@ -57,7 +57,7 @@ public class BlurController : MonoBehaviour
             }
             else
             {
-                blurTween = DOTween.To(() => blurTempSize, SetBlur, 0.0f, 1.0f).OnComplete(DisableBlurEffect);
+                blurTween = DOTween.To(() => blurEffect.blurSize / 2, SetBlur, 0.0f, 1.0f).OnComplete(DisableBlurEffect);
             }
         }
     }
