@@ -270,6 +270,12 @@ public class Boid : MonoBehaviour
 
             if (parentToSwarm)
             {
+                if (newParent != null)
+                {
+                    moveToPosition = newParent.position;
+                    moveToPosition.y = 3f;
+                }
+
                 myTransform.position = moveToPosition;
             }
             else
