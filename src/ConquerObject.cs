@@ -223,7 +223,7 @@ public class ConquerObject : Photon.MonoBehaviour
             SetFxConquering(false);
         }
         SetConquerProgress(0f);
-        CheckConquer();
+        CheckConquer(true);
     }
 
 
