@@ -10,7 +10,7 @@ using static Enums;
 public class GUIController : Photon.MonoBehaviour
 {
     /// <summary>
-    /// Set in Awake and cleared in OnDisable, so callers can see null while this object is
+    /// Set in Awake and OnEnable and cleared in OnDisable, so callers can see null while this object is
     /// disabled.
     /// </summary>
     public static GUIController Instance;
@@ -400,6 +400,7 @@ public class GUIController : Photon.MonoBehaviour
 
     void OnEnable()
     {
+        Instance = this;
         SwarmGroupController.OnFocusOnDeathPosition += HandleOnFocusOnDeathPosition;
         SwarmGroupController.OnPlayerKilled += HandleOnPlayerKilled;
         LeaderboardController.OnRoundFinished += HandleOnRoundFinished;

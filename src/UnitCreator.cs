@@ -181,6 +181,10 @@ public class UnitCreator : Photon.MonoBehaviour {
     Instance = this;
   }
 
+  private void OnEnable() {
+    Instance = this;
+  }
+
   private void OnDisable() {
     Instance = null;
   }
