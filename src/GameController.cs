@@ -182,8 +182,9 @@ public class GameController : Photon.MonoBehaviour
 		}
 
 		int rank = CurrentRank;
-		// Ranks are 1-based and index the table directly without clamping, unlike CalcRankXp.
-		rewardedGold += Balancing.Instance.BonusGoldForRank [rank - 1];
+		// Ranks are 1-based; ranks past the end of the table use the last entry, as in CalcRankXp.
+		int clampedRank = Mathf.Clamp (rank - 1, 0, Balancing.Instance.BonusGoldForRank.Count - 1);
+		rewardedGold += Balancing.Instance.BonusGoldForRank [clampedRank];
 
 		if (rank == 1) {
 			rewardedGold += Balancing.Instance.BonusGoldForWin;
