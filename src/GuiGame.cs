@@ -244,6 +244,8 @@ public class GuiGame : MonoBehaviour
             // and nothing reactivates it here.
             if (!active && reenable && cooldownTime > 0)
             {
+                splitButtonTween.Kill();
+
                 splitCooldown = cooldownTime;
 
                 ButtonSplitt.targetGraphic.color = (Color)coolDownColor;
@@ -290,6 +292,7 @@ public class GuiGame : MonoBehaviour
 
                 ButtonRangeAttack.targetGraphic.color = (Color)coolDownColor;
 
+                rangeAttackButtonTween.Kill();
                 rangeAttackButtonTween = DOTween.To(
                     SetRangeAttackButtonFillAmount,
                     0.0f, // start value
@@ -329,6 +332,7 @@ public class GuiGame : MonoBehaviour
 
                 ButtonHeroAbility.targetGraphic.color = (Color)coolDownColor;
 
+                heroButtonTween.Kill();
                 heroButtonTween = DOTween.To(
                     SetHeroAbilityButtonFillAmount,
                     0.0f, // start value
