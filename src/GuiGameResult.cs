@@ -177,7 +177,8 @@ public class GuiGameResult : MonoBehaviour
 
     var rewardLevel = RewardLevel.none;
 
-    // Uses gameCanceled from the previous enable, since the new value is only read further down.
+    // Reads gameCanceled for this game before the reward level is worked out.
+    this.gameCanceled = GameController.Instance.GameCanceled;
     if (!this.gameCanceled)
     {
       // Half reward needs both a minimum time and minimum points; full reward needs only the
@@ -196,8 +197,6 @@ public class GuiGameResult : MonoBehaviour
     Player.Instance.SetRewardLevel(rewardLevel);
 
     GameController.Instance.SetPlayerRank(LeaderboardController.Instance.CalcCurrentPlayerRank());
-    // A cancelled game reports rank 0 to OnGameResultKnown.
-    this.gameCanceled = GameController.Instance.GameCanceled;
 
     ResetScreen();
 
