@@ -107,9 +107,9 @@ public class GuiHeroMenu : MonoBehaviour
 
 	private void HandleOnHeroValuesChanged(Hero hero)
 	{
-		// Reads selectedHero without a null check. It relies on InitScreen having already selected
-		// a hero when OnEnable runs.
-		if (selectedHero.Id == hero.Id) {
+		// Does nothing while no hero is selected, which happens when InitScreen found no hero to
+		// select.
+		if (selectedHero != null && selectedHero.Id == hero.Id) {
 			SetSelectedHero(hero);
 		}
 	}
