@@ -40,6 +40,7 @@ public class Hero  {
         clone.currentXp = currentXp;
         clone.requiredXp = requiredXp;
         clone.maxLevel = maxLevel;
+        clone.requiredLevelXp = requiredLevelXp;
 
         Dictionary<int, HeroSkill> skillClones = new Dictionary<int, HeroSkill>();
         foreach (HeroSkill skill in heroSkills.Values) {
@@ -202,11 +203,14 @@ public class Hero  {
     }
 
     /// <summary>
-    /// If the required XP is 0, the float division gives infinity or NaN. The clamp turns infinity
-    /// into 1.
+    /// A required XP of 0, a level outside the table, shows as full.
     /// </summary>
     public float GetLevelProgress() {
-        return Mathf.Clamp((float) CurrentXp / (float) GetRequiredXpForLevel(level), 0f, 1f);
+        int required = GetRequiredXpForLevel(level);
+        if (required <= 0) {
+            return 1f;
+        }
+        return Mathf.Clamp((float) CurrentXp / (float) required, 0f, 1f);
     }
 
     public List<HeroSkill> GetHeroSkills() {
