@@ -22,6 +22,7 @@ public class InputController : MonoBehaviour
 	private bool actionFreezeCoolDownIsActive;
 	private float actionFreezeCoolDownTime;
 	private bool isTapAllowed;
+	private bool inputAllowed;
     private bool isInMatch;
 
 	private float idleTime;
@@ -242,7 +243,7 @@ public class InputController : MonoBehaviour
 			}
 
 			this.Invoke("DelayNextTap", 0.2f);
-			this.isTapAllowed = true;
+			this.isTapAllowed = this.inputAllowed;
 		}
 
 		this.idleTime = 0f;
@@ -261,7 +262,7 @@ public class InputController : MonoBehaviour
 		}
 
 		this.idleTime = 0f;
-        this.isTapAllowed = true;
+        this.isTapAllowed = this.inputAllowed;
 	}
 
 	private void OnDestroy()
@@ -314,6 +315,7 @@ public class InputController : MonoBehaviour
 
 	private void AllowInput(bool allowInput)
 	{
+		this.inputAllowed = allowInput;
 		this.isTapAllowed = allowInput;
 	}
 
