@@ -8,7 +8,9 @@ public class IsArmyStrengthAboveValue : Conditional
     
     public override TaskStatus OnUpdate()
     {
-        // Has no null guard, unlike its sibling tasks. Equal strength fails.
+        // Fails when the group controller is missing, like its sibling tasks. Equal strength fails.
+        if (SwarmGroupController.Value == null)
+            return TaskStatus.Failure;
         return SwarmGroupController.Value.GetGroupStrength() > Value
             ? TaskStatus.Success
             : TaskStatus.Failure;
