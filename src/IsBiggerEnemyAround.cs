@@ -20,10 +20,10 @@ public class IsBiggerEnemyAround : Conditional
             return TaskStatus.Failure;
         
         myWeakestSwarmStrength = SwarmGroupController.Value.GetWeakestSwarmStrength();
-        // Succeeds only when the biggest known enemy is strictly weaker than our weakest swarm. A
+        // Succeeds only when the biggest known enemy is strictly stronger than our weakest swarm. A
         // tie counts as not bigger.
-        return enemySwarm.Swarm.GetSwarmStrength() >= myWeakestSwarmStrength
-            ? TaskStatus.Failure
-            : TaskStatus.Success;
+        return enemySwarm.Swarm.GetSwarmStrength() > myWeakestSwarmStrength
+            ? TaskStatus.Success
+            : TaskStatus.Failure;
     }
 }
