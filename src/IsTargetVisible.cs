@@ -15,8 +15,8 @@ public class IsTargetVisible : Conditional
 
     public override TaskStatus OnUpdate()
 	{
-		// This tests the shared variable itself, not its Value.
-		if (this.AiVision == null) { return TaskStatus.Failure; }
+		// This tests the shared variable itself and its Value.
+		if (this.AiVision == null || this.AiVision.Value == null) { return TaskStatus.Failure; }
 		if (TargetSwarm.Value == null || !TargetSwarm.Value.IsAlive()) { return TaskStatus.Failure; }
 		return (this.AiVision.Value.IsSwarmVisible(TargetSwarm.Value)) ? TaskStatus.Success : TaskStatus.Failure;
     }
