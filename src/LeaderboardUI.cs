@@ -52,7 +52,7 @@ public class LeaderboardUI : MonoBehaviour
 		}
 
 		// log analytics event for bots be better than player
-		if (isFinalResult)
+		if (isFinalResult && LeaderboardController.Instance != null)
 		{
 			// If the local player has no entry, the score stays 0, so any bot with a positive
 			// score counts as better.
