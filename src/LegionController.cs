@@ -556,11 +556,11 @@ public class LegionController : MonoBehaviour {
 			jsonLegion.GetField(out legions, "Legions", Legions);
 			Legions = legions;
 
-			bool isRecruting;
-			jsonLegion.GetField(out isRecruting, "IsRecrutingLegions", false);
+			int isRecruting;
+			jsonLegion.GetField(out isRecruting, "IsRecrutingLegions", 0);
 			// The flag is restored without a coroutine; OnSaveGameLoaded clears it and restarts
 			// the timer from the saved start time.
-			IsRecrutingLegions = isRecruting;
+			IsRecrutingLegions = isRecruting == 1;
 
 			int timeRecruteLegionStarted;
 			jsonLegion.GetField(out timeRecruteLegionStarted, "TimeRecruteLegionStarted", 0);
