@@ -232,8 +232,8 @@ public class MissionController : MonoBehaviour {
 	}
 
 	private void OnPlayerKilled(int victimId, int killerId, bool victimWasPlayer) {
-		// Every reported death except the local player's counts as a kill.
-		if(victimId != PhotonNetwork.player.ID) {
+		// Only a death caused by the local player, other than his own, counts as a kill.
+		if(killerId == PhotonNetwork.player.ID && victimId != PhotonNetwork.player.ID) {
 			CheckMission(MissionType.Kill, MissionTarget.Army, 1);
 		}
 	}
