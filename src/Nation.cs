@@ -226,7 +226,12 @@ public class Nation {
     public float GetLevelProgress()
     {
         // Example: 30 of 100 gives 0.3. Leftover XP above the requirement shows as 1.
-        return Mathf.Clamp(((float)currentXp / (float)GetRequiredXp()), 0f, 1f);
+        int required = GetRequiredXp();
+        if (required <= 0)
+        {
+            return 1f;
+        }
+        return Mathf.Clamp(((float)currentXp / (float)required), 0f, 1f);
     }
 
     public Reward GetLevelUpReward()
