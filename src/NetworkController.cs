@@ -347,6 +347,7 @@ public class NetworkController : Photon.MonoBehaviour
         // then joins or creates the named room here.
         if (IsJoinNewRoom)
         {
+            IsJoinNewRoom = false;
             PlayerColors.ResetColorSlots(); // clear any color slot occupations (needed when the player already is ingame via fb invite and joins another room via join room)
             PhotonNetwork.LoadLevel(PlayScene);
 
