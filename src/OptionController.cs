@@ -44,6 +44,7 @@ public class OptionController : MonoBehaviour {
           if (list[i].Equals(LocalizationManager.CurrentLanguage))
           {
             PlayerPrefs.SetInt("LanguageId", i);
+            languageId = i;
             return i;
           }
         }
@@ -113,13 +114,13 @@ public class OptionController : MonoBehaviour {
     jsonOptions.GetField(out languageId, "LanguageId", LanguageId);
     LanguageId = languageId;
 
-    bool isSaveEnergyMode;
-    jsonOptions.GetField(out isSaveEnergyMode, "IsSaveEnergyMode", false);
-    IsSaveEnergyMode = isSaveEnergyMode;
+    int isSaveEnergyMode;
+    jsonOptions.GetField(out isSaveEnergyMode, "IsSaveEnergyMode", 0);
+    IsSaveEnergyMode = isSaveEnergyMode != 0;
 
-    bool isNotificationActivate;
-    jsonOptions.GetField(out isNotificationActivate, "IsNotificationActivate", IsNotificationActivate);
-    IsNotificationActivate = isNotificationActivate;
+    int isNotificationActivate;
+    jsonOptions.GetField(out isNotificationActivate, "IsNotificationActivate", IsNotificationActivate ? 1 : 0);
+    IsNotificationActivate = isNotificationActivate != 0;
 
     int playerColorId;
     jsonOptions.GetField(out playerColorId, "PlayerColorId", PlayerColorId);
