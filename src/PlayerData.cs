@@ -131,7 +131,8 @@ public class PlayerData
     {
         jsonPlayerData.GetField(out PlayerName, "name", "Player");
 		jsonPlayerData.GetField(out PlayerLevel, "level", 1);
-        // PlayerID is not read here, although GetPlayerDataJson writes it as "playerId".
+        // PlayerID is read from "playerId", as written by GetPlayerDataJson.
+        jsonPlayerData.GetField(out PlayerID, "playerId", "-1");
         jsonPlayerData.GetField(out AvatarUrl, "url", string.Empty);        
 		int nation = 0;
 		jsonPlayerData.GetField(out nation, "nation", 0);
