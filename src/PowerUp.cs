@@ -42,6 +42,8 @@ public class PowerUp : ConquerObject
 
     private bool isActive;
 
+    private int spawnCycle;
+
     [SerializeField]
     private float maxCoolDown = 60f;
 
@@ -116,13 +118,13 @@ public class PowerUp : ConquerObject
     }
 
     /// <summary>
-    /// Seeding with the view id gives every client the same cooldown length. For example, it always
+    /// Seeding with the view id and spawn cycle gives every client the same cooldown length. For example, it always
     /// falls between 30 and 60 seconds for a given view. This also resets the global Unity random
     /// state.
     /// </summary>
     protected override void StartCoolDown()
     {
-        UnityEngine.Random.seed = photonView.viewID;
+        UnityEngine.Random.seed = photonView.viewID + spawnCycle;
         TimeCoolDown = UnityEngine.Random.Range(minCoolDown, maxCoolDown);
         base.StartCoolDown();
         // Swarms are cleared because the collider is switched off and no exit events will follow.
@@ -165,7 +167,8 @@ public class PowerUp : ConquerObject
     {
         // The same seed used for the cooldown picks the buff, so all clients agree on it. The
         // array must be non-empty.
-        UnityEngine.Random.seed = photonView.viewID;
+        UnityEngine.Random.seed = photonView.viewID + spawnCycle;
+        spawnCycle++;
         int random = UnityEngine.Random.Range(0, buffs.Length);
         CurrentPowerUpBuff = buffs[random];
         EnablePowerUp(true);
