@@ -136,7 +136,7 @@ public class SaveController : MonoBehaviour
         DebugController.Log("Game saved local!");
 		
 		// Cloud upload happens only after the local save has been flushed.
-		if(PlayerPrefs.GetInt("ShowOverrideCloudSave", 1) == 1)
+		if(this.IsCloudSaveEnabled())
 		{
 
 			this.SaveToCloud( this.currentSaveGame );
@@ -359,6 +359,11 @@ public class SaveController : MonoBehaviour
 		}
 
 		string ptString = PlayerPrefs.GetString( "PlayedTime", "0" );
+		if( isOverride )
+		{
+			ptString = saveGame.PlayedTime.ToString();
+			PlayerPrefs.SetString( "PlayedTime", ptString );
+		}
 		// Missing value defaults to "0"; a non-numeric stored value makes Int64.Parse throw and
 		// stops the load before SavegameLoaded is set.
 		this.ticksTimePlayedInSaveGame = Int64.Parse( ptString );
