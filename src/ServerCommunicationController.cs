@@ -260,11 +260,14 @@ public class ServerCommunicationController : MonoBehaviour
         }
 
 
-        // On a transport error responseOnError is only logged and never dispatched. For example, a
-        // failed register does not raise OnPlayerRegisteredFailed through this path.
+        // On a transport error responseOnError is logged and dispatched. For example, a
+        // failed register raises OnPlayerRegisteredFailed through this path.
         if (www.error != null)
         {
             DebugController.LogWarning(www.error + " " + responseOnError);
+            ServerResponseData errorData = new ServerResponseData();
+            errorData.Status = responseOnError;
+            DoResponseActions(errorData);
             yield break;
         }
 
