@@ -43,13 +43,13 @@ public class ShowDeathVignette : MonoBehaviour {
         if (focusOn)
         {
             vignetteImage.enabled = true;
-            // The getter returns tempColor, which is never set here, so the tween starts from that
-            // value, not the current image colour.
-            alphaTween = DOTween.ToAlpha(() => { return tempColor;}, SetAlpha, fadeTime, 1);
+            // The getter returns the current image colour, so the tween starts from that
+            // value.
+            alphaTween = DOTween.ToAlpha(() => { return vignetteImage.color;}, SetAlpha, fadeTime, 1);
         }
         else
         {
-            alphaTween = DOTween.ToAlpha(() => { return tempColor; }, SetAlpha, fadeTime, 0).OnComplete(ResetAlpha);
+            alphaTween = DOTween.ToAlpha(() => { return vignetteImage.color; }, SetAlpha, fadeTime, 0).OnComplete(ResetAlpha);
         }
     }
 
