@@ -1028,6 +1028,10 @@ public class SwarmController : Photon.MonoBehaviour
 		{
 			CurrentSubSwarmState = SubSwarmState.Invincible;
 		}
+		else
+		{
+			CurrentSubSwarmState = SubSwarmState.Normal;
+		}
 		invincibleTimer = timeInSeconds;
 	}
 	public bool IsInvincible()
