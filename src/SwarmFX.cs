@@ -103,7 +103,10 @@ public class SwarmFX : MonoBehaviour {
 		else
 		{
 			if(invincibleFx != null)
+			{
              FXPool.Instance.FreePooledObject(invincibleFx);
+				invincibleFx = null;
+			}
 		}
 	}
 
@@ -129,10 +132,13 @@ public class SwarmFX : MonoBehaviour {
 		}
 		else
 		{
-			// The field keeps the freed reference, so the next activation reuses and reactivates
-			// the same object.
+			// The field is cleared once freed, so the next activation takes a fresh object from
+			// the pool.
 			if(lowEnergyFxPrefab != null)
+			{
 				FXPool.Instance.FreePooledObject(lowEnergyFxPrefab);
+				lowEnergyFxPrefab = null;
+			}
 		}
 	}
 
@@ -215,6 +221,7 @@ public class SwarmFX : MonoBehaviour {
 		if (wildStrikeSpawnFx != null) 
 		{
 			FXPool.Instance.FreePooledObject(wildStrikeSpawnFx);
+			wildStrikeSpawnFx = null;
 		}
 	}
 	private void StopArmyGrowFx()
@@ -243,6 +250,7 @@ public class SwarmFX : MonoBehaviour {
 
 	private void FreeAllFx()
 	{
+		CancelInvoke();
 		// The pool may already be destroyed during scene teardown.
 		if (FXPool.Instance == null)
 		{
@@ -282,5 +290,13 @@ public class SwarmFX : MonoBehaviour {
 		{
 			FXPool.Instance.FreePooledObject(armyShrinkFx);
 		}
+
+		lowEnergyFxPrefab = null;
+		invincibleFx = null;
+		lightningStrikeSpawnFx = null;
+		wildStrikeSpawnFx = null;
+		protectionShieldFx = null;
+		armyGrowFx = null;
+		armyShrinkFx = null;
 	}
 }
