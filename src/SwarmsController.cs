@@ -120,10 +120,10 @@ public class SwarmsController : MonoBehaviour {
 
         //if this is defending collider he should win always
         if (swarmCollider1.CurrentColliderType == SwarmCollider.ColliderType.Defending) {
-            sStrength1 = -1;
+            sStrength1 = int.MaxValue;
         }
         if (swarmCollider2.CurrentColliderType == SwarmCollider.ColliderType.Defending) {
-            sStrength2 = -1;
+            sStrength2 = int.MaxValue;
         }
 
         if (swarmCollider1.CurrentSwarmController.ParentGroup.CurrentSwarmEnergy.IsInNoEnergyState) {
@@ -136,10 +136,10 @@ public class SwarmsController : MonoBehaviour {
         bool isSwarmStunned = false;
         // The attacker is stunned when a defender turns out to be stronger by level than the army
         // attacking it.
-        if (sStrength1 == -1 && swarm1.GetSwarmStrength(boidCount1) > swarm2.GetSwarmStrength(boidCount2)) {
+        if (sStrength1 == int.MaxValue && swarm1.GetSwarmStrength(boidCount1) > swarm2.GetSwarmStrength(boidCount2)) {
             isSwarmStunned = true;
         }
-        if (sStrength2 == -1 && swarm2.GetSwarmStrength(boidCount2) > swarm1.GetSwarmStrength(boidCount1)) {
+        if (sStrength2 == int.MaxValue && swarm2.GetSwarmStrength(boidCount2) > swarm1.GetSwarmStrength(boidCount1)) {
             isSwarmStunned = true;
         }
 
