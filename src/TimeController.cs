@@ -205,6 +205,10 @@ public class TimeController : MonoBehaviour {
 		CurrentServerUTCTime = timeNow;
 		serverTimeIsAvailable = true;
 		DebugController.Log("### TimeController - OnServerTimeAvailable true: " + CurrentServerUTCTime);
+		if (OnServerTimeAvailable != null) 
+		{
+			OnServerTimeAvailable(true, CurrentServerUTCTime);
+		}
 	}
 
 	private IEnumerator UpdateUTCTime() 
