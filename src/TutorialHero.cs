@@ -42,6 +42,7 @@ public class TutorialHero : MonoBehaviour
         {
             buttonUse.SetActive(true);
             hero.SetActive(true);
+            SetHeroPosition();
             // Moving the description under this overlay and to sibling index 0 draws it first, so
             // it sits behind the overlay's other children while step 3 runs.
             heroDescription.transform.SetParent(this.gameObject.transform);
