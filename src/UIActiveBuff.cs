@@ -32,9 +32,9 @@ public class UIActiveBuff : MonoBehaviour
 
     public void UpdateActiveBuff(TempBuff buff)
     {
-        // This adds the new buff's remaining time to what is left, so 5 s left plus a fresh 20 s
-        // buff gives 25.
-        currentDuration += Mathf.FloorToInt(buff.EndTime - Helpers.GetPhotonServerTime());
+        // This replaces what is left with the seconds remaining until the buff's refreshed end
+        // time.
+        currentDuration = Mathf.FloorToInt(buff.EndTime - Helpers.GetPhotonServerTime());
         if (currentDuration > 10)
         {
             animator.ResetTrigger("StartFadeOut");
