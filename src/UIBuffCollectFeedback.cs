@@ -19,6 +19,8 @@ public class UIBuffCollectFeedback : MonoBehaviour
     [SerializeField]
     private Text textBuffType;
 
+    private Coroutine collectRoutine;
+
     private void OnEnable()
     {
         SwarmGroupController.OnPowerUpAdded += HandleOnPowerUpAdded;
@@ -40,7 +42,11 @@ public class UIBuffCollectFeedback : MonoBehaviour
 
         goBuffPopupRig.SetActive(true);
         animator.enabled = true;
-        StartCoroutine(SetAnimatorTrigger("StartCollect"));
+        if (collectRoutine != null)
+        {
+            StopCoroutine(collectRoutine);
+        }
+        collectRoutine = StartCoroutine(SetAnimatorTrigger("StartCollect"));
     }
 
     private IEnumerator SetAnimatorTrigger(string trigger)
