@@ -71,7 +71,11 @@ public class UIBuffFeedback : MonoBehaviour
         // buff is not active
         else
         {
-            activeBuffs.Add(buff.Type, CreateNewBuff(buff));
+            UIActiveBuff newBuff = CreateNewBuff(buff);
+            if (newBuff != null)
+            {
+                activeBuffs.Add(buff.Type, newBuff);
+            }
         }
     }
 
