@@ -236,9 +236,9 @@ public class UnitCreator : Photon.MonoBehaviour {
       bool foundSpawn = false;
       // Each pass that finds no point lowers the required distance by 10. Once it drops to zero or
       // below, the distance check always passes and the first candidate is taken. This needs at
-      // least one candidate index, so a single spawn point with isBot false never ends the loop.
+      // least one candidate index, so with a single spawn point the search starts at index 0.
       while (!foundSpawn) {
-        for (int i = startIndex; i < spawnPoints.Count; i = i + 2) {
+        for (int i = Mathf.Min(startIndex, spawnPoints.Count - 1); i < spawnPoints.Count; i = i + 2) {
           var allEnemiesToFarAway = true;
           for (int j = 0; j < groups.Count; j++) {
             if (groups[j] == null) {
@@ -448,10 +448,10 @@ public class UnitCreator : Photon.MonoBehaviour {
         botDifficulty = GetNextBotDifficulty();
       }
 
-      // Random.Range with floats includes its upper bound. Adding 1 and rounding lets the max
-      // level come up. For example, 2..4 gives values in 2..5, which round to 2 through 5.
-      var armyUpgradeLevel = Mathf.RoundToInt(Random.Range(botDifficulty.NationUpgradeMinMaxLevel.x, botDifficulty.NationUpgradeMinMaxLevel.y + 1));
-      var heroUpgradeLevel = Mathf.RoundToInt(Random.Range(botDifficulty.HeroUpgradeMinMaxLevel.x, botDifficulty.HeroUpgradeMinMaxLevel.y + 1));
+      // Random.Range with ints excludes its upper bound. Adding 1 lets the max level come up.
+      // For example, 2..4 gives values 2 through 4.
+      var armyUpgradeLevel = Random.Range(Mathf.RoundToInt(botDifficulty.NationUpgradeMinMaxLevel.x), Mathf.RoundToInt(botDifficulty.NationUpgradeMinMaxLevel.y) + 1);
+      var heroUpgradeLevel = Random.Range(Mathf.RoundToInt(botDifficulty.HeroUpgradeMinMaxLevel.x), Mathf.RoundToInt(botDifficulty.HeroUpgradeMinMaxLevel.y) + 1);
       RegisterSpawnedBot(botDifficulty);
 
       // Once boids is set, it keeps its value for the rest of the loop, so every bot in this call
