@@ -34,7 +34,7 @@ public class UpgradeCondition
 
         if (hero == null)
         {
-            hero = Player.Instance.CurrentNation.GetCurrentHero();
+            hero = nation.GetCurrentHero();
         }
 
         switch (ConditionType)
