@@ -190,4 +190,25 @@ public class BattleFightJobTests
         SwarmsController.Instance.StartSwarmCollision(playerCollider, botCollider);
         Assert.True(player.GetCurrentBoidCount() < 5);
     }
+
+    /// <summary>
+    /// An army's death (SwarmGroupController.RequestDestroyOnMerge) counts for the kill mission
+    /// only when the player's army killed it.
+    /// </summary>
+    [Fact]
+    public void OnlyAnArmyThePlayerKillsCountsForTheKillMission()
+    {
+        SwarmGroupController group = StartMatch();
+        SwarmGroupController[] bots = SwarmsController.Instance.GetAllSwarmGroups().Where(g => g != null && g != group).ToArray();
+        int time;
+        MissionController.Instance.SaveValues().GetField(out time, "time", -1);
+        MissionController.Instance.LoadValues(new JSONObject("{\"time\": " + time + ", \"mission\": {\"id\": \"104\"}}"));
+        Mission killArmy = MissionController.Instance.GetCurrentMission();
+
+        bots[0].RequestDestroyOnMerge(bots[0].GetGroupId(), bots[1].GetGroupId(), Vector3.zero);
+        Assert.Equal(0, killArmy.CurrentValue);
+
+        bots[1].RequestDestroyOnMerge(bots[1].GetGroupId(), group.GetGroupId(), Vector3.zero);
+        Assert.Equal(1, killArmy.CurrentValue);
+    }
 }

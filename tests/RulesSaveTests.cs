@@ -1,4 +1,5 @@
 using System.Reflection;
+using UnityEngine;
 using Xunit;
 
 /// <summary>
@@ -40,5 +41,29 @@ public class RulesSaveTests
         Assert.Equal(1.5f, BuffController.Instance.GoldModifier, 3);
         Assert.Equal(mission.MissionID, MissionController.Instance.GetCurrentMission().MissionID);
         Assert.Equal(mission.CurrentValue, MissionController.Instance.GetCurrentMission().CurrentValue);
+        // The confirmed cloud save's play time is the one counted on, so the next sync compares
+        // against it.
+        Assert.Equal(saved.PlayedTime.ToString(), PlayerPrefs.GetString("PlayedTime"));
+    }
+
+    /// <summary>
+    /// Friends saved with the game (FriendsController) come back on the next start, each under
+    /// its own id.
+    /// </summary>
+    [Fact]
+    public void SavedFriendsComeBackUnderTheirOwnIds()
+    {
+        EngineFixture.Start();
+        new PlayerData("100000000000002", "Alex", string.Empty, 3, Enums.NationType.Vikings, PlayerStatus.Online);
+        new PlayerData("100000000000003", "Sam", string.Empty, 5, Enums.NationType.Vikings, PlayerStatus.Online);
+        SaveController.Instance.Save();
+        JSONObject prefs = new JSONObject(JSONObject.Type.OBJECT);
+        prefs.AddField("TutorialStep", 6);
+        prefs.AddField("Friends", PlayerPrefs.GetString("Friends"));
+
+        EngineFixture.Start(prefs.ToString());
+
+        Assert.Equal("Alex", FriendsController.Instance.GetFriendById("100000000000002").PlayerName);
+        Assert.Equal(5, FriendsController.Instance.GetFriendById("100000000000003").PlayerLevel);
     }
 }
