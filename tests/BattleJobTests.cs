@@ -5,8 +5,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 12 to 14 (match start, moving, split and merge) and the battle side of job 7, each a
-/// returning player's match opened from the lobby.
+/// Match start, moving, split and merge, and the battle side of the forge, each a returning
+/// player's match opened from the lobby.
 /// </summary>
 public class BattleJobTests
 {
@@ -95,7 +95,7 @@ public class BattleJobTests
     }
 
     /// <summary>
-    /// Job 15: the player's small army charges a bot's army where it stands, loses its fights and
+    /// The player's small army charges a bot's army where it stands, loses its fights and
     /// dies; the killed player sees who killed them and continues with a legion.
     /// </summary>
     [Fact]
@@ -127,7 +127,7 @@ public class BattleJobTests
 }
 
 /// <summary>
-/// The fight that job 15 rests on, run on the match's own armies.
+/// The fight that the charge rests on, run on the match's own armies.
 /// </summary>
 [Collection("Engine")]
 public class BattleFightJobTests

@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>
-/// The menu and meta jobs (2-11, 21-25), each run from the host on a save whose tutorial is done:
+/// The menu and meta jobs, each run from the host on a save whose tutorial is done:
 /// a PlayerPrefs file with "TutorialStep" 6, as the game writes it once the tutorial ends.
 /// </summary>
 public class MenuJobTests

@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>
-/// Jobs 16-19: range attack and hero skills, map objectives, bots, score and round end, each
+/// Range attack and hero skills, map objectives, bots, score and round end, each
 /// through a match a returning player joins from the lobby.
 /// </summary>
 public class ObjectiveJobTests

@@ -2,7 +2,7 @@ using System.IO;
 using Xunit;
 
 /// <summary>
-/// Job 1: the start scene's controllers come up without a network, the save loads and the
+/// The start scene's controllers come up without a network, the save loads and the
 /// first-launch tutorial starts its in-match tutorial.
 /// </summary>
 public class StartJobTests

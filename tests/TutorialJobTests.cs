@@ -3,8 +3,8 @@ using System.Text;
 using Xunit;
 
 /// <summary>
-/// Job 20: the in-match tutorial's dialogs, hints and missions advance as the player does what
-/// they ask, and the menu tutorial follows to its end (step 6); job 1's end: a start after it
+/// The in-match tutorial's dialogs, hints and missions advance as the player does what
+/// they ask, and the menu tutorial follows to its end (step 6); the start's end: a start after it
 /// opens the main screen.
 /// </summary>
 public class TutorialJobTests
