@@ -186,7 +186,7 @@ public class BattleFightJobTests
         SwarmsController.Instance.StartSwarmCollision(playerCollider, botCollider);
         Assert.Equal(5, player.GetCurrentBoidCount());
 
-        player.CurrentSubSwarmState = SwarmController.SubSwarmState.Normal;
+        player.SetInvincible(0);
         SwarmsController.Instance.StartSwarmCollision(playerCollider, botCollider);
         Assert.True(player.GetCurrentBoidCount() < 5);
     }
