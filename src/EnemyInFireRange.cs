@@ -30,10 +30,10 @@ public class EnemyInFireRange : Conditional {
 
     //apply errorFactor
     if (ErrorImpactDistanceFactor > 0) {
-      // The whole world position is scaled, not the distance from the shooter, so the offset grows
-      // with distance from the origin. With factor 0.05 and a point at x = 100, x ends up between
-      // 97.5 and 102.5.
-      RangeAttackTargetPoint.Value *= (1f + UnityEngine.Random.Range(-ErrorImpactDistanceFactor / 2, ErrorImpactDistanceFactor / 2));
+      // The distance from the shooter is scaled, so the offset grows with the range of the shot.
+      // With factor 0.05 and a target 100 m away, it lands between 97.5 and 102.5 m away.
+      Vector3 shooterPosition = SwarmGroupController.Value.GetGroupCenter();
+      RangeAttackTargetPoint.Value = shooterPosition + (RangeAttackTargetPoint.Value - shooterPosition) * (1f + UnityEngine.Random.Range(-ErrorImpactDistanceFactor / 2, ErrorImpactDistanceFactor / 2));
     }
 
     //sprad distance vector

@@ -1,6 +1,8 @@
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using BehaviorDesigner.Runtime;
+using BehaviorDesigner.Runtime.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -210,5 +212,42 @@ public class BattleFightJobTests
 
         bots[1].RequestDestroyOnMerge(bots[1].GetGroupId(), group.GetGroupId(), Vector3.zero);
         Assert.Equal(1, killArmy.CurrentValue);
+    }
+
+    /// <summary>
+    /// A bot's aim (the behaviour tree's EnemyInFireRange) misses by a share of the shot's range:
+    /// the point it aims at lies on the line from the bot's army through its target.
+    /// </summary>
+    [Fact]
+    public void ABotsAimErrorScalesWithTheRangeOfItsShot()
+    {
+        SwarmGroupController group = StartMatch();
+        SwarmGroupController bot = null;
+        for (int i = 0; i < 120 && bot == null; i++)
+        {
+            EngineLoop.Advance(1f);
+            // Away from the world's origin, where scaling the aim point itself would look alike.
+            bot = SwarmsController.Instance.GetAllSwarmGroups().FirstOrDefault(g => g != null && g != group && g.AiVision != null
+                && g.AiVision.GetClosestMostDangerousEnemyInSight() != null && g.GetGroupCenter().magnitude > 40f);
+        }
+        Assert.NotNull(bot);
+        EnemyInFireRange aim = new EnemyInFireRange
+        {
+            SwarmGroupController = new SharedSwarmGroupController { Value = bot },
+            AiVision = new SharedAiVision { Value = bot.AiVision },
+            RangeAttackTarget = new SharedSwarmController(),
+            RangeAttackTargetPoint = new SharedVector3(),
+            ErrorSpreadInMeters = 0f,
+        };
+
+        for (int i = 0; i < 10; i++)
+        {
+            Assert.Equal(TaskStatus.Success, aim.OnUpdate());
+            Vector3 shooter = bot.GetGroupCenter();
+            Vector3 target = aim.RangeAttackTarget.Value.GetPredictedSwarmPosition(bot.GetRangeAttackInfo().TimeTillImpact) - shooter;
+            Vector3 aimed = aim.RangeAttackTargetPoint.Value - shooter;
+            Assert.True(Vector3.Cross(target.normalized, aimed).magnitude < 0.001f, shooter + " " + target + " " + aimed);
+            Assert.InRange(aimed.magnitude / target.magnitude, 0.975f, 1.025f);
+        }
     }
 }
