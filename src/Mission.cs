@@ -82,11 +82,13 @@ public class Mission {
 	/// Save this instance to JSON object.
 	/// </summary>
 	public JSONObject Save() {
-		// Only the id and progress are saved; the definition is looked up again on load by id.
+		// Only the id, progress and reward state are saved; the definition is looked up again on
+		// load by id.
 		JSONObject missionJson = new JSONObject(JSONObject.Type.OBJECT);
 
 		missionJson.AddField("id", MissionID);
 		missionJson.AddField("done", isDone);
+		missionJson.AddField("rewarded", IsRewardGiven);
 		missionJson.AddField("daily", IsDailyMission);
 		missionJson.AddField("value", CurrentValue);
 
@@ -98,9 +100,9 @@ public class Mission {
 	/// </summary>
 	/// <param name="jsonMission">JSON mission.</param>
 	public void Load(JSONObject jsonMission) {
-		// Reward state is not restored; IsRewardGiven keeps its current value.
 		jsonMission.GetField(out IsDailyMission, "daily", false);
 		jsonMission.GetField(out isDone, "done", false);
+		jsonMission.GetField(out IsRewardGiven, "rewarded", false);
 		jsonMission.GetField(out CurrentValue, "value", 0);
 	}
 	#endregion

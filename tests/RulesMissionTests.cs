@@ -43,4 +43,30 @@ public class RulesMissionTests
             mission = next;
         }
     }
+
+    /// <summary>
+    /// A mission finished in battle is paid there and stays the current one; saved, it comes back
+    /// paid on the next start, where showing it (GuiMission) pays nothing more.
+    /// </summary>
+    [Fact]
+    public void AMissionPaidInBattleIsNotPaidAgainAfterARestart()
+    {
+        EngineFixture.Start();
+        MissionController missions = MissionController.Instance;
+        Mission mission = missions.GetCurrentMission();
+        MainUIController.Instance.OpenScreen(GameScreen.Battle);
+        missions.CheckMission(mission.MissionType, mission.MissionTarget, mission.TargetValue);
+        missions.CheckFinishMission();
+        Assert.Same(mission, missions.GetCurrentMission());
+        JSONObject prefs = new JSONObject(JSONObject.Type.OBJECT);
+        prefs.AddField("TutorialStep", 6);
+        prefs.AddField("Mission", missions.SaveValues().ToString());
+
+        EngineFixture.Start(prefs.ToString());
+        Assert.True(MissionController.Instance.GetCurrentMission().IsDone());
+        int rubies = Player.Instance.Rubies;
+        MissionController.Instance.CheckFinishMission();
+
+        Assert.Equal(rubies, Player.Instance.Rubies);
+    }
 }
