@@ -65,8 +65,8 @@ public class GuiTopBar : MonoBehaviour
     }
 
     /// <summary>
-    /// Skips everything if there is no player yet, and skips gold and level if no nation is chosen,
-    /// so it is safe to call before a save is loaded.
+    /// Skips everything if there is no player yet, and skips nation name, gold and level if no
+    /// nation is chosen, so it is safe to call before a save is loaded.
     /// </summary>
     private void UpdateTopBarValues()
     {
@@ -78,6 +78,8 @@ public class GuiTopBar : MonoBehaviour
             HandleOnPlayerNameChanged(Player.Instance.PlayerName);
             if (Player.Instance.CurrentNation != null)
             {
+                //Update Nation name
+                TextNationName.text = I2.Loc.ScriptLocalization.Get("Nation." + Player.Instance.CurrentNation.GetNationType().ToString());
                 //Update Gold
                 SetGoldCountLabel(Player.Instance.CurrentNation.Gold, false);
                 //Update Nation level

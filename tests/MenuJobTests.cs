@@ -34,6 +34,7 @@ public class MenuJobTests
 
         Assert.Contains("GoldCountLabel = \"5000\"", output);
         Assert.Contains("TextPlayerName = \"Eric\"", output);
+        Assert.Contains("TextNationName = \"Vikings\"", output);
         Assert.Contains("LegionCountLabel = \"3/5\"", output);
     }
 
