@@ -74,14 +74,13 @@ public class HeroSkillController : MonoBehaviour
         // The end time is recomputed from the skill's UnlockTime on every tick, not stored when
         // the upgrade starts.
         var finishedTime = upgradeStartTime.AddSeconds(currentSkillUpgrade.UnlockTime);
+        timeLeft = finishedTime.Subtract(DateTime.Now);
 
         if (OnSkillUpgrade != null)
         {
             var upgradeTime = finishedTime.Subtract(upgradeStartTime);
             var timeElapsed = DateTime.Now.Subtract(upgradeStartTime);
             var progress = (float)(timeElapsed.TotalSeconds / upgradeTime.TotalSeconds);
-
-            timeLeft = finishedTime.Subtract(DateTime.Now);
 
             OnSkillUpgrade(currentHeroID, currentSkillUpgrade.ID, progress, timeLeft);
 

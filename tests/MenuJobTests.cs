@@ -96,13 +96,18 @@ public class MenuJobTests
     [Fact]
     public void SkillUpgradeRunsAndIsSkippedForRubies()
     {
+        // The menu is closed while the upgrade runs, and the skip on its reopening pays for the
+        // time still left.
         string output = Run("click PlayTest.ActionAddGold\nclick GuiMainscreen.ActionOpenHeroMenu\nclick GuiHeroSkillSelector#2.ActionSelectSkill\n"
-            + "show GuiHeroMenu\nclick GuiHeroMenu.ActionStartSkillUpgrade\nwait 2\nshow GuiHeroMenu\nclick GuiHeroMenu.ActionInstantSkillUpgrade\nshow GuiHeroMenu", debug: true);
+            + "show GuiHeroMenu\nclick GuiHeroMenu.ActionStartSkillUpgrade\nclick GuiHeroMenu.ActionClose\nwait 2\nclick GuiMainscreen.ActionOpenHeroMenu\n"
+            + "click GuiHeroSkillSelector#2.ActionSelectSkill\nshow GuiHeroMenu\nclick GuiHeroMenu.ActionInstantSkillUpgrade\nshow GuiHeroMenu\nshow GuiTopBar", debug: true);
 
         Assert.Contains("SkillUpgradeAble = active", output.Substring(0, output.IndexOf("> click GuiHeroMenu.ActionStartSkillUpgrade")));
         Assert.Contains("[Notification] scheduled", output);
         Assert.Contains("textSkillAvailable = \"Upgrading\"", output);
         Assert.Contains("textSkillAvailable = \"Learned\"", output);
+        Assert.Matches("textSkillUnlockDuration = \"1m \\d+s\"", output);
+        Assert.Contains("RubyCountLabel = \"20\"", output);
     }
 
     [Fact]
