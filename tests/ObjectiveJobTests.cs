@@ -40,6 +40,23 @@ public class ObjectiveJobTests
     }
 
     /// <summary>
+    /// Mjolnar's lightning, learnt: a long press makes the army aim it, and the aiming army's own
+    /// feedback names the skill, not every army's.
+    /// </summary>
+    [Fact]
+    public void ALongPressAimsTheLightningAndTheAimingArmyShowsIt()
+    {
+        string prefs = Prefs(", \"Vikings\": {\"Level\": 1, \"CurrentHero\": 101, \"Heros\": [{\"ID\": 101, \"Ownership\": 0, \"Locked\": 1, "
+            + "\"Skills\": [{\"ID\": 20003, \"LockState\": 1, \"SkillState\": 2}]}]}");
+        string output = HostRun.Run("wait 1\n" + Join + "wait 16\npress 110 0 1.1\nshow SwarmGroupController\n"
+            + string.Concat(Enumerable.Range(0, 10).Select(i => "show Valkyrie.IngameGameFeedback#" + i + "\n")), prefs, debug: true);
+
+        Assert.Contains("currentSwarmState = HeroRangeAttack", output);
+        int named = Regex.Matches(output, "TextFeedback = \"Lightning strike\"").Count;
+        Assert.InRange(named, 1, Regex.Matches(output, "TextFeedback = ").Count - 1);
+    }
+
+    /// <summary>
     /// A three-legion army (nation level 8), larger than any bot at the start, hides in the forest
     /// north of the centre picking up free soldiers, holds a rune stone and then a camp long enough
     /// to outlast a bot's cooldown, and waits in the forest again beside the power-up point (0, 90),

@@ -183,15 +183,17 @@ namespace Valkyrie
                 //its only the tutorial feedback
                 if (isMine && isPlayerGroup)
                 {
-                    // Only the tutorial path passes an effect type; the swarm path passes none, so
-                    // SetFeedback returns without showing anything, and it is not filtered by
-                    // group.
                     SetFeedback(Enums.UIIngameFeedback.HeroRangeAttack, Enums.EffectType.LightningStrike);
                 }
             }
             else
             {
-                SetFeedback(Enums.UIIngameFeedback.HeroRangeAttack);
+                // The event carries no group id, so the swarm's own group tells whether it is the
+                // one that now aims.
+                if (currentSwarmController.ParentGroup.GetCurrentSwarmState() == SwarmController.SwarmState.HeroRangeAttack)
+                {
+                    SetFeedback(Enums.UIIngameFeedback.HeroRangeAttack, Enums.EffectType.LightningStrike);
+                }
             }
         }
 
