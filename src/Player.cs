@@ -340,11 +340,10 @@ public class Player : MonoBehaviour
             }
         }
 
-        // Saves before the current nation is set, so the CurrentNation written out is still the
-        // previous one.
-        SaveValues();
         // Throws if the saved nation id is not one of the parsed nations.
         CurrentNation = nations[(Enums.NationType)currentNationId];
+        // Saves once the current nation is set, so the CurrentNation written out is the loaded one.
+        SaveValues();
 
         string tmpNationJson = PlayerPrefs.GetString(CurrentNation.GetNationType().ToString(), string.Empty);
         currentNation.LoadNation(new JSONObject(tmpNationJson));
