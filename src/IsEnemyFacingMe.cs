@@ -14,9 +14,9 @@ public class IsEnemyFacingMe : Conditional
         if (TargetSwarm.Value == null || !TargetSwarm.Value.IsAlive())
             return TaskStatus.Failure;
 
-        // The result is inverted: Success when the enemy is not facing us within 45 degrees.
+        // Success when the enemy is facing us within 45 degrees.
         return AiVision.IsEnemyFacingMe(SwarmGroupController.Value, TargetSwarm.Value, 45f)
-            ? TaskStatus.Failure
-            : TaskStatus.Success;
+            ? TaskStatus.Success
+            : TaskStatus.Failure;
     }
 }
