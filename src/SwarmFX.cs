@@ -149,6 +149,10 @@ public class SwarmFX : MonoBehaviour {
 			case Enums.EffectType.LightningStrike:
 				if (hasHero)
 				{
+					if (lightningStrikeSpawnFx != null)
+					{
+						FXPool.Instance.FreePooledObject(lightningStrikeSpawnFx);
+					}
 					lightningStrikeSpawnFx = FXPool.Instance.GetPooledObject(FXPool.PoolType.HeroFX_LightningStrikeSpawn);
 					if (lightningStrikeSpawnFx != null)
 					{
